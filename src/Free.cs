@@ -1,0 +1,40 @@
+using Microsoft.Xna.Framework.Audio;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.Graphics.PackedVector;
+
+namespace Labyrinth
+{
+    /// <summary>
+    /// Plain holder of spare values; every field starts at zero, false or identity so a fresh
+    /// instance can be read before anything is stored in it.
+    /// </summary>
+    class Free
+    {
+        public int inta, intb;
+        public float floata, floatb;
+        public double doublea, doubleb, doublec;
+        public bool boola, boolb;
+        public Vector2 vector2a, vector2b;
+        public Vector3 vector3a, vector3b, vector3c;
+        public Vector4 vector4a;
+        public Matrix matrixa, matrixb, matrixc;
+
+        public Free()
+        {
+            inta = intb = 0;
+            floata = floatb = 0f;
+            doublea = doubleb = doublec = 0.0;
+            boola = boolb = false;
+            vector2a = vector2b = Vector2.Zero;
+            vector3a = vector3b = vector3c = Vector3.Zero;
+            vector4a = Vector4.Zero;
+            // Matrices start at identity rather than zero so multiplying by an unset one leaves
+            // the other operand unchanged.
+            matrixa = matrixb = matrixc = Matrix.Identity;
+        }
+    }
+}
