@@ -23,6 +23,14 @@ namespace Labyrinth
         public Vector4 vector4a;
         public Matrix matrixa, matrixb, matrixc;
 
+        // Constants used by WorldFour. Gate (id 3) actions: idle, and open (passable at action 1).
+        public const int GATE_NOTHING = 0, GATE_OPEN = 1;
+        // WorldFour's scenery ids. ObjectLoader has a case only for STAIRS; the others have none
+        // and load its grass clump fallback without collision.
+        public const int STAIRS = 402, A_BUSH = 405, HAY = 406, ROCK_SMALL = 407, SEED = 408,
+            A_WALLLAYER = 409, A_BUSH_THORN = 410, BERRY_BUSH = 411, BERRY_BUSH_SMALL = 412,
+            PATCH_SMALL = 413, PATCH_MEDIUM = 414, PATCH_MILLET = 415, CARROT = 416;
+
         public Free()
         {
             inta = intb = 0;

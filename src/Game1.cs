@@ -156,7 +156,9 @@ namespace Labyrinth
         {
             // Sets the processor this thread runs on; the call is part of the Xbox build of the
             // framework.
+#if XBOX360
             System.Threading.Thread.CurrentThread.SetProcessorAffinity(5);
+#endif
             if (!charloaded)
             {
                 loadchar();

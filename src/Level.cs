@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.GamerServices;
 using SkinnedModelWin;
 
-using LevelGen;
 
 namespace Labyrinth
 {

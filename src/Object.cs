@@ -13,6 +13,7 @@ namespace Labyrinth
 		public Vector2 tile;
 		public float angle;
 		public int action,id;
+		public const int IDLE = 0, RISE = 1, FALL = 2;
 		public bool hitCamera;
 		public AnimationPlayer animationPlayer;
 		public SkinningData skinningData;
@@ -107,6 +108,10 @@ namespace Labyrinth
 				 clip = skinningData.AnimationClips["Idle"];
 				 animationPlayer.StartClip(clip, false);
 			 }
+		}
+		public void startAction(int a)
+		{
+			startAction(a, false);
 		}
 		public void startAction(int a,bool loop)
 		{

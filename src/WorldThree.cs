@@ -298,7 +298,7 @@ namespace Labyrinth
             }
         }
 
-        public virtual void SaveCheckpoint()
+        public override void SaveCheckpoint()
         {
             // The checkpoint stores the tutorial text progress along with the window and door
             // states, so reloading restores text progress and opened passages together.
@@ -307,7 +307,7 @@ namespace Labyrinth
             dooraction = pushdoor.action;
         }
 
-        public virtual void LoadCheckpoint()
+        public override void LoadCheckpoint()
         {
             h = savedtexttrack;
             // The saved actions are replayed with the second argument set to false, restoring the
