@@ -63,6 +63,55 @@ namespace Labyrinth.Tests
         }
 
         public GameData Data { get { return Get<GameData>(Game, "gamedata"); } }
+        public Menu Menu { get { return Get<Menu>(Game, "menu"); } }
+        public MessageBox Box { get { return Get<MessageBox>(Game, "mbox"); } }
+        public MessageBox.Warnings Warning { get { return Get<MessageBox.Warnings>(Box, "warning"); } }
+        public int MenuMode { get { return Get<int>(Menu, "menumode"); } }
+
+        /// <summary>Writes a save file in the game's second format, as a finished session leaves it.</summary>
+        public void WriteSave(int level = 1, int beaten = 0, int difficulty = 0, bool allChallenges = false, int page = 0)
+        {
+            string dir = Path.Combine(SaveDir, "Labyrinth");
+            Directory.CreateDirectory(dir);
+            StringWriter save = new StringWriter();
+            save.Write("A\n" + difficulty + "\n" + level + "\n" + beaten + "\n0\n" + (allChallenges ? 12 : 0) + "\n");
+            for (int i = 1; i <= 20; i++)
+                save.Write((i == page) + "\n");
+            for (int i = 0; i < 12; i++)
+                save.Write(allChallenges + "\n");
+            save.Write("True\n-1\n1\n0\n1\n0\n0\n0\n0\n");
+            File.WriteAllText(Path.Combine(dir, "lbysave"), save.ToString());
+        }
+
+        /// <summary>Past the splash, Start on the title screen (sign-in, storage, load), any
+        /// message dismissed, and the main menu ready for input.</summary>
+        public void ToMainMenu()
+        {
+            if (!Until(() => Data.mode == 1, 1000))
+                throw new TimeoutException("splash");
+            Press(Button.Start);
+            if (!Until(() => MenuMode == 1, 100))
+                throw new TimeoutException("sign-in");
+            if (Box.IsMessage())
+                DismissMessage();
+            Until(() => Get<TimeSpan>(Menu, "introtime").TotalSeconds > 3, 300);
+        }
+
+        public void DismissMessage()
+        {
+            Until(() => Get<TimeSpan>(Box, "time").TotalSeconds >= 1, 120);
+            Press(Button.A);
+            if (!Until(() => !Box.IsMessage(), 120))
+                throw new TimeoutException("message");
+        }
+
+        /// <summary>Moves along the main menu to an entry and opens it.</summary>
+        public void ChooseMainItem(int item)
+        {
+            while (Get<int>(Menu, "choice") != item)
+                Press(Button.DPadRight);
+            Press(Button.A);
+        }
 
         /// <summary>Reads a private field of the game's objects.</summary>
         public static T Get<T>(object owner, string field)
@@ -86,10 +135,22 @@ namespace Labyrinth.Tests
             throw new MissingFieldException(field);
         }
 
+        /// <summary>One turn of MonoGame's own run loop: SDL's events, a frame, then the work other
+        /// threads (the level loader) queued for this one.</summary>
+        public void Frame()
+        {
+            MethodInfo events = Game.Services.GetType().Assembly.GetType("Microsoft.Xna.Framework.SdlGamePlatform")
+                .GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic);
+            events.Invoke(Get<object>(Game, "Platform"), null);
+            Game.RunOneFrame();
+            Game.Services.GetType().Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+        }
+
         public void Frames(int count)
         {
             for (int i = 0; i < count; i++)
-                Game.RunOneFrame();
+                Frame();
         }
 
         /// <summary>Runs frames until the condition holds; false if it never did.</summary>
@@ -99,7 +160,7 @@ namespace Labyrinth.Tests
             {
                 if (condition())
                     return true;
-                Game.RunOneFrame();
+                Frame();
             }
             return condition();
         }
@@ -117,6 +178,7 @@ namespace Labyrinth.Tests
         /// <summary>Presses and releases a button, a few frames each, as a player taps it.</summary>
         public void Press(Button button)
         {
+            Frames(2);
             Hold(button, true);
             Frames(3);
             Hold(button, false);
