@@ -27,7 +27,7 @@ namespace Labyrinth
 
         public void openLevel(int ltl, string ladr, ContentManager cont, ref Free fre, ref SoundManager sm)
         {
-            sreader = new StreamReader(ladr);
+            sreader = new StreamReader(TitleContainer.OpenStream(ladr));
             // The first line is a header and is skipped. Every later read assumes the fixed line
             // order: map, "I"/"C" records ending in "X", AI, art objects, fruit.
             sreader.ReadLine(); //file not selector tag

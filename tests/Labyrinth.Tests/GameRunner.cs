@@ -17,7 +17,7 @@ namespace Labyrinth.Tests
     /// The real Game1 as Program starts it, with SDL's virtual game controller plugged in as pad
     /// one; frames advance one Game.RunOneFrame at a time.
     /// </summary>
-    public sealed class GameRunner : IDisposable
+    sealed class GameRunner : IDisposable
     {
         const string Sdl = "libSDL2-2.0.so.0";
         [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
@@ -83,12 +83,38 @@ namespace Labyrinth.Tests
             File.WriteAllText(Path.Combine(dir, "lbysave"), save.ToString());
         }
 
+        public Level Level { get { return Get<Level>(Game, "lvl"); } }
+
+        /// <summary>Ends the splash on the next frame, as its own timer does after six seconds.</summary>
+        public void SkipSplash()
+        {
+            Set(Get<SplashScreen>(Game, "splashscreen"), "time", TimeSpan.FromSeconds(6));
+            Frames(2);
+        }
+
+        /// <summary>
+        /// Signs in from the title screen, then enters a play mode the way the menu leaves it
+        /// (mode, level and difficulty set, menu reset) and waits for Game1 to load the level. The
+        /// story text of the loading screen is cut short.
+        /// </summary>
+        public void StartLevel(int level, int mode = 3, int difficulty = 0)
+        {
+            ToMainMenu();
+            Data.currentlevel = Data.currentAdventure = level;
+            Data.difficulty = difficulty;
+            Data.mode = mode;
+            Menu.Start();
+            if (!Until(() => Data.loaded && Level != null, 6000))
+                throw new TimeoutException("level load");
+            Get<Loading>(Game, "loadscreen").done = true;
+            Frames(2);
+        }
+
         /// <summary>Past the splash, Start on the title screen (sign-in, storage, load), any
         /// message dismissed, and the main menu ready for input.</summary>
         public void ToMainMenu()
         {
-            if (!Until(() => Data.mode == 1, 1000))
-                throw new TimeoutException("splash");
+            SkipSplash();
             Press(Button.Start);
             if (!Until(() => MenuMode == 1, 100))
                 throw new TimeoutException("sign-in");
