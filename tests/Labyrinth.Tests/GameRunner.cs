@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -104,10 +105,27 @@ namespace Labyrinth.Tests
             Data.difficulty = difficulty;
             Data.mode = mode;
             Menu.Start();
-            if (!Until(() => Data.loaded && Level != null, 6000))
-                throw new TimeoutException("level load");
+            WaitForLevel();
             Get<Loading>(Game, "loadscreen").done = true;
             Frames(2);
+        }
+
+        /// <summary>Puts the player on the level's exit tile and waits until Game1 has taken the
+        /// finished level (currentlevel moves on).</summary>
+        public void ReachExit()
+        {
+            int level = Data.currentlevel;
+            Vector2 finish = Get<Vector2>(Level, "finish");
+            Set(Level, "lastspot", new Vector3(finish.X * 10 + 5, 0, finish.Y * 10 + 5));
+            if (!Until(() => Data.currentlevel != level, 600))
+                throw new TimeoutException("exit");
+        }
+
+        /// <summary>Waits for Game1 to finish loading the level of the current play mode.</summary>
+        public void WaitForLevel()
+        {
+            if (!Until(() => Data.loaded && Level != null, 6000))
+                throw new TimeoutException("level load");
         }
 
         /// <summary>Past the splash, Start on the title screen (sign-in, storage, load), any
