@@ -122,5 +122,22 @@ namespace Labyrinth.Tests
                 Assert.Equal(32768, run.Data.GetAwardFlag() & 32768);
             }
         }
+
+        [Fact]
+        public void UnpluggedControllerPausesTheLevelWithANote()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(1);
+                run.Unplug();
+                Assert.True(run.Until(() => Paused(run), 10));
+                Assert.Equal("Please reconect controller", GameRunner.Get<string>(run.Level, "textmessage"));
+                run.PlugIn();
+                run.Frames(5);
+                WaitForBook(run);
+                run.Press(Button.B);
+                Assert.True(run.Until(() => !Paused(run), 300));
+            }
+        }
     }
 }
