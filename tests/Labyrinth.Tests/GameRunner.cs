@@ -96,9 +96,10 @@ namespace Labyrinth.Tests
         /// <summary>
         /// Signs in from the title screen, then enters a play mode the way the menu leaves it
         /// (mode, level and difficulty set, menu reset) and waits for Game1 to load the level. The
-        /// story text of the loading screen is cut short.
+        /// story text of the loading screen is cut short. prepare, if given, sees the loaded level
+        /// before its first frame.
         /// </summary>
-        public void StartLevel(int level, int mode = 3, int difficulty = 0)
+        public void StartLevel(int level, int mode = 3, int difficulty = 0, Action<Level> prepare = null)
         {
             ToMainMenu();
             Data.currentlevel = Data.currentAdventure = level;
@@ -106,6 +107,8 @@ namespace Labyrinth.Tests
             Data.mode = mode;
             Menu.Start();
             WaitForLevel();
+            if (prepare != null)
+                prepare(Level);
             Get<Loading>(Game, "loadscreen").done = true;
             Frames(2);
         }
