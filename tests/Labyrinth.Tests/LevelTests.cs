@@ -226,6 +226,7 @@ namespace Labyrinth.Tests
                 Assert.Equal("Found Collectible: Journal Page 1", Field<string>(run, "textmessage"));
                 Assert.True(run.Data.collectibles[0]);
                 run.ReachExit();
+                run.WaitForLevel();
                 Assert.Equal("True", File.ReadAllLines(Path.Combine(run.SaveDir, "Labyrinth", "lbysave"))[6]);
             }
         }
