@@ -234,6 +234,10 @@ namespace Labyrinth.Tests
 
         public void Dispose()
         {
+            // A level still loading on Game1's thread needs frames to finish before the game goes.
+            System.Threading.Thread loading = Get<System.Threading.Thread>(Game, "loading");
+            while (loading != null && loading.IsAlive)
+                Frame();
             if (pad != IntPtr.Zero)
                 Unplug();
             Game.Dispose();
