@@ -2558,7 +2558,7 @@ namespace Labyrinth
                         ai[free.inta].pointAt(lastspot);
                         face = worldpiece.pointAt(ai[free.inta].position, lastspot, face);
                     }
-                    else if (free.floatb < tilesize * 1.2)
+                    else if (free.floata < tilesize * 1.2)
                     {
                         startAnimation(25);
                         ai[free.inta].startAction(16, false);
@@ -3005,7 +3005,7 @@ namespace Labyrinth
                     foreach (AI a in ai)
                     {
                         if (a.alive && !a.isDying() && axis.LengthSquared() == 0 )
-                            if (adjacentTile((int)tilespot.X, (int)tilespot.Y, (int)(a.position.X / tilesize), (int)(a.position.Y / tilesize)))
+                            if (adjacentTile((int)tilespot.X, (int)tilespot.Y, (int)(a.position.X / tilesize), (int)(a.position.Z / tilesize)))
                                 axis = a.co.checkCollisionCircle(result.X, result.Z, .5f, oldspot.X, oldspot.Z);
                     }
                 }

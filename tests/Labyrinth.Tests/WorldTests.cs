@@ -333,8 +333,12 @@ namespace Labyrinth.Tests
                 int first = Piece<int>(run, "aioffset");
                 Assert.Equal(13, ai.Length - first);
 
-                // RB punches the soldier in reach, LB catches the next, LT's ravens bring down the
+                // LB catches the nearest soldier a tile away, whichever soldier was checked last;
+                // RB punches the soldier in reach, LB blasts the next, LT's ravens bring down the
                 // one ahead and RT's pit swallows the one beside the player.
+                Put(run, 30.5f, 5, -16, (float)Math.PI);
+                run.Press(Button.LeftShoulder);
+                Assert.Equal(16, ai[first + 6].action);
                 Put(run, 100, 5, -5, 0);
                 run.Press(Button.RightShoulder);
                 Assert.Equal(15, ai[first + 12].action);
@@ -447,6 +451,24 @@ namespace Labyrinth.Tests
                     objects = Load(run, 12, new Dictionary<(int, int), int> { { raven, 29 } }).objects;
                     Assert.Equal(((int)id, exit), (objects[objects.Length - 1].id, objects[objects.Length - 1].position));
                 }
+            }
+        }
+
+        [Fact]
+        public void CreaturesBlockThePlayersWay()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(4);
+                AI adult = Get<AI[]>(run.Level, "ai")[1];
+                Put(run, adult.position.X + 8, 0, adult.position.Z, (float)Math.PI);
+                float nearest = float.MaxValue;
+                Steer(run, () => new Vector2(adult.position.X, adult.position.Z), () =>
+                {
+                    nearest = Math.Min(nearest, Vector3.Distance(Spot(run), adult.position));
+                    return false;
+                }, 60, 1f);
+                Assert.True(nearest > 1f, "walked into the creature: " + nearest);
             }
         }
     }
