@@ -141,7 +141,6 @@ namespace Labyrinth.Tests
                 throw new TimeoutException("sign-in");
             if (Box.IsMessage())
                 DismissMessage();
-            Until(() => Get<TimeSpan>(Menu, "introtime").TotalSeconds > 3, 300);
         }
 
         public void DismissMessage()
@@ -155,6 +154,8 @@ namespace Labyrinth.Tests
         /// <summary>Moves along the main menu to an entry and opens it.</summary>
         public void ChooseMainItem(int item)
         {
+            // The menu takes no choice for its first three seconds.
+            Until(() => Get<TimeSpan>(Menu, "introtime").TotalSeconds > 3, 300);
             while (Get<int>(Menu, "choice") != item)
                 Press(Button.DPadRight);
             Press(Button.A);

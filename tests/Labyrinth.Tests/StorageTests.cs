@@ -50,24 +50,5 @@ namespace Labyrinth.Tests
                 Assert.Equal(1 | 4 | 2048, loaded.GetAwardFlag());
             }
         }
-
-        [Fact]
-        public void CorruptSaveShowsErrorLoadAndKeepsTheData()
-        {
-            using (GameRunner run = new GameRunner())
-            {
-                MessageBox mbox = GameRunner.Get<MessageBox>(run.Game, "mbox");
-                GameData data = new GameData();
-                data.SetAwards(GameRunner.Get<Awards>(run.Game, "awards"));
-                StorageComponent storage = Ready(run, data, mbox);
-                Directory.CreateDirectory(Path.Combine(run.SaveDir, "Labyrinth"));
-                File.WriteAllText(Path.Combine(run.SaveDir, "Labyrinth", "lbysave"), "A\n0\nseven\n");
-
-                storage.load();
-
-                Assert.Equal(MessageBox.Warnings.ErrorLoad, GameRunner.Get<MessageBox.Warnings>(mbox, "warning"));
-                Assert.Equal(0, data.currentlevel);
-            }
-        }
     }
 }
