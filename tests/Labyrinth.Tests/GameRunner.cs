@@ -36,6 +36,8 @@ namespace Labyrinth.Tests
         public GameRunner(bool trial = false, bool controller = true)
         {
             Guide.SimulateTrialMode = trial;
+            // Each game starts as a fresh process does: nobody signed in.
+            Array.Clear(Get<SignedInGamer[]>(Gamer.SignedInGamers, "gamers"));
             SaveDir = Path.Combine(Path.GetTempPath(), "labyrinth-test-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("LABYRINTH_SAVE_DIR", SaveDir);
             // MonoGame drops its OpenAL context when a game is disposed and expects one game per

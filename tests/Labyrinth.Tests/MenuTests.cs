@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 namespace Labyrinth.Tests
@@ -26,13 +27,14 @@ namespace Labyrinth.Tests
             using (GameRunner run = new GameRunner(trial: true))
             {
                 run.WriteSave(level: 4, beaten: 1);
-                Assert.True(run.Until(() => run.Data.mode == 1, 1000));
-                Assert.False(GameRunner.Get<StorageComponent>(run.Game, "storagecomponent").signedin);
+                run.SkipSplash();
+                Assert.Null(Gamer.SignedInGamers[PlayerIndex.One]);
 
                 run.Press(Button.Start);
                 Assert.True(run.Until(() => run.MenuMode == 1, 100));
 
                 StorageComponent storage = GameRunner.Get<StorageComponent>(run.Game, "storagecomponent");
+                Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
                 Assert.True(storage.signedin && storage.memorySelected);
                 Assert.Equal(PlayerIndex.One, run.Data.activePlayerIndex);
                 Assert.Equal(4, run.Data.currentlevel);
@@ -46,7 +48,7 @@ namespace Labyrinth.Tests
         {
             using (GameRunner run = new GameRunner(trial: true))
             {
-                Assert.True(run.Until(() => run.Data.mode == 1, 1000));
+                run.SkipSplash();
                 run.Press(Button.Start);
                 Assert.True(run.Until(() => run.Box.IsMessage(), 100));
                 run.Press(Button.A);
@@ -63,7 +65,7 @@ namespace Labyrinth.Tests
             {
                 run.WriteSave(level: 4);
                 File.WriteAllText(Path.Combine(run.SaveDir, "Labyrinth", "lbysave"), "A\n0\nfour\n");
-                Assert.True(run.Until(() => run.Data.mode == 1, 1000));
+                run.SkipSplash();
                 run.Press(Button.Start);
                 Assert.True(run.Until(() => run.MenuMode == 1, 100));
                 Assert.Equal(MessageBox.Warnings.ErrorLoad, run.Warning);

@@ -89,7 +89,7 @@ namespace Labyrinth.Tests
                 lines.AddRange(new[] { "True", "-1", "1" });
                 File.WriteAllText(Path.Combine(dir, "lbysave"), string.Join("\n", lines) + "\n");
 
-                Assert.True(run.Until(() => run.Data.mode == 1, 1000));
+                run.SkipSplash();
                 run.Press(Button.Start);
                 Assert.True(run.Until(() => run.MenuMode == 1, 100));
 
