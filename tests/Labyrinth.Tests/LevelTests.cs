@@ -17,11 +17,15 @@ namespace Labyrinth.Tests
                 Level level = run.Level;
                 Vector3 start = GameRunner.Get<Vector3>(level, "lastspot");
                 double camang = GameRunner.Get<double>(level, "camang");
+                SkinnedModelWin.AnimationPlayer player = GameRunner.Get<SkinnedModelWin.AnimationPlayer>(level, "animationPlayer");
+                SkinnedModelWin.SkinningData skin = GameRunner.Get<SkinnedModelWin.SkinningData>(level, "skinningData");
+                Assert.Same(skin.AnimationClips["Idle"], player.CurrentClip);
                 run.Tilt(Axis.LeftY, -1f);
                 run.Frames(30);
+                Assert.Same(skin.AnimationClips["Run"], player.CurrentClip);
+                Assert.NotEqual(player.OldTime, player.CurrentTime);
                 run.Tilt(Axis.LeftY, 0f);
                 Vector3 moved = GameRunner.Get<Vector3>(level, "lastspot");
-                Console.Error.WriteLine(start + " -> " + moved);
                 Assert.True(Vector3.Distance(start, moved) > 1f);
                 run.Tilt(Axis.RightX, 1f);
                 run.Frames(20);

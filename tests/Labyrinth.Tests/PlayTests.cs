@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 namespace Labyrinth.Tests
@@ -139,6 +142,37 @@ namespace Labyrinth.Tests
                 Assert.Equal(MessageBox.Warnings.TrialOver, run.Warning);
                 Assert.Equal("2", SavedLine(run, 2));
                 Assert.Equal(0, run.Data.GetAwardFlag());
+            }
+        }
+
+        [Fact]
+        public void EveryLevelFileLoadsAsGame1LoadsIt()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(1);
+                MethodInfo load = typeof(Game1).GetMethod("levelLoadContent", BindingFlags.Instance | BindingFlags.NonPublic);
+                List<(int mode, int level, int difficulty, bool trial, string file)> files = new List<(int, int, int, bool, string)>();
+                for (int n = 1; n <= 10; n++)
+                {
+                    files.Add((3, n, 0, false, "level" + n + ".lby"));
+                    files.Add((3, n, 1, false, "level" + n + "h.lby"));
+                }
+                files.Add((3, 1, 0, true, "level1t.lby"));
+                for (int n = 1; n <= 12; n++)
+                    files.Add((4, n, 0, false, "level" + n + "ch.lby"));
+                foreach (var file in files)
+                {
+                    Guide.SimulateTrialMode = file.trial;
+                    run.Data.mode = file.mode;
+                    run.Data.currentlevel = file.level;
+                    run.Data.difficulty = file.difficulty;
+                    load.Invoke(run.Game, null);
+                    Assert.Equal("Content\\Levels\\" + file.file, LevelFile(run));
+                    run.Frames(2);
+                    Assert.Equal(file.mode == 4 ? typeof(World) : Type.GetType("Labyrinth.World" + new[] { "One", "Two", "Three", "Four", "Five", "Six", "Seven", "Eight", "Nine", "Ten" }[file.level - 1] + ", Labyrinth"),
+                        GameRunner.Get<World>(run.Level, "worldpiece").GetType());
+                }
             }
         }
     }
