@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -33,7 +32,16 @@ namespace Labyrinth.Tests
         int padIndex = -1;
         IntPtr pad;
 
-        public GameRunner(bool trial = false, bool controller = true)
+        // MonoGame's run loop, turned by hand in Frame(): its SDL event pump and the queue of work
+        // other threads leave for the game's thread.
+        static readonly Assembly MonoGame = typeof(Game).Assembly;
+        static readonly MethodInfo PumpEvents = MonoGame.GetType("Microsoft.Xna.Framework.SdlGamePlatform")
+            .GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic);
+        static readonly MethodInfo RunQueuedWork = MonoGame.GetType("Microsoft.Xna.Framework.Threading")
+            .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        readonly object platform;
+
+        public GameRunner(bool trial = false)
         {
             Guide.SimulateTrialMode = trial;
             // Each game starts as a fresh process does: nobody signed in.
@@ -42,11 +50,11 @@ namespace Labyrinth.Tests
             Environment.SetEnvironmentVariable("LABYRINTH_SAVE_DIR", SaveDir);
             // MonoGame drops its OpenAL context when a game is disposed and expects one game per
             // process; bring it back for the next game of this test run.
-            typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController")
+            MonoGame.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController")
                 .GetMethod("EnsureInitialized", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
             Game = new Game1();
-            if (controller)
-                PlugIn();
+            platform = Get<object>(Game, "Platform");
+            PlugIn();
             Game.RunOneFrame();
         }
 
@@ -189,12 +197,9 @@ namespace Labyrinth.Tests
         /// threads (the level loader) queued for this one.</summary>
         public void Frame()
         {
-            MethodInfo events = Game.Services.GetType().Assembly.GetType("Microsoft.Xna.Framework.SdlGamePlatform")
-                .GetMethod("SdlRunLoop", BindingFlags.Instance | BindingFlags.NonPublic);
-            events.Invoke(Get<object>(Game, "Platform"), null);
+            PumpEvents.Invoke(platform, null);
             Game.RunOneFrame();
-            Game.Services.GetType().Assembly.GetType("Microsoft.Xna.Framework.Threading")
-                .GetMethod("Run", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+            RunQueuedWork.Invoke(null, null);
         }
 
         public void Frames(int count)
