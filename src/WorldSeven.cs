@@ -102,9 +102,7 @@ namespace Labyrinth
             blocks[20].makeRect(ox + 70, oy + 20, 2, 28);
             blocks[21].makeRect(ox + 48, oy + 40, 7, 2);
             blocks[22].makeRect(ox + 65, oy + 40, 7, 2);
-            // This replaces the rectangle just assigned to blocks[22] with a cylinder; blocks[23]
-            // is left unshaped.
-            blocks[22].makeCylinder(ox + 80, oy + 60, 7);
+            blocks[23].makeCylinder(ox + 80, oy + 60, 7);
             //specialblocks
 
             specialblocks = new CollisionObject[7];
@@ -394,7 +392,7 @@ namespace Labyrinth
             {
                 normal = boat.checkCollisionCircle(x, z, rad, oldx, oldz);
                 // Pushing on the boat away from a dock nudges it toward lower Z.
-                if (normal.Y > 0.2 && boat.action == 0 && !(boat.position == boatspot1 || boat.position == boatspot2))
+                if (normal.Y > 0.2 && boat.action == 0 && !(boat.position.X == boatspot1.X && boat.position.Z == boatspot1.Z || boat.position.X == boatspot2.X && boat.position.Z == boatspot2.Z))
                     boat.shift(new Vector3(0, 0, -0.1f));
             }
             if (normal == Vector2.Zero)
@@ -657,7 +655,7 @@ namespace Labyrinth
             //make sure not under land
             if (boat.position.X == boatspot2.X && boat.position.Z == boatspot2.Z && land.position.Y > waterheight)
                 boat.position.Y = (float)Math.Min(Math.Max(boat.position.Y, waterheight + .2f), land.position.Y + 1);
-            else
+            else if (boat.position.X != boatspot1.X || boat.position.Z != boatspot1.Z || land.position.Y <= waterheight)
                 boat.position.Y = waterheight + .2f;
 
             // A boat at rest starts moving only from a dock, and only when the water is high

@@ -279,6 +279,11 @@ namespace Labyrinth.Tests
             using (GameRunner run = new GameRunner())
             {
                 run.StartLevel(7);
+                // The right half of the walled room's front, beside its doorway, and the round pillar
+                // past it both stop the player.
+                CollisionObject[] blocks = Piece<CollisionObject[]>(run, "blocks");
+                Assert.NotEqual(Vector2.Zero, blocks[22].checkCollisionCircle(118.5f, -119, .5f, 118.5f, -121));
+                Assert.NotEqual(Vector2.Zero, blocks[23].checkCollisionCircle(130, -92.8f, .5f, 130, -90));
                 Object statue = Piece<Object[]>(run, "statue")[1], boulder = Piece<Object>(run, "boulder");
                 float boulderX = boulder.position.X;
                 Assert.Equal(0, Piece<float>(run, "waterheight"));
@@ -288,6 +293,14 @@ namespace Labyrinth.Tests
                 Assert.True(Steer(run, () => new Vector2(statue.position.X, statue.position.Z), () => statue.position.Z > -127, 300, 1));
                 Assert.True(run.Until(() => Piece<float>(run, "waterheight") < -1, 60));
                 Assert.Equal(boulderX + 40, boulder.position.X);
+
+                // Docked at the upper dock (floating at the water's height), the boat is not
+                // nudged off by a player walking into it.
+                Object boat = Piece<Object>(run, "boat");
+                boat.shift(new Vector3(82 - boat.position.X, 0, -64 - boat.position.Z));
+                run.Frames(2);
+                Assert.NotEqual(Vector2.Zero, Piece(run).mapCollision(82, 0, -63.3f, .5f, 82, -62.5f));
+                Assert.Equal(-64, boat.position.Z);
             }
         }
 
