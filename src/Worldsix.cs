@@ -564,7 +564,7 @@ namespace Labyrinth
                 else if (ty2 > 6)
                 {
                     if (y > 7 && y < 8)
-                        ty2 = 0;
+                        ty2 += 0;
                     else if (y > 14 && y < 15)
                         ty2 += 7;
                     else if (y >= 21 && y < 22)
@@ -703,7 +703,7 @@ namespace Labyrinth
             if (windowalpha == 0 && y == 20)
             {
                 for (int i = 0; i < 8; i++)
-                    if (objects[115 + i].action == 1 && distanceIgnoreY(ref temppos, ref objects[114 + i].position) < 30)
+                    if (objects[115 + i].action == 1 && distanceIgnoreY(ref temppos, ref objects[115 + i].position) < 30)
                         objects[115 + i].startAction(2, false);
             }
 

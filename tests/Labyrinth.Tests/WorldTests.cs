@@ -270,6 +270,11 @@ namespace Labyrinth.Tests
                 Assert.Equal(0, Tile(run, "wrr8").action);
                 Assert.True(run.Until(() => Tile(run, "gate4").action == 1, 400));
                 Assert.Equal(-30, Piece<Object[]>(run, "specialObjects")[1].position.Y);
+
+                // On the spiral stair, a player just above the first turn's landing (7) who steps
+                // back onto the top of that turn stays on its last steps, between 6 and 7.
+                GameRunner.Set(Piece(run), "stairalpha", 1f);
+                Assert.InRange(Piece(run).heightmap(29.15f, 7.2f, -81.19f), 6, 7);
             }
         }
 
