@@ -305,6 +305,7 @@ if(cuttrack == 0 && aioffset < 0){
   ai = newAI;
 
 } else if(cuttrack == 0){
+  cuttrack++;
 
 for(int i=aioffset; i < ai.Length; i++){
   ai[i].alive = true;

@@ -379,6 +379,19 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void Level10CutsceneStartsAgainWhenTheLevelIsRestarted()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(10);
+                Assert.True(run.Until(() => Piece<int>(run, "cuttrack") >= 2, 30));
+                run.Level.ReloadContent();
+                Assert.True(run.Until(() => Piece<int>(run, "cuttrack") >= 2, 30));
+                Assert.True(Get<bool>(run.Level, "cutscene"));
+            }
+        }
+
+        [Fact]
         public void WorldThreeCheckpointIsRestoredAfterADeath()
         {
             using (GameRunner run = new GameRunner())
