@@ -551,9 +551,9 @@ namespace Labyrinth
             bool retVal = false;
             float a;
             float dist = distanceIgnoreY(ref position, ref lantern.position);
-            // The lantern can only be used on easy. On hard the check drops straight to the door
-            // branch, so the window has to be opened some other way.
-            if (dist < 5 && difficultly == 0)   // easy
+            // On hard the lantern hangs higher but is used the same way; away from it the check
+            // drops to the door branch.
+            if (dist < 5)
             {
                 a = angleDiff(ref position, ref lantern.position, face);
                 if (a < 1 && lantern.action == 0)
@@ -572,9 +572,9 @@ namespace Labyrinth
             {
                 dist = distanceIgnoreY(ref position, ref pushdoor.position);
                 a = angleDiff(ref position, ref pushdoor.position, face);
-                // The door opens if the player faces roughly toward it (under 0.7 rad) or stands
-                // within 5 units, so the condition is either-or, not both.
-                if (a < 0.7 || dist < 5)
+                // The door opens if the player faces roughly toward it (under 0.7 rad) and stands
+                // within 5 units.
+                if (a < 0.7 && dist < 5)
                 {
                     pushdoor.advanceAction();
                     retVal = true;

@@ -116,6 +116,19 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void Level3OnHardTheHigherLanternStillOpensTheWindow()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(3, difficulty: 1);
+                Assert.Equal(10, Piece<Object>(run, "lantern").position.Y);
+                Put(run, 95, 0, -145, (float)Math.PI);
+                run.Press(Button.A);
+                Assert.Equal(1, Piece<Object>(run, "window").action);
+            }
+        }
+
+        [Fact]
         public void Level4PlateOpensTheGateAndDroppedFruitBringsTheInfantToTheAdult()
         {
             using (GameRunner run = new GameRunner())
@@ -405,7 +418,7 @@ namespace Labyrinth.Tests
                 Assert.True(WalkTo(run, 45, 25));
                 Assert.Equal(new Vector2(4, 2), Get<Vector2>(run.Level, "savetile"));
 
-                Put(run, 155, 0, -120, (float)Math.PI / 2);
+                Put(run, 155, 0, -127, (float)Math.PI / 2);
                 run.Press(Button.A);
                 Assert.Equal((1, 1), (window.action, door.action));
                 GameRunner.Set(run.Level, "health", 0);
