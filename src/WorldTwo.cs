@@ -337,7 +337,7 @@ namespace Labyrinth
             ol.loadObject(false, ref pillar);
             pillar.startIdle();
 
-            plate = new Object(new Vector3(105 + ox, -19.5f, 35 + oy), 0, 208);
+            plate = new Object(new Vector3(105 + ox, -20, 35 + oy), 0, 208);
             ol.loadObject(false, ref plate);
 
             bridge = new Object(new Vector3(85 + ox, 0, 65 + oy), 0, 207);
@@ -715,13 +715,14 @@ namespace Labyrinth
                 h++;
                 return "But be warned, you might need it later on...";
             }
-            else if (h == 4 && position.Z < -30 && difficultly == 0)
+            else if (h == 4 && position.Z < -30)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
                 h++;
-                return "Knocked down, the tree could be a bridge...";
+                if (difficultly == 0)
+                    return "Knocked down, the tree could be a bridge...";
             }
 
             return "";
