@@ -91,6 +91,7 @@ namespace Labyrinth
                 if (storageDevice == null || storageDevice.IsConnected == false)
                 {
                     mbox.SetMessage(MessageBox.Warnings.ErrorLoad);
+                    storageDevice = null;
                 }
                 else if (storageDevice.FreeSpace < 4096)
                 {
@@ -121,8 +122,9 @@ namespace Labyrinth
         {
             try
             {
-                StorageContainer container;
-                container = OpenContainer(storageDevice, container_name);
+                // The container is disposed when the try block is left, also on an error, so the
+                // next save or load can open it again.
+                using StorageContainer container = OpenContainer(storageDevice, container_name);
 
                 // Determine file loading name from file endwords, nothing if nothing exist.
                 string[] StringError;
@@ -137,9 +139,9 @@ namespace Labyrinth
                 // if we actually have something to load:
                 if (completepath != "fail" && container.FileExists(completepath))
                 {
-                    StreamReader reader;
                     System.IO.Stream stream = container.OpenFile(completepath, FileMode.Open);
-                    reader = new StreamReader(stream);
+                    // Closed on a parse error too, so the file is not left open.
+                    using StreamReader reader = new StreamReader(stream);
 
                     // read and determine save game version (old version didn't have version prefix, new version do)
                     string format = reader.ReadLine();
@@ -276,10 +278,8 @@ namespace Labyrinth
             {
 
                 mbox.SetMessage(MessageBox.Warnings.ErrorLoad);
-                // After a failed load, only this component's reference points to a new GameData.
-                // Other holders of the previous object do not see the change, and done stays
-                // false.
-                gamedata = new GameData();
+                // After a failed load the game keeps the data it holds, which this component
+                // shares, so later saves write what the player goes on to do; done stays false.
             }
 
         }
@@ -294,10 +294,9 @@ namespace Labyrinth
 
             try
             {
-                // Open the storage container with iostuff
-                StorageContainer container;
-
-                container = OpenContainer(storageDevice, container_name);
+                // Open the storage container with iostuff; disposing it when the try block is
+                // left commits the file and frees the device for the next open.
+                using StorageContainer container = OpenContainer(storageDevice, container_name);
 
                 // Determine file loading name from file endwords, nothing if nothing exist.
                 string[] StringError;

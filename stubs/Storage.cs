@@ -1,7 +1,8 @@
 // Working replacement for Microsoft.Xna.Framework.Storage, which MonoGame does not have.
 // The one storage device is a real folder: $LABYRINTH_SAVE_DIR when set, else "Labyrinth Saves"
 // under the user's local application data. A container is a subfolder named by its display
-// name. Only the members the game calls are here.
+// name. As in XNA, a device holds one open container at a time: it must be disposed before the
+// next one opens. Only the members the game calls are here.
 using System;
 using System.IO;
 using System.Threading;
@@ -11,6 +12,7 @@ namespace Microsoft.Xna.Framework.Storage
     public sealed class StorageDevice
     {
         readonly string root;
+        internal StorageContainer open;
 
         StorageDevice(string root) { this.root = root; }
 
@@ -45,12 +47,15 @@ namespace Microsoft.Xna.Framework.Storage
 
         public IAsyncResult BeginOpenContainer(string displayName, AsyncCallback callback, object state)
         {
+            if (open != null)
+                throw new InvalidOperationException("A StorageContainer is already open on this device; dispose it first.");
             StandInResult result = new StandInResult(state, null);
+            string path = Path.Combine(root, displayName);
+            StorageContainer container = open = new StorageContainer(this, path);
             ThreadPool.QueueUserWorkItem(_ =>
             {
-                string path = Path.Combine(root, displayName);
                 Directory.CreateDirectory(path);
-                result.Complete(new StorageContainer(path));
+                result.Complete(container);
                 if (callback != null)
                     callback(result);
             });
@@ -64,11 +69,19 @@ namespace Microsoft.Xna.Framework.Storage
         }
     }
 
-    public sealed class StorageContainer
+    public sealed class StorageContainer : IDisposable
     {
+        readonly StorageDevice device;
         readonly string path;
 
-        internal StorageContainer(string path) { this.path = path; }
+        internal StorageContainer(StorageDevice device, string path) { this.device = device; this.path = path; }
+
+        /// <summary>Files are written straight to the folder, so disposing only frees the device.</summary>
+        public void Dispose()
+        {
+            if (device.open == this)
+                device.open = null;
+        }
 
         public string[] GetFileNames(string searchPattern)
         {

@@ -19,6 +19,37 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void AfterAnUnreadableSaveTheGameGoesOnSavingWhatIsPlayed()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                Awards awards = GameRunner.Get<Awards>(run.Game, "awards");
+                MessageBox mbox = GameRunner.Get<MessageBox>(run.Game, "mbox");
+                run.WriteSave(level: 4);
+                File.WriteAllText(Path.Combine(run.SaveDir, "Labyrinth", "lbysave"), "A\n0\nfour\n");
+                GameData data = new GameData();
+                data.SetAwards(awards);
+                StorageComponent storage = Ready(run, data, mbox);
+                storage.load();
+                Assert.Equal(MessageBox.Warnings.ErrorLoad, GameRunner.Get<MessageBox.Warnings>(mbox, "warning"));
+                GameRunner.Set(mbox, "warning", MessageBox.Warnings.None);
+
+                // The player goes on from the start, and each finished level saves on the same device.
+                data.currentlevel = 2;
+                storage.save();
+                data.currentlevel = 3;
+                storage.save();
+                Assert.False(mbox.IsMessage());
+
+                GameData loaded = new GameData();
+                loaded.SetAwards(awards);
+                Ready(run, loaded, mbox).load();
+                Assert.False(mbox.IsMessage());
+                Assert.Equal(3, loaded.currentlevel);
+            }
+        }
+
+        [Fact]
         public void SaveThenLoadKeepsEverySavedField()
         {
             using (GameRunner run = new GameRunner())
