@@ -189,20 +189,21 @@ namespace Labyrinth
 
                 // gives the player everything award if they pass the
                 // rest of the game
-                if (awardFlag == 131071)
+                if ((awardFlag | 64) == 131071)
                 {
                     // 131071 is 1 + 2 + ... + 65536, every award except this one, and equality
-                    // means the last missing one was earned in this call. This overwrites any
-                    // award queued just above.
-                    awardFlag |= 131072;
+                    // means the last missing one was earned in this call. The complete story (64)
+                    // is counted as earned, since it follows from the six main awards that this
+                    // implies, and is added here too. This overwrites any award queued just above.
+                    awardFlag |= 64 | 131072;
                     queueIndex = 131072;
                 }
                 // gives the complete story awards if they complete all
                 // 6 of the main awards
-                else if (awardFlag == 63)
+                else if ((awardFlag & 127) == 63)
                 {
-                    // 63 is 1 + 2 + ... + 32, the six main awards. Equality holds only while no
-                    // higher award is earned, and this too replaces what was queued above.
+                    // 63 is 1 + 2 + ... + 32, the six main awards, with 64 not yet earned; higher
+                    // awards do not matter. This too replaces what was queued above.
                     awardFlag |= 64;
                     queueIndex = 64;
                 }

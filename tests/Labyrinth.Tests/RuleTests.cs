@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -70,6 +71,21 @@ namespace Labyrinth.Tests
                 Assert.Equal(GameData.maxDifficulty, data.GetExplorationLevel());
                 Assert.Equal(data.GetXP(), data.GetMaxXP());
             }
+        }
+
+        [Fact]
+        public void StoryAwardFollowsTheSixMainOnesAndTheLastAwardFollowsAllTheRest()
+        {
+            Awards awards = (Awards)RuntimeHelpers.GetUninitializedObject(typeof(Awards));
+            awards.Authenticate();
+            // An exploration award came before the sixth main one.
+            awards.SetFlag(1 | 2 | 4 | 8 | 16 | 8192);
+            awards.ProcAward(32);
+            Assert.Equal(1 | 2 | 4 | 8 | 16 | 32 | 64 | 8192, awards.getFlag());
+            // Every other award came before the sixth main one.
+            awards.SetFlag(131071 & ~(32 | 64));
+            awards.ProcAward(32);
+            Assert.Equal(131071 | 131072, awards.getFlag());
         }
 
         [Fact]
