@@ -453,7 +453,8 @@ namespace Labyrinth
         {
             // Text that is not a number is turned into a seed through its string hash, so any word
             // gives a seed. The seed string is then rewritten to show the number actually used.
-            seedstring = Guide.EndShowKeyboardInput(r);
+            // A cancelled keyboard returns null and keeps the seed string shown before.
+            seedstring = Guide.EndShowKeyboardInput(r) ?? seedstring;
             if(!Int32.TryParse(seedstring, out gamedata.seed))
             {
                 gamedata.seed = seedstring.GetHashCode();

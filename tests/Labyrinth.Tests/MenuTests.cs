@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -155,7 +156,7 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
-        public void SeedThatIsNoNumberIsHashedAndAnEmptyOneKeepsTheLast()
+        public void SeedThatIsNoNumberIsHashedAndAnEmptyOrCancelledOneKeepsTheLast()
         {
             using (GameRunner run = new GameRunner())
             {
@@ -170,6 +171,13 @@ namespace Labyrinth.Tests
                 run.Press(Button.A);
                 Assert.True(run.Until(() => run.MenuMode == 11, 200));
                 Assert.Equal("maze".GetHashCode(), run.Data.seed);
+
+                // A cancelled keyboard gives no text at all.
+                StandInResult cancelled = new StandInResult(null, null);
+                cancelled.Complete(null);
+                typeof(Menu).GetMethod("GetXboxInput", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(run.Menu, new object[] { cancelled });
+                Assert.Equal("maze".GetHashCode(), run.Data.seed);
+                Assert.Equal(11, run.MenuMode);
             }
         }
     }
