@@ -24,8 +24,8 @@ namespace Labyrinth
 			splashback = content.Load<Texture2D>("2D//burst");
 			spritebatch = sbatch;
 			bloom = blm;
-			// The bloom light position here is in normalised screen units, while start sets
-			// pixel-like values; update then overwrites Y with a normalised value.
+			// The bloom light position is in normalised screen units; start centres it at the
+			// top and update then moves Y down with the fade.
 			lightPosition = new Vector2(0.51f,0.08f);
 			bloom.lightPosition = lightPosition;
 			customBlendState = cbs;
@@ -34,7 +34,7 @@ namespace Labyrinth
 		public void start()
 		{
 			time = new TimeSpan(0);
-			lightPosition = new Vector2(640,0);
+			lightPosition = new Vector2(0.5f,0);
 		}
 		public void update(GameTime gametime)
 		{

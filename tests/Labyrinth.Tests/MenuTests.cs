@@ -19,6 +19,14 @@ namespace Labyrinth.Tests
                 Assert.Equal(0, run.Data.mode);
                 Assert.True(run.Until(() => run.Data.mode == 1, 600));
                 Assert.Equal(0, run.MenuMode);
+
+                // The splash's light starts in the middle of the screen, in the bloom's 0..1 units.
+                SplashScreen splash = GameRunner.Get<SplashScreen>(run.Game, "splashscreen");
+                splash.start();
+                splash.update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1)));
+                Vector2 light = GameRunner.Get<BloomPostprocess.BloomComponent>(run.Game, "bloom").lightPosition;
+                Assert.InRange(light.X, 0f, 1f);
+                Assert.InRange(light.Y, 0f, 1f);
             }
         }
 
