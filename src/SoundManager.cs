@@ -613,6 +613,7 @@ namespace Labyrinth
         {
             feet = steps[step].CreateInstance();
             emitter.Position = spot;
+            feet.Apply3D(listener, emitter);
 
             feet.Volume = .15f; // volume down a bit
             feet.Play();
@@ -888,7 +889,7 @@ namespace Labyrinth
             // own height for this measurement and restored right after.
             charposition.Y -= 5;
             float dist = (float)Math.Sqrt((pos.X - charposition.X) * (pos.X - charposition.X) +
-                (pos.Y - charposition.Y) * (pos.Y - charposition.Y) * (pos.Y - charposition.Y) * (pos.Y - charposition.Y) +
+                (pos.Y - charposition.Y) * (pos.Y - charposition.Y) +
                 (pos.Z - charposition.Z) * (pos.Z - charposition.Z));
             charposition.Y += 5;
             if (dist < radius)

@@ -89,6 +89,18 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void RiverVolumeFallsWithTheStraightDistanceToTheWater()
+        {
+            SoundManager sound = (SoundManager)RuntimeHelpers.GetUninitializedObject(typeof(SoundManager));
+            // The listener sits 5 above the player, who stands at the origin.
+            GameRunner.Set(sound, "charposition", new Vector3(0, 5, 0));
+            // Water 3 below and 4 along is 5 away: a quarter past a radius of 4.
+            Vector3 water = new Vector3(0, -3, 4);
+            sound.registerWater(ref water, 4);
+            Assert.Equal(0.75f, GameRunner.Get<float>(sound, "waterVolume"), 3);
+        }
+
+        [Fact]
         public void FirstFormatSaveLoadsWithAwardsWorkedOutAndTheUpgradeNote()
         {
             using (GameRunner run = new GameRunner())
