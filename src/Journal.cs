@@ -93,7 +93,7 @@ namespace Labyrinth
                         if (gamedata.collectibles[j + 4 * i])
                         {
                             spritebatch.Draw(particle, new Vector2(300 + (j * 168), 130 + 80 * i + drop), new Color(0.5f, 0.5f, 0.5f, fade));
-                            spritebatch.Draw(particle, new Vector2(466 + (j * 168), 130 + 80 * i + drop), new Color(0.5f, 0.5f, 0.5f, fade));
+                            spritebatch.Draw(particle, new Vector2(476 + (j * 168), 130 + 80 * i + drop), new Color(0.5f, 0.5f, 0.5f, fade));
                             spritebatch.Draw(frame, new Vector2(304 + (j * 168), 100 + 80 * i + drop), new Color(1f, 1f, 1f, fade));
                         }
                         else

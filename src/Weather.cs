@@ -76,8 +76,8 @@ namespace Labyrinth
                 clouds[i].center.X += (clouds[i].shift.X + windDir.X * windSpeed /4);
                 clouds[i].center.Z += (clouds[i].shift.Z + windDir.Z * windSpeed /4);
                 // The radius jitters by up to plus or minus windSpeed/16 per update, so it can
-                // shrink towards zero or below over time.
-                clouds[i].radius += ((float)rand.NextDouble() - 0.5f) * (windSpeed/8);
+                // shrink towards zero over time; it stops at zero, which frees the slot.
+                clouds[i].radius = Math.Max(0, clouds[i].radius + ((float)rand.NextDouble() - 0.5f) * (windSpeed/8));
                 clouds[i].angle += (float)Math.Atan2(-windDir.Z, windDir.X) * (windSpeed/16);
 
                 clouds[i].shift.X += ((float)rand.NextDouble() - 0.5f) * (windSpeed / 16);
