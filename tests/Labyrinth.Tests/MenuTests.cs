@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -18,6 +19,14 @@ namespace Labyrinth.Tests
                 Assert.Equal(0, run.Data.mode);
                 Assert.True(run.Until(() => run.Data.mode == 1, 600));
                 Assert.Equal(0, run.MenuMode);
+
+                // The splash's light starts in the middle of the screen, in the bloom's 0..1 units.
+                SplashScreen splash = GameRunner.Get<SplashScreen>(run.Game, "splashscreen");
+                splash.start();
+                splash.update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1)));
+                Vector2 light = GameRunner.Get<BloomPostprocess.BloomComponent>(run.Game, "bloom").lightPosition;
+                Assert.InRange(light.X, 0f, 1f);
+                Assert.InRange(light.Y, 0f, 1f);
             }
         }
 
@@ -155,7 +164,7 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
-        public void SeedThatIsNoNumberIsHashedAndAnEmptyOneKeepsTheLast()
+        public void SeedThatIsNoNumberIsHashedAndAnEmptyOrCancelledOneKeepsTheLast()
         {
             using (GameRunner run = new GameRunner())
             {
@@ -170,6 +179,13 @@ namespace Labyrinth.Tests
                 run.Press(Button.A);
                 Assert.True(run.Until(() => run.MenuMode == 11, 200));
                 Assert.Equal("maze".GetHashCode(), run.Data.seed);
+
+                // A cancelled keyboard gives no text at all.
+                StandInResult cancelled = new StandInResult(null, null);
+                cancelled.Complete(null);
+                typeof(Menu).GetMethod("GetXboxInput", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(run.Menu, new object[] { cancelled });
+                Assert.Equal("maze".GetHashCode(), run.Data.seed);
+                Assert.Equal(11, run.MenuMode);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -70,6 +71,33 @@ namespace Labyrinth.Tests
                 Assert.Equal(GameData.maxDifficulty, data.GetExplorationLevel());
                 Assert.Equal(data.GetXP(), data.GetMaxXP());
             }
+        }
+
+        [Fact]
+        public void StoryAwardFollowsTheSixMainOnesAndTheLastAwardFollowsAllTheRest()
+        {
+            Awards awards = (Awards)RuntimeHelpers.GetUninitializedObject(typeof(Awards));
+            awards.Authenticate();
+            // An exploration award came before the sixth main one.
+            awards.SetFlag(1 | 2 | 4 | 8 | 16 | 8192);
+            awards.ProcAward(32);
+            Assert.Equal(1 | 2 | 4 | 8 | 16 | 32 | 64 | 8192, awards.getFlag());
+            // Every other award came before the sixth main one.
+            awards.SetFlag(131071 & ~(32 | 64));
+            awards.ProcAward(32);
+            Assert.Equal(131071 | 131072, awards.getFlag());
+        }
+
+        [Fact]
+        public void RiverVolumeFallsWithTheStraightDistanceToTheWater()
+        {
+            SoundManager sound = (SoundManager)RuntimeHelpers.GetUninitializedObject(typeof(SoundManager));
+            // The listener sits 5 above the player, who stands at the origin.
+            GameRunner.Set(sound, "charposition", new Vector3(0, 5, 0));
+            // Water 3 below and 4 along is 5 away: a quarter past a radius of 4.
+            Vector3 water = new Vector3(0, -3, 4);
+            sound.registerWater(ref water, 4);
+            Assert.Equal(0.75f, GameRunner.Get<float>(sound, "waterVolume"), 3);
         }
 
         [Fact]
