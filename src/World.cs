@@ -518,8 +518,8 @@ namespace Labyrinth
             //Update the player's angle
             float ang = 0;
             // Picks the shorter way round. A target more than pi behind face wraps and counts as
-            // being to the left.
-            if (pang > face || pang < face - (float)Math.PI)
+            // being to the left, one more than pi ahead as being to the right.
+            if ((pang > face && pang < face + (float)Math.PI) || pang < face - (float)Math.PI)
             {
                 ang = 0.015f;
             }

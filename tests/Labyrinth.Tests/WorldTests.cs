@@ -195,6 +195,19 @@ namespace Labyrinth.Tests
             }
         }
 
+        [Fact]
+        public void WorldTurnsTowardsATargetTheShorterWay()
+        {
+            World world = (World)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(World));
+            // From a facing, a step of 0.015 toward a target at a heading: left when it lies
+            // less than pi ahead, right when more, and left again across the wrap at 2pi.
+            foreach (var (face, heading, turned) in new[] { (0.5f, 1.5f, 0.515f), (0.5f, 4.5f, 0.485f), (5f, 0.5f, 5.015f) })
+            {
+                Vector3 target = new Vector3((float)Math.Cos(heading), 0, -(float)Math.Sin(heading));
+                Assert.Equal(turned, world.turnTowards(target, Vector3.Zero, face), 4);
+            }
+        }
+
         /// <summary>Lets each story line go as soon as it is shown, until the given one.</summary>
         static void SkipTextsUntil(GameRunner run, string text)
         {
