@@ -768,8 +768,8 @@ namespace Labyrinth
                         ret.Normalize();
                 }
             }
-            // This recomputes the easy-plate flag from position alone and clears onhard in every
-            // case, after the height check.
+            // This recomputes the easy-plate flag from position alone, after the height check;
+            // onhard is left as the height check set it.
             float rx = x - ox, rz = z - oy;
 
             if(inRect(140, 34, 4, 4, rx, rz))
@@ -778,7 +778,7 @@ namespace Labyrinth
             }
             else
             {
-                oneasy = onhard = false;
+                oneasy = false;
             }
             
             

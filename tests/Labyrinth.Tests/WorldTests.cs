@@ -120,12 +120,15 @@ namespace Labyrinth.Tests
         {
             using (GameRunner run = new GameRunner())
             {
-                run.StartLevel(4);
+                run.StartLevel(4, difficulty: 1);
                 Object gate = Piece<Object>(run, "easygate");
-                // Standing on the easy plate sinks it until its gate opens.
+                // Standing on the easy plate sinks it until its gate opens; on hard the hard plate,
+                // walked about on, does the same for its own gate.
                 Put(run, 172, 0, -54, 0);
                 Assert.True(run.Until(() => gate.action == Free.GATE_OPEN, 300));
                 Assert.True(Piece<Object>(run, "easyplate").position.Y <= -1);
+                Put(run, 172, 0, -76, 0);
+                Assert.True(Steer(run, () => new Vector2(172, -76), () => Piece<Object>(run, "hardgate").action == Free.GATE_OPEN, 350, .7f));
 
                 // A fruit from the start room, dropped in the infant's sight in the room below.
                 Put(run, 45, 0, 14.5f, 0);
