@@ -1080,7 +1080,13 @@ namespace Labyrinth
                 if (objects[i].animate)
                     objects[i].startIdle();
 
-            // The water and pedestal setup must be done in the same order as in linkLevel.
+            // The water and pedestal setup must be done in the same order as in linkLevel, from
+            // the switches and channels as linkLevel found them.
+            foreach (Object obj in switches)
+                obj.startIdle();
+            foreach (Object obj in water)
+                if (obj.identifier != "")
+                    obj.action = 1;
             turnwaters("wr1", true);
             switchWaterRoute("turn2");
 

@@ -261,6 +261,12 @@ namespace Labyrinth.Tests
                 run.Press(Button.A);
                 Assert.Equal((Object.FALL, Object.RISE), (lever.action, platform.action));
                 Assert.True(Playing(platform, "1"));
+
+                // A restart routes the water as the level began, whatever turn1 was left at: right
+                // at turn1, left at turn2, on to the flowers of the second pedestal.
+                run.Level.ReloadContent();
+                Assert.Equal((1, 0, 0, 0, 1), (Tile(run, "wl1").action, Tile(run, "wr1").action, Tile(run, "wrl1").action, Tile(run, "wrlr4").action, Tile(run, "wrr1").action));
+                Assert.True(Piece<Object[][]>(run, "mapflowers")[1][0].alive);
             }
         }
 
