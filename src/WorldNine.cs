@@ -602,11 +602,21 @@ internal class WorldNine : World
         // The bridge goes back down and the plate back up, so the plate must be pressed again.
         bridge.position.Y = -20;
         plate.position.Y = 0;
-        // Resets to slots 0, 1, 2 whatever the difficulty. On difficulty 1 this is not the layout
-        // LoadContent used, and it can open the trunk or fence at once.
-        changeSwitch(0, 0);
-        changeSwitch(1, 1);
-        changeSwitch(2, 2);
+        // changeSwitch never puts the fence back, so it stands again here.
+        fence.alive = true;
+        // Resets to the slots LoadContent used for this difficulty.
+        if (difficultly == 0)
+        {
+            changeSwitch(0, 0);
+            changeSwitch(1, 1);
+            changeSwitch(2, 2);
+        }
+        else
+        {
+            changeSwitch(0, 1);
+            changeSwitch(1, 0);
+            changeSwitch(2, 2);
+        }
         treebridge.startIdle();
         // Story, AI and cutscene progress restart from zero; checkpoint values are restored
         // separately by LoadCheckpoint.
@@ -1320,7 +1330,7 @@ internal class WorldNine : World
             ai[0].face = MathHelper.PiOver2;
             ai[0].viewangle = 1.8f;
         }
-        else if (aitrack >= 22 && aitrack <= 23)
+        else if (aitrack == 22)
         {
             if (ai[0].chasing && (inRect(180, 70, 200, 10, ai[0].position.X, ai[0].position.Z) || inRect(250, 100, 10, 200, ai[0].position.X, ai[0].position.Z)))
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Xunit;
@@ -195,6 +196,34 @@ namespace Labyrinth.Tests
                 Assert.True(run.Until(() => ai[0].isDying(), 60));
                 SkipTextsUntil(run, "Time to wake up.");
                 Assert.True(run.Until(() => Get<bool>(run.Level, "victory"), 300));
+            }
+        }
+
+        [Fact]
+        public void Level9OnHardARestartKeepsTheFenceAndTheBeastGoesOnToItsCorner()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(9, difficulty: 1);
+                // All three switches at their third slot take the fence away; a restart puts it
+                // back, and the switches where the level began leave it standing.
+                Object fence = Piece<Object>(run, "fence");
+                Assert.True(fence.alive);
+                for (int i = 0; i < 3; i++)
+                    Piece(run).GetType().GetMethod("changeSwitch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Piece(run), new object[] { i, 2 });
+                Assert.False(fence.alive);
+                run.Level.ReloadContent();
+                Assert.True(fence.alive);
+
+                // Once past the path's end the beast is sent back to its corner once, then comes
+                // on by itself until it reaches the path's bend.
+                AI beast = Get<AI[]>(run.Level, "ai")[0];
+                GameRunner.Set(Piece(run), "aitrack", 22);
+                run.Frames(2);
+                Assert.Equal((23, new Vector3(255, 0, 255)), (Piece<int>(run, "aitrack"), beast.position));
+                beast.position = new Vector3(245, 0, 85);
+                run.Frames(2);
+                Assert.Equal(24, Piece<int>(run, "aitrack"));
             }
         }
 
