@@ -1428,11 +1428,15 @@ internal class WorldNine : World
             // closer than 4.
             if (Math.Abs(camang - (3 * MathHelper.PiOver2)) > 0.01)
             {
-                // camang can never be both below π/2 and above 3π/2, so this branch never runs and
-                // the angle always grows. The face check below works the same way and wraps at 2π.
-                if (camang < MathHelper.PiOver2 && camang > 3 * MathHelper.PiOver2)
+                // Below π/2 or above 3π/2 the shorter way to 3π/2 is down, wrapping at 0. The face
+                // check below works the same way.
+                if (camang < MathHelper.PiOver2 || camang > 3 * MathHelper.PiOver2)
                 {
                     camang -= 0.006f;
+                    if (camang < 0)
+                    {
+                        camang += 2 * MathHelper.Pi;
+                    }
                 }
                 else
                 {
@@ -1444,7 +1448,7 @@ internal class WorldNine : World
             }
             if (Math.Abs(face - (3 * MathHelper.PiOver2)) > 0.01)
             {
-                if (face < MathHelper.PiOver2 && face > 3 * MathHelper.PiOver2)
+                if (face < MathHelper.PiOver2 || face > 3 * MathHelper.PiOver2)
                 {
                     face -= 0.006f;
                     if (face < 0)
