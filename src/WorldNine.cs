@@ -602,11 +602,21 @@ internal class WorldNine : World
         // The bridge goes back down and the plate back up, so the plate must be pressed again.
         bridge.position.Y = -20;
         plate.position.Y = 0;
-        // Resets to slots 0, 1, 2 whatever the difficulty. On difficulty 1 this is not the layout
-        // LoadContent used, and it can open the trunk or fence at once.
-        changeSwitch(0, 0);
-        changeSwitch(1, 1);
-        changeSwitch(2, 2);
+        // changeSwitch never puts the fence back, so it stands again here.
+        fence.alive = true;
+        // Resets to the slots LoadContent used for this difficulty.
+        if (difficultly == 0)
+        {
+            changeSwitch(0, 0);
+            changeSwitch(1, 1);
+            changeSwitch(2, 2);
+        }
+        else
+        {
+            changeSwitch(0, 1);
+            changeSwitch(1, 0);
+            changeSwitch(2, 2);
+        }
         treebridge.startIdle();
         // Story, AI and cutscene progress restart from zero; checkpoint values are restored
         // separately by LoadCheckpoint.
@@ -1320,7 +1330,7 @@ internal class WorldNine : World
             ai[0].face = MathHelper.PiOver2;
             ai[0].viewangle = 1.8f;
         }
-        else if (aitrack >= 22 && aitrack <= 23)
+        else if (aitrack == 22)
         {
             if (ai[0].chasing && (inRect(180, 70, 200, 10, ai[0].position.X, ai[0].position.Z) || inRect(250, 100, 10, 200, ai[0].position.X, ai[0].position.Z)))
             {
@@ -1418,11 +1428,15 @@ internal class WorldNine : World
             // closer than 4.
             if (Math.Abs(camang - (3 * MathHelper.PiOver2)) > 0.01)
             {
-                // camang can never be both below π/2 and above 3π/2, so this branch never runs and
-                // the angle always grows. The face check below works the same way and wraps at 2π.
-                if (camang < MathHelper.PiOver2 && camang > 3 * MathHelper.PiOver2)
+                // Below π/2 or above 3π/2 the shorter way to 3π/2 is down, wrapping at 0. The face
+                // check below works the same way.
+                if (camang < MathHelper.PiOver2 || camang > 3 * MathHelper.PiOver2)
                 {
                     camang -= 0.006f;
+                    if (camang < 0)
+                    {
+                        camang += 2 * MathHelper.Pi;
+                    }
                 }
                 else
                 {
@@ -1434,7 +1448,7 @@ internal class WorldNine : World
             }
             if (Math.Abs(face - (3 * MathHelper.PiOver2)) > 0.01)
             {
-                if (face < MathHelper.PiOver2 && face > 3 * MathHelper.PiOver2)
+                if (face < MathHelper.PiOver2 || face > 3 * MathHelper.PiOver2)
                 {
                     face -= 0.006f;
                     if (face < 0)

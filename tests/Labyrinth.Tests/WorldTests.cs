@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Xunit;
@@ -133,12 +134,15 @@ namespace Labyrinth.Tests
         {
             using (GameRunner run = new GameRunner())
             {
-                run.StartLevel(4);
+                run.StartLevel(4, difficulty: 1);
                 Object gate = Piece<Object>(run, "easygate");
-                // Standing on the easy plate sinks it until its gate opens.
+                // Standing on the easy plate sinks it until its gate opens; on hard the hard plate,
+                // walked about on, does the same for its own gate.
                 Put(run, 172, 0, -54, 0);
                 Assert.True(run.Until(() => gate.action == Free.GATE_OPEN, 300));
                 Assert.True(Piece<Object>(run, "easyplate").position.Y <= -1);
+                Put(run, 172, 0, -76, 0);
+                Assert.True(Steer(run, () => new Vector2(172, -76), () => Piece<Object>(run, "hardgate").action == Free.GATE_OPEN, 350, .7f));
 
                 // A fruit from the start room, dropped in the infant's sight in the room below.
                 Put(run, 45, 0, 14.5f, 0);
@@ -208,6 +212,47 @@ namespace Labyrinth.Tests
             }
         }
 
+        [Fact]
+        public void Level9OnHardARestartKeepsTheFenceAndTheBeastGoesOnToItsCorner()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                run.StartLevel(9, difficulty: 1);
+                // All three switches at their third slot take the fence away; a restart puts it
+                // back, and the switches where the level began leave it standing.
+                Object fence = Piece<Object>(run, "fence");
+                Assert.True(fence.alive);
+                for (int i = 0; i < 3; i++)
+                    Piece(run).GetType().GetMethod("changeSwitch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Piece(run), new object[] { i, 2 });
+                Assert.False(fence.alive);
+                run.Level.ReloadContent();
+                Assert.True(fence.alive);
+
+                // Once past the path's end the beast is sent back to its corner once, then comes
+                // on by itself until it reaches the path's bend.
+                AI beast = Get<AI[]>(run.Level, "ai")[0];
+                GameRunner.Set(Piece(run), "aitrack", 22);
+                run.Frames(2);
+                Assert.Equal((23, new Vector3(255, 0, 255)), (Piece<int>(run, "aitrack"), beast.position));
+                beast.position = new Vector3(245, 0, 85);
+                run.Frames(2);
+                Assert.Equal(24, Piece<int>(run, "aitrack"));
+            }
+        }
+
+        [Fact]
+        public void WorldTurnsTowardsATargetTheShorterWay()
+        {
+            World world = (World)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(World));
+            // From a facing, a step of 0.015 toward a target at a heading: left when it lies
+            // less than pi ahead, right when more, and left again across the wrap at 2pi.
+            foreach (var (face, heading, turned) in new[] { (0.5f, 1.5f, 0.515f), (0.5f, 4.5f, 0.485f), (5f, 0.5f, 5.015f) })
+            {
+                Vector3 target = new Vector3((float)Math.Cos(heading), 0, -(float)Math.Sin(heading));
+                Assert.Equal(turned, world.turnTowards(target, Vector3.Zero, face), 4);
+            }
+        }
+
         /// <summary>Lets each story line go as soon as it is shown, until the given one.</summary>
         static void SkipTextsUntil(GameRunner run, string text)
         {
@@ -258,6 +303,12 @@ namespace Labyrinth.Tests
                 run.Press(Button.A);
                 Assert.Equal((Object.FALL, Object.RISE), (lever.action, platform.action));
                 Assert.True(Playing(platform, "1"));
+
+                // A restart routes the water as the level began, whatever turn1 was left at: right
+                // at turn1, left at turn2, on to the flowers of the second pedestal.
+                run.Level.ReloadContent();
+                Assert.Equal((1, 0, 0, 0, 1), (Tile(run, "wl1").action, Tile(run, "wr1").action, Tile(run, "wrl1").action, Tile(run, "wrlr4").action, Tile(run, "wrr1").action));
+                Assert.True(Piece<Object[][]>(run, "mapflowers")[1][0].alive);
             }
         }
 
