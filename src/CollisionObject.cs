@@ -328,7 +328,7 @@ namespace Labyrinth
             {
                 float face = (float)Math.Atan2(y - oz, ox - x);
                 return new Vector2(width * (float)Math.Cos(face),
-                    width * (float)Math.Sin(face));
+                    -width * (float)Math.Sin(face));
             }
             else
                 return Vector2.Zero;

@@ -315,7 +315,7 @@ namespace Labyrinth
 
 			// Same pass-through states as checkCollision, plus id 604 once its action 1 animation
 			// has finished.
-			if ((id == 3 && action == 1) || (id == 5 && action == 3) || (id == 13 && action != 0) || (id==604 && action==1 && animationPlayer.isFinished()))
+			if (((id == 3 || id == 206) && action == 1) || (id == 5 && action == 3) || (id == 13 && action != 0) || (id==604 && action==1 && animationPlayer.isFinished()))
 			{ return Vector2.Zero; }
 
 			Vector2 temp = Vector2.Zero;

@@ -172,7 +172,7 @@ namespace Labyrinth
         public Vector2 collisionC(float fx, float fz, float ox, float oz)
         {
             //floor
-            if (id > 24 || id==0)
+            if ((id > 24 && id < 30) || id > 33 || id==0)
                 return Vector2.Zero;
             
             if ((id > 0 && id < 15) || (id>=30 && id<=33) )
@@ -194,7 +194,7 @@ namespace Labyrinth
             }
 
             //floor
-            if (id > 28 || id==0)
+            if ((id > 28 && id < 34) || id > 35 || id==0)
                 return Vector2.Zero;
 
             if (id == 25 || id == 27)
@@ -247,7 +247,7 @@ namespace Labyrinth
                     return Vector2.Zero;
             }
 
-            if (id == 34)
+            if (id == 35)
             {
                 if (fx > 0.25 && fx < 0.75)
                 {
@@ -277,7 +277,7 @@ namespace Labyrinth
             }
 
             //floor
-            if (id > 28 || id == 0)
+            if ((id > 28 && id < 34) || id > 35 || id == 0)
                 return Vector2.Zero;
 
             if (id == 25 || id == 27)

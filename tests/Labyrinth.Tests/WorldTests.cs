@@ -455,6 +455,33 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void WallsAndObjectsPushTheMoverBackTheWayItCame()
+        {
+            // The camera's point test: the T-shaped hedge walls 30-33 are as solid as the others.
+            Microsoft.Xna.Framework.Graphics.Model none = null;
+            for (int id = 30; id <= 33; id++)
+                Assert.Equal(new Vector2(0, -1), new Tile(id, ref none).collisionC(.5f, .5f, .5f, -.5f));
+            // A waterway's channel stops a walker crossing it; its banks stay open.
+            Tile across = new Tile(34, ref none), along = new Tile(35, ref none);
+            Assert.Equal(new Vector2(0, -1), across.collisionVCircle(5, 2.2f, .5f, 5, 1));
+            Assert.Equal(Vector2.Zero, across.collisionVCircle(5, 1.5f, .5f, 5, 1));
+            Assert.Equal(new Vector2(-1, 0), along.collisionVCircle(2.2f, 5, .5f, 1, 5));
+
+            // A post hit from its +Z side pushes back toward +Z, with or without a radius.
+            CollisionObject post = new CollisionObject();
+            post.makeCylinder(0, 0, 2);
+            Assert.True(post.checkCollision(0, 1.5f, 0, 3).Y > 0);
+            Assert.True(post.checkCollisionCircle(0, 1.5f, .5f, 0, 3).Y > 0);
+
+            // A broken bridge unit that has fallen (action 1) no longer blocks, in either test.
+            Object unit = new Object(Vector3.Zero, 0, 206);
+            unit.createCollisionRect(-1, -1, 2, 2);
+            unit.action = 1;
+            Assert.Equal(Vector2.Zero, unit.checkCollision(0, 0, 0, 3));
+            Assert.Equal(Vector2.Zero, unit.checkCollisionCircle(0, 0, .5f, 0, 3));
+        }
+
+        [Fact]
         public void CreaturesBlockThePlayersWay()
         {
             using (GameRunner run = new GameRunner())
