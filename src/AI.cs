@@ -272,11 +272,9 @@ namespace Labyrinth
                         else startAction(2, true);
                         break;
                     case 10:
-                        // Only the upper wrap is checked, so face can go negative here and then
-                        // snaps to a negative multiple of a quarter turn.
                         face -= (float)Math.PI / 2;
-                        if (face >= 2 * Math.PI)
-                            face -= (float)(2 * Math.PI);
+                        if (face < 0)
+                            face += (float)(2 * Math.PI);
                         face = (float)Math.Round(face / (Math.PI / 2)) * (float)(Math.PI / 2);
                         if (mode == 0)
                             startAction(0, true);
@@ -406,11 +404,11 @@ namespace Labyrinth
 
             if (tangle > Math.PI)
             {
-                tangle = -((tangle - 2 * Math.PI));
+                tangle = tangle - 2 * Math.PI;
             }
             else if (tangle < -Math.PI)
             {
-                tangle = -((tangle + 2 * Math.PI));
+                tangle = tangle + 2 * Math.PI;
             }
 
             return tangle;
@@ -550,12 +548,16 @@ namespace Labyrinth
                 atan += (float)(2 * Math.PI);
 
             float speed = 0.0f;
-            if (atan > face || atan < face - Math.PI)
+            if ((atan > face && atan < face + Math.PI) || atan < face - Math.PI)
                 speed = 0.015f;
             else
                 speed = -0.015f;
 
             face += speed;
+            if (face < 0)
+                face += (float)(2 * Math.PI);
+            else if (face >= 2 * Math.PI)
+                face -= (float)(2 * Math.PI);
         }
         /// <summary>
         /// Snaps straight to the target bearing unless already within 0.1 radians.

@@ -482,6 +482,30 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void CreaturesTurnTheShortWayAndSlideAlongWalls()
+        {
+            // Turning toward a target: the shorter way round, and the facing stays in 0..2pi.
+            AI creature = new AI(0, 0, new Vector2(2, 3));
+            foreach (var (face, bearing, turned) in new[] { (.5f, 5f, .485f), (.005f, 6f, 6.2731853f), (6.275f, .1f, .0068147f) })
+            {
+                creature.face = face;
+                creature.turnTowards(creature.position + new Vector3((float)Math.Cos(bearing), 0, -(float)Math.Sin(bearing)) * 10);
+                Assert.Equal(turned, creature.face, 4);
+            }
+
+            // A glancing wall hit turns it away from the wall, also where facing and wall lie
+            // either side of 0.
+            creature.co = new CollisionObject();
+            creature.action = 2;
+            foreach (var (face, wall, away) in new[] { (6f, .2f, -1), (.3f, 6f, 1) })
+            {
+                creature.face = face;
+                creature.move(creature.position + new Vector3(.1f, 0, 0), new Vector2(-(float)Math.Cos(wall), (float)Math.Sin(wall)), 10);
+                Assert.Equal(away, Math.Sign(creature.face - face));
+            }
+        }
+
+        [Fact]
         public void CreaturesBlockThePlayersWay()
         {
             using (GameRunner run = new GameRunner())
