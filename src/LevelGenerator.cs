@@ -757,6 +757,7 @@ namespace Labyrinth
                     }
                     else
                         prevNode.next = currNode.next;
+                    numfree--;
                     currNode = null;
                 }
                 else
@@ -978,8 +979,8 @@ namespace Labyrinth
             AddObject(button);
         }
         /// <summary>
-        /// Removes the first free-list node equal to start, if there is one, keeping freetail
-        /// correct when that node is the last one.
+        /// Removes the first free-list node equal to start, if there is one, keeping numfree
+        /// correct, and freetail too when that node is the last one.
         /// </summary>
         private void removeStartNode()
         {
@@ -990,6 +991,7 @@ namespace Labyrinth
                 currnode = currnode.next;
             }
             if (currnode != null)
+            {
                 if (freeroot == freetail && prevnode == null)
                     freeroot = freetail = null;
                 else if (prevnode == null)
@@ -1002,6 +1004,8 @@ namespace Labyrinth
                     }
                     else
                         prevnode.next = currnode.next;
+                numfree--;
+            }
         }
         /// <summary>
         /// Fills the level after carving. Order matters: every grab removes tiles from the free
@@ -1252,7 +1256,7 @@ namespace Labyrinth
                             do
                             {
                                 distanceID = 1 + rand.Next(10);
-                            } while (distanceID <= 6 && distanceID <= 8);
+                            } while (distanceID >= 6 && distanceID <= 8);
                             distanceID += 900;
                             break;
                     }
