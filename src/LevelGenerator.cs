@@ -650,9 +650,9 @@ namespace Labyrinth
             vecNode = freeroot;
             Vec2Node prevVecNode = null;
 
-            // The walk stops on the i-th hall counted from the root. With i == 0 it is the first
-            // hall, and non-hall nodes before it are passed over by the isHall check below.
-            while (i > 0)
+            // The walk passes over non-hall nodes and stops on hall number i counted from the
+            // root, so with i == 0 it stops on the first hall.
+            while (i > 0 || !isHall((int)vecNode.vec.X, (int)vecNode.vec.Y))
             {
                 if (isHall((int)vecNode.vec.X, (int)vecNode.vec.Y))
                     i--;
@@ -773,14 +773,14 @@ namespace Labyrinth
         }
         /// <summary>
         /// Searches square rings of growing radius around (x,y) for an open tile no deeper than
-        /// (x,y) that has a wall on one side, and attaches a blossom to that wall. It never ends if
-        /// no such tile exists.
+        /// (x,y) that has a wall on one side, and attaches a blossom to that wall. It places nothing
+        /// if no such tile exists.
         /// </summary>
         private void putBlossomOnNearestWall(int x, int y, int child)
         {
             bool placed = false;
             int radius = 1;
-            while (!placed)
+            while (!placed && radius < mapsize)
             {
                 for (int i = x - radius; i <= x + radius; i++)
                 {
@@ -872,7 +872,7 @@ namespace Labyrinth
                 // neighbour can be queued twice before either entry is handled.
                 if (root.spot.X > 0 && root.spot.Y > 0 && root.spot.X < (mapsize - 1) && root.spot.Y < (mapsize - 1) && map[root.spot.X][root.spot.Y].wall)
                 {
-                    map[root.spot.X][root.spot.Y].wall = false;
+                    map[root.spot.X][root.spot.Y].Set(false, root.depth);
                     map[root.spot.X][root.spot.Y].mark = true;
                     spaces++;
                     dircount = 0;
@@ -921,7 +921,7 @@ namespace Labyrinth
         {
             // Sets the first heading toward the map centre along the axis with the larger offset.
             // A tie is broken at random. If start is exactly at the centre on one axis, that
-            // component is already 0.
+            // component is already 0; at the centre on both axes the heading is -Y.
             INT2 dir = new INT2(System.Math.Sign(mapsize / 2 - start.X), System.Math.Sign(mapsize / 2 - start.Y));
             if (dir.X != 0 && dir.Y != 0)
             {
@@ -936,6 +936,8 @@ namespace Labyrinth
                         else
                             dir.Y = 0;
             }
+            else if (dir.X == 0 && dir.Y == 0)
+                dir.Y = -1;
 
             spaces = 0;
             runMaze(start, dir, 0, 0);
@@ -1016,8 +1018,8 @@ namespace Labyrinth
         {
             objects = new ObjectStruct[0];
             artobjects = new ObjectStruct[0];
-            start.X = rand.Next(mapsize - 2) + 1;
-            start.Y = rand.Next(mapsize - 2) + 1;
+            start.X = rand.Next(mapsize - 4) + 2;
+            start.Y = rand.Next(mapsize - 4) + 2;
 
             if (mode == 7)
                 mapMazeRand(diff);
@@ -1131,8 +1133,9 @@ namespace Labyrinth
                     numTree = var;
             }
 
-            // Finds the first tree (id 7). Each blossom (id 8) below is linked to that index and
-            // is placed against a wall 1 to 3*diff tiles away from it.
+            // Finds the first tree (id 7). The trees fill consecutive slots from this index, so
+            // each blossom (id 8) below is linked to the next tree in turn and is placed against a
+            // wall 1 to 3*diff tiles away from it.
             int blossom = -1;
             for (int i = 0; i < objects.Length && blossom == -1; i++)
                 if (objects[i].id == 7)
@@ -1157,7 +1160,8 @@ namespace Labyrinth
                                     AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10)), 3 * MathHelper.PiOver2, blossom));
                 }
                 else
-                    putBlossomOnNearestWall((int)gtemp.X, (int)gtemp.Y, firefly);
+                    putBlossomOnNearestWall((int)(objects[blossom].position.X / 10), (int)(objects[blossom].position.Z / 10), blossom);
+                blossom++;
             }
 
             // Water and fruit share one budget. Each water patch placed costs 3 fruit, and at
@@ -1293,9 +1297,9 @@ namespace Labyrinth
             // 0).
             if (spot.X == end.X && spot.Y == end.Y)
                 return true;
-            // About 1 in 100 tiles ends its branch here, even after the tile has been opened and
-            // added to the free list.
-            if (rand.NextDouble() < endChance)//small chance to quit when placing down tiles
+            // About 1 in 100 tiles past the start ends its branch here, even after the tile has
+            // been opened and added to the free list.
+            if (rand.NextDouble() < endChance && distance > 0)//small chance to quit when placing down tiles
                 return false;
 
             bool temp = false;

@@ -15,15 +15,20 @@ namespace Labyrinth.Tests
             FieldInfo mapField = typeof(LevelGenerator).GetField("map", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (int mode in new[] { 7, 8 })
             {
-                for (int seed = 1; seed <= 5; seed++)
+                // Seeds past 5 are built at difficulty 1. Each once gave a maze of the start tile
+                // alone: 21 started next to the border, 63 ended mode 8's first branch on the start
+                // tile and 74 starts mode 8 at the centre.
+                foreach (int seed in new[] { 1, 2, 3, 4, 5, 21, 63, 74 })
                 {
                     LevelGenerator generator = new LevelGenerator(seed);
-                    generator.BuildLevel(seed, mode);
+                    generator.BuildLevel(seed > 5 ? 1 : seed, mode);
                     System.Array map = (System.Array)mapField.GetValue(generator);
                     int size = map.Length;
                     FieldInfo wall = map.GetValue(0).GetType().GetElementType().GetField("wall");
+                    FieldInfo depth = map.GetValue(0).GetType().GetElementType().GetField("depth");
                     System.Func<int, int, bool> open = (x, y) => x >= 0 && y >= 0 && x < size && y < size
                         && !(bool)wall.GetValue(((System.Array)map.GetValue(x)).GetValue(y));
+                    System.Func<Point, int> deep = p => (int)depth.GetValue(((System.Array)map.GetValue(p.X)).GetValue(p.Y));
 
                     Vector3 start = Vector3.Zero;
                     generator.getStart(ref start);
@@ -41,7 +46,67 @@ namespace Labyrinth.Tests
                                 queue.Enqueue(n);
                     }
                     Assert.Contains(new Point((int)end.X, (int)end.Y), seen);
+
+                    // Each open tile but the start was carved from an open neighbour one step
+                    // shallower.
+                    foreach (Point p in seen)
+                    {
+                        bool carved = p == from;
+                        foreach (Point n in new[] { new Point(p.X + 1, p.Y), new Point(p.X - 1, p.Y), new Point(p.X, p.Y + 1), new Point(p.X, p.Y - 1) })
+                            carved |= open(n.X, n.Y) && deep(n) == deep(p) - 1;
+                        Assert.True(carved, $"mode {mode} seed {seed} tile {p}");
+                    }
                 }
+            }
+        }
+
+        [Fact]
+        public void GeneratedPropsTakeHallsAndEachTreeGetsItsOwnBlossom()
+        {
+            BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            FieldInfo mapField = typeof(LevelGenerator).GetField("map", any), objectsField = typeof(LevelGenerator).GetField("objects", any);
+
+            // With every open tile back in the free list, hall grabs return each hall once and
+            // nothing else.
+            LevelGenerator generator = new LevelGenerator(1);
+            generator.BuildLevel(1, 7);
+            System.Array map = (System.Array)mapField.GetValue(generator);
+            FieldInfo wall = map.GetValue(0).GetType().GetElementType().GetField("wall");
+            MethodInfo addFree = typeof(LevelGenerator).GetMethod("AddFreeTile", any), grabHall = typeof(LevelGenerator).GetMethod("GrabClearHall", any);
+            HashSet<Vector2> halls = new HashSet<Vector2>();
+            for (int x = 0; x < map.Length; x++)
+                for (int y = 0; y < map.Length; y++)
+                    if (!(bool)wall.GetValue(((System.Array)map.GetValue(x)).GetValue(y)))
+                    {
+                        addFree.Invoke(generator, new object[] { new Vector2(x, y) });
+                        if (generator.isHall(x, y))
+                            halls.Add(new Vector2(x, y));
+                    }
+            Assert.NotEmpty(halls);
+            for (Vector2 v; (v = (Vector2)grabHall.Invoke(generator, null)) != Vector2.Zero; )
+                Assert.True(halls.Remove(v), $"{v} is no hall or was taken twice");
+            Assert.Empty(halls);
+
+            // A tree (id 7) is a bud that only a blossom (id 8) linked to it opens. Seeds 22 and
+            // 39 have two trees, and a blossom with no free wall-side tile near its tree; seed 56
+            // has a tree with no wall-side tile at all at its depth or less, which once never
+            // ended.
+            foreach ((int seed, int difficulty, int mode) in new[] { (22, 3, 7), (39, 3, 8), (56, 2, 7) })
+            {
+                generator = new LevelGenerator(seed);
+                Assert.True(System.Threading.Tasks.Task.Run(() => generator.BuildLevel(difficulty, mode)).Wait(10000), $"seed {seed}");
+                if (seed == 56)
+                    continue;
+                System.Array objects = (System.Array)objectsField.GetValue(generator);
+                FieldInfo id = objects.GetType().GetElementType().GetField("id"), child = objects.GetType().GetElementType().GetField("child");
+                List<int> trees = new List<int>(), linked = new List<int>();
+                for (int i = 0; i < objects.Length; i++)
+                    if ((int)id.GetValue(objects.GetValue(i)) == 7)
+                        trees.Add(i);
+                    else if ((int)id.GetValue(objects.GetValue(i)) == 8)
+                        linked.Add((int)child.GetValue(objects.GetValue(i)));
+                Assert.Equal(2, trees.Count);
+                Assert.Equal(trees, linked);
             }
         }
 
