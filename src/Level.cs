@@ -2010,13 +2010,15 @@ namespace Labyrinth
         
         /// <summary>
         /// Spawns 4 raven projectiles (id 16) near the player, flying along face. Dead ravens are
-        /// reused when one exists; otherwise 4 are appended to tileobjects.
+        /// reused when one exists (fewer fly if fewer ravens follow it); otherwise 4 are appended
+        /// to tileobjects.
         /// </summary>
         private void launchRavens()
         {
             int expoolloc = -1;
 
-            // Finds the first dead raven. The pool is taken as 4 consecutive slots starting there.
+            // Finds the first dead raven. The pool is taken as up to 4 consecutive slots starting
+            // there.
             for (int i = 0; i < tileobjects.Length && expoolloc == -1; i++)
             {
                 if (tileobjects[i].id == 16 && !tileobjects[i].alive)
@@ -2083,9 +2085,9 @@ namespace Labyrinth
                 soundmanager.playSoundEffect("cawing", spawn);
 
                 
-                // i + expoolloc can pass the array end if fewer than 4 slots follow the found
-                // raven.
-                for (int i = 0; i < 4 && i < tileobjects.Length; i++)
+                // The pool stops at the array end or at the first slot that is not a raven, so
+                // fewer than 4 may fly.
+                for (int i = 0; i < 4 && i + expoolloc < tileobjects.Length && tileobjects[i + expoolloc].id == 16; i++)
                 {
                     tileobjects[i + expoolloc].position = spawn;
                     tileobjects[i + expoolloc].angle = face;

@@ -351,13 +351,50 @@ namespace Labyrinth.Tests
                 run.Frames(3);
                 run.Tilt(Axis.LeftTrigger, -1);
                 Assert.True(run.Until(() => !ai[first + 11].alive, 120));
+                // LT once only the volley's last raven has flown off sends the volley again from
+                // that raven on, up to the array's end.
+                Object[] tiles = Get<Object[]>(run.Level, "tileobjects");
+                RelaunchAfterTheLastRaven(run, tiles, tiles.Length - 1);
 
                 Put(run, 63, 5, -64, (float)Math.PI / 2);
                 run.Tilt(Axis.RightTrigger, 1);
                 run.Frames(3);
                 run.Tilt(Axis.RightTrigger, -1);
                 Assert.True(run.Until(() => ai[first + 9].health == 0, 60));
+
+                // A second pit, opened while the first is still open, goes after the ravens; LT
+                // then sends the volley again up to that pit, which stays where it opened.
+                Put(run, 63, 5, -64, (float)Math.PI / 2);
+                run.Tilt(Axis.RightTrigger, 1);
+                run.Frames(3);
+                run.Tilt(Axis.RightTrigger, -1);
+                tiles = Get<Object[]>(run.Level, "tileobjects");
+                Object pit = tiles[tiles.Length - 1];
+                Vector3 pitSpot = pit.position;
+                Assert.Equal(15, pit.id);
+                RelaunchAfterTheLastRaven(run, tiles, tiles.Length - 2);
+                Assert.Equal(pitSpot, pit.position);
             }
+        }
+
+        /// <summary>Presses LT with the ravens before the given one flying and that one flown off.</summary>
+        static void RelaunchAfterTheLastRaven(GameRunner run, Object[] tiles, int last)
+        {
+            Put(run, 57, 5, -28, (float)Math.PI / 2);
+            Assert.Equal(16, tiles[last].id);
+            for (int i = last - 3; i < last; i++)
+            {
+                tiles[i].alive = true;
+                tiles[i].position = Spot(run);
+            }
+            tiles[last].alive = false;
+            run.Tilt(Axis.LeftTrigger, 1);
+            run.Frames(3);
+            run.Tilt(Axis.LeftTrigger, -1);
+            Assert.True(tiles[last].alive);
+            // The volley is called back, so it strikes no soldier the test goes on to.
+            for (int i = last - 3; i <= last; i++)
+                tiles[i].alive = false;
         }
 
         [Fact]
