@@ -180,7 +180,7 @@ namespace Labyrinth
                     modelname = "models/objects/tower";
                     nbn = "models/objects/towerbump";
                     // This is the only case here that adds a shape without checking collision.
-                    obj.createCollisionCylinder(obj.position.X, obj.position.Y, 10);
+                    obj.createCollisionCylinder(obj.position.X, obj.position.Z, 10);
                     break;
                 case 19: // Waypoint
                     modelname = "models/objects/waypoint";
@@ -821,10 +821,10 @@ namespace Labyrinth
                         }
                         else
                         {
-                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z + 15, 2, 2);
-                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z + 7, 2, 4);
-                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z - 3, 2, 4);
-                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z - 13, 2, 2);
+                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z + 13, 2, 2);
+                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z + 3, 2, 4);
+                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z - 7, 2, 4);
+                            obj.createCollisionRect(obj.position.X - 1, obj.position.Z - 15, 2, 2);
                         }
                     }
                     break;

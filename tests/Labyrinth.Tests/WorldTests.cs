@@ -492,6 +492,29 @@ namespace Labyrinth.Tests
         }
 
         [Fact]
+        public void ObjectLoaderPutsTheShapesWhereTheObjectStands()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                SoundManager sound = Get<SoundManager>(run.Game, "soundmanager");
+                ObjectLoader loader = new ObjectLoader(run.Game.Content, ref sound);
+                // The tower's round footprint (radius 10) stands on its X and Z, whatever its height.
+                Object tower = new Object(new Vector3(40, 5, 75), 0, (int)ObjectType.ENDING);
+                loader.loadObject(false, ref tower);
+                Assert.NotEqual(Vector2.Zero, tower.checkCollisionCircle(50, 75, .5f, 52, 75));
+
+                // A long wall along Z has the pieces of one along X turned a quarter: open in the
+                // same places, and closed up to its ends and no further.
+                Object along = new Object(new Vector3(50, 0, 50), 0, 404), across = new Object(new Vector3(50, 0, 50), 0, 404);
+                loader.loadObject(true, ref along);
+                loader.loadObject(true, ref across, true);
+                for (float d = -17; d <= 17; d += .5f)
+                    Assert.True((along.checkCollisionCircle(50, 50 + d, .5f, 53, 50 + d) != Vector2.Zero) ==
+                        (across.checkCollisionCircle(50 + d, 50, .5f, 50 + d, 53) != Vector2.Zero), "offset " + d);
+            }
+        }
+
+        [Fact]
         public void CreaturesBlockThePlayersWay()
         {
             using (GameRunner run = new GameRunner())
