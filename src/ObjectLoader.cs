@@ -238,23 +238,23 @@ namespace Labyrinth
                 case 30: // Dirt
                     modelname = "models/objects/dirt";
                     if (collision)
-                        obj.createCollisionCylinder(obj.position.X, obj.position.Y, .25f);
+                        obj.createCollisionCylinder(obj.position.X, obj.position.Z, .25f);
                     break;
                 case 31: // Spikey
                     modelname = "models/objects/spikey";
                     if (collision)
-                        obj.createCollisionCylinder(obj.position.X, obj.position.Y, .25f);
+                        obj.createCollisionCylinder(obj.position.X, obj.position.Z, .25f);
                     break;
                 case 32: // Fruit vine
                     modelname = "models/objects/fruitvine";
                     if (collision)
-                        obj.createCollisionCylinder(obj.position.X, obj.position.Y, .25f);
+                        obj.createCollisionCylinder(obj.position.X, obj.position.Z, .25f);
                     infoLoad = true;
                     break;
                 case 33: // View plant
                     modelname = "models/objects/viewplant";
                     if (collision)
-                        obj.createCollisionCylinder(obj.position.X, obj.position.Y, .25f);
+                        obj.createCollisionCylinder(obj.position.X, obj.position.Z, .25f);
                     break;
                 case 34:
                     // Shares its model with 106, but has a radius of 1 instead of 0.5. Both map to
@@ -1275,10 +1275,8 @@ namespace Labyrinth
                 }
                 catch (Exception)
                 {
-                    if (modelname != "")
-                        models[newindex] = content.Load<Model>(modelname);
-                    else
-                        models[newindex] = content.Load<Model>("models/objects/100/grass_clump");
+                    // A missing or unnamed model falls back to the grass clump, as below.
+                    models[newindex] = content.Load<Model>("models/objects/100/grass_clump");
                 }
                 // The object gets the cached instance, not a copy.
                 obj.model = models[newindex];
