@@ -1702,7 +1702,9 @@ namespace Labyrinth
             soundmanager.Stop();
             savetile = Vector2.Zero;
             drawgui = false;
-            hideyou = false;
+            // Leaves first-person camera settings if the player died while in that view.
+            firstPerson = false;
+            resetFPS();
             fruittime = new TimeSpan();
             healthtime = new TimeSpan();
             texttime = new TimeSpan();
@@ -3032,7 +3034,7 @@ namespace Labyrinth
                     {
                         result.X += axis.X * difference.X;
                         result.Z += axis.Y * difference.Y;
-                        lastCameraCollision = axis;
+                        lastCollision = axis;
                     }
                 }
 
