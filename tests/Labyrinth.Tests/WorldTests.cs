@@ -433,13 +433,50 @@ namespace Labyrinth.Tests
                 run.Frames(3);
                 run.Tilt(Axis.LeftTrigger, -1);
                 Assert.True(run.Until(() => !ai[first + 11].alive, 120));
+                // LT once only the volley's last raven has flown off sends the volley again from
+                // that raven on, up to the array's end.
+                Object[] tiles = Get<Object[]>(run.Level, "tileobjects");
+                RelaunchAfterTheLastRaven(run, tiles, tiles.Length - 1);
 
                 Put(run, 63, 5, -64, (float)Math.PI / 2);
                 run.Tilt(Axis.RightTrigger, 1);
                 run.Frames(3);
                 run.Tilt(Axis.RightTrigger, -1);
                 Assert.True(run.Until(() => ai[first + 9].health == 0, 60));
+
+                // A second pit, opened while the first is still open, goes after the ravens; LT
+                // then sends the volley again up to that pit, which stays where it opened.
+                Put(run, 63, 5, -64, (float)Math.PI / 2);
+                run.Tilt(Axis.RightTrigger, 1);
+                run.Frames(3);
+                run.Tilt(Axis.RightTrigger, -1);
+                tiles = Get<Object[]>(run.Level, "tileobjects");
+                Object pit = tiles[tiles.Length - 1];
+                Vector3 pitSpot = pit.position;
+                Assert.Equal(15, pit.id);
+                RelaunchAfterTheLastRaven(run, tiles, tiles.Length - 2);
+                Assert.Equal(pitSpot, pit.position);
             }
+        }
+
+        /// <summary>Presses LT with the ravens before the given one flying and that one flown off.</summary>
+        static void RelaunchAfterTheLastRaven(GameRunner run, Object[] tiles, int last)
+        {
+            Put(run, 57, 5, -28, (float)Math.PI / 2);
+            Assert.Equal(16, tiles[last].id);
+            for (int i = last - 3; i < last; i++)
+            {
+                tiles[i].alive = true;
+                tiles[i].position = Spot(run);
+            }
+            tiles[last].alive = false;
+            run.Tilt(Axis.LeftTrigger, 1);
+            run.Frames(3);
+            run.Tilt(Axis.LeftTrigger, -1);
+            Assert.True(tiles[last].alive);
+            // The volley is called back, so it strikes no soldier the test goes on to.
+            for (int i = last - 3; i <= last; i++)
+                tiles[i].alive = false;
         }
 
         [Fact]
@@ -597,6 +634,29 @@ namespace Labyrinth.Tests
                 creature.face = face;
                 creature.move(creature.position + new Vector3(.1f, 0, 0), new Vector2(-(float)Math.Cos(wall), (float)Math.Sin(wall)), 10);
                 Assert.Equal(away, Math.Sign(creature.face - face));
+            }
+        }
+
+        [Fact]
+        public void ObjectLoaderPutsTheShapesWhereTheObjectStands()
+        {
+            using (GameRunner run = new GameRunner())
+            {
+                SoundManager sound = Get<SoundManager>(run.Game, "soundmanager");
+                ObjectLoader loader = new ObjectLoader(run.Game.Content, ref sound);
+                // The tower's round footprint (radius 10) stands on its X and Z, whatever its height.
+                Object tower = new Object(new Vector3(40, 5, 75), 0, (int)ObjectType.ENDING);
+                loader.loadObject(false, ref tower);
+                Assert.NotEqual(Vector2.Zero, tower.checkCollisionCircle(50, 75, .5f, 52, 75));
+
+                // A long wall along Z has the pieces of one along X turned a quarter: open in the
+                // same places, and closed up to its ends and no further.
+                Object along = new Object(new Vector3(50, 0, 50), 0, 404), across = new Object(new Vector3(50, 0, 50), 0, 404);
+                loader.loadObject(true, ref along);
+                loader.loadObject(true, ref across, true);
+                for (float d = -17; d <= 17; d += .5f)
+                    Assert.True((along.checkCollisionCircle(50, 50 + d, .5f, 53, 50 + d) != Vector2.Zero) ==
+                        (across.checkCollisionCircle(50 + d, 50, .5f, 50 + d, 53) != Vector2.Zero), "offset " + d);
             }
         }
 
