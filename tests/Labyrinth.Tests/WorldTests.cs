@@ -135,6 +135,10 @@ namespace Labyrinth.Tests
             using (GameRunner run = new GameRunner())
             {
                 run.StartLevel(4, difficulty: 1);
+                // Dirt piles fall at random and plant any fruit that comes near; keep them away.
+                foreach (Object o in Get<Object[]>(run.Level, "objects"))
+                    if (o.id == 30)
+                        o.position = new Vector3(-100, 0, -100);
                 Object gate = Piece<Object>(run, "easygate");
                 // Standing on the easy plate sinks it until its gate opens; on hard the hard plate,
                 // walked about on, does the same for its own gate.
