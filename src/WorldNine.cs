@@ -362,6 +362,14 @@ internal class WorldNine : World
         ol.loadObject(true, ref switches[1], true);
         ol.loadObject(true, ref switches[2], true);
 
+        startSwitches();
+    }
+
+    /// <summary>
+    /// Sets the switches to the slots the level starts with on this difficulty.
+    /// </summary>
+    private void startSwitches()
+    {
         // Difficulty 0 starts with the switches at slots 0, 1, 2, a diagonal that opens the trunk
         // or fence at once; other settings start at 1, 0, 2, which matches nothing.
         if (difficultly == 0)
@@ -605,18 +613,7 @@ internal class WorldNine : World
         // changeSwitch never puts the fence back, so it stands again here.
         fence.alive = true;
         // Resets to the slots LoadContent used for this difficulty.
-        if (difficultly == 0)
-        {
-            changeSwitch(0, 0);
-            changeSwitch(1, 1);
-            changeSwitch(2, 2);
-        }
-        else
-        {
-            changeSwitch(0, 1);
-            changeSwitch(1, 0);
-            changeSwitch(2, 2);
-        }
+        startSwitches();
         treebridge.startIdle();
         // Story, AI and cutscene progress restart from zero; checkpoint values are restored
         // separately by LoadCheckpoint.
