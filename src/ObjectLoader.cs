@@ -84,13 +84,13 @@ namespace Labyrinth
             // Set for types whose model carries animation data. It leads to startIdle at the end.
             bool infoLoad = false; // Does it need info from the model to be loaded
             // Set for types that need the sound manager hooked up.
-            bool date = false;
+            bool needsSound = false;
             int i;
             // Set to the first free cache slot, or stays -1 when every slot is used.
             int newindex = -1;
 
-            Model[] New;
-            int[] NewID;
+            Model[] newModels;
+            int[] newIds;
 
             // Load the object
             switch (id)
@@ -114,12 +114,12 @@ namespace Labyrinth
                         else
                             obj.createCollisionRect(obj.position.X - .5f, obj.position.Z - 5, 1, 10);
                     }
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 6:	// Raven
                     modelname = "models/objects/raven";
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 7:	// Giant bud
@@ -161,7 +161,7 @@ namespace Labyrinth
                         else
                             obj.createCollisionRect(obj.position.X - 1.5f, obj.position.Z - 5, 3, 10);
                     }
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 14: // Sword
@@ -170,7 +170,7 @@ namespace Labyrinth
                     break;
                 case 15: // Shadowpit
                     modelname = "models/objects/shadowpit";
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 17: // Mini Hedge Maze (Papyrus)
@@ -424,13 +424,13 @@ namespace Labyrinth
                     if (collision)
                         obj.createCollisionCylinder(obj.position.X, obj.position.Z, 5);
                     infoLoad = true;
-                    date = true;
+                    needsSound = true;
                     break;
                 case 204:	// Log
                     modelname = "models/objects/200/log";
                     if (collision)
                         obj.createCollisionCylinder(obj.position.X, obj.position.Z, 6);
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     cameraHit = true;
                     break;
@@ -477,7 +477,7 @@ namespace Labyrinth
                     break;
                 case 305: // Lantern
                     modelname = "models/objects/300/lantern";
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 306: // Door
@@ -489,7 +489,7 @@ namespace Labyrinth
                         else
                             obj.createCollisionRect(obj.position.X - .5f, obj.position.Z - 5, 1, 10);
                     }
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 307: // Broken window
@@ -503,7 +503,7 @@ namespace Labyrinth
                     break;
                 case 309: // Window to break
                     modelname = "models/objects/300/window_to_break";
-                    date = true;
+                    needsSound = true;
                     if (collision)
                     {
                         if (rotate)
@@ -852,14 +852,14 @@ namespace Labyrinth
                     if (collision)
                         obj.createCollisionRect(obj.position.X - 1f, obj.position.Z - 1f, 2f, 2f);
                     infoLoad = true;
-                    date = true;
+                    needsSound = true;
                     break;
                 case 507: // WaterSwitch
                     modelname = "models/objects/500/waterswitch";
                     infoLoad = true;
                     if (collision)
                         obj.createCollisionRect(obj.position.X - .5f, obj.position.Z - .5f, 1f, 1f);
-                    date = true;
+                    needsSound = true;
                     break;
                 case 508: // Seeddrop
                     modelname = "models/objects/500/seed_drop";
@@ -872,7 +872,7 @@ namespace Labyrinth
                     infoLoad = true;
                     if (collision)
                         obj.createCollisionCylinder(obj.position.X, obj.position.Z, .5f);
-                    date = true;
+                    needsSound = true;
                     break;
                 case 510: // Cylinder 1
                     modelname = "models/objects/500/cylinder1";
@@ -944,7 +944,7 @@ namespace Labyrinth
                     modelname = "models/objects/600/urn";
                     if (collision)
                         obj.createCollisionCylinder(obj.position.X, obj.position.Z, .5f);
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 604: // Vine wall
@@ -1163,7 +1163,7 @@ namespace Labyrinth
                             obj.createCollisionCylinder(obj.position.X, obj.position.Z + 5, 1);
                         }
                     }
-                    date = true;
+                    needsSound = true;
                     infoLoad = true;
                     break;
                 case 909:
@@ -1171,7 +1171,7 @@ namespace Labyrinth
                     if (collision)
                         obj.createCollisionCylinder(obj.position.X, obj.position.Z, 1);
                     infoLoad = true;
-                    date = true;
+                    needsSound = true;
                     break;
                 case 910:
                     modelname = "models/objects/900/dead_tree";
@@ -1245,24 +1245,24 @@ namespace Labyrinth
                 {
                     // The two arrays must always stay the same length, because a slot index means
                     // the same type in both.
-                    New = new Model[models.Length + 5];
-                    NewID = new int[models.Length + 5];
+                    newModels = new Model[models.Length + 5];
+                    newIds = new int[models.Length + 5];
                     // Old entries are copied in order, so existing slot indices stay valid after
                     // the arrays grow.
                     for (int z = 0; z < models.Length + 5; z++)
                     {
                         if (z < models.Length)
                         {
-                            New[z] = models[z];
-                            NewID[z] = modids[z];
+                            newModels[z] = models[z];
+                            newIds[z] = modids[z];
                         }
                         else
-                            NewID[z] = -1;
+                            newIds[z] = -1;
                     }
                     // The first slot past the old end is the first free one in the larger arrays.
                     newindex = models.Length;
-                    models = New;
-                    modids = NewID;
+                    models = newModels;
+                    modids = newIds;
                 }
                 else
                     modids[newindex] = obj.id;
@@ -1298,7 +1298,7 @@ namespace Labyrinth
             }
 
             // Hook up the sound manager
-            if (date)
+            if (needsSound)
                 obj.SetSoundManager(ref soundmanager);
 
             // Can the camera hit it?
