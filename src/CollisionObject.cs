@@ -457,8 +457,8 @@ namespace Labyrinth
         public static bool RectCircleCollide(float rx, float ry, float width, float height, float cx, float cy, float rad)
         {
             // Calculate Distance
-            float cDistX = (float)Math.Abs(cx - rx - width / 2f);
-            float cDistY = (float)Math.Abs(cy - ry - height / 2f);
+            float cDistX = Math.Abs(cx - rx - width / 2f);
+            float cDistY = Math.Abs(cy - ry - height / 2f);
             // Eliminate possibility
             if (cDistX > (width / 2f + rad)) { return false; }
             if (cDistY > (height / 2f + rad)) { return false; }
