@@ -51,7 +51,7 @@ namespace Labyrinth
                     wall = true;
                     break;
                 case 4:
-                    rotation = (float)3*((float)Math.PI / 2);
+                    rotation = 3 * ((float)Math.PI / 2);
                     break;
                 case 5:
                     rotation = (float)Math.PI;
@@ -60,7 +60,7 @@ namespace Labyrinth
                     wall = true;
                     break;
                 case 7:
-                    rotation = (float)3 * ((float)Math.PI / 2);
+                    rotation = 3 * ((float)Math.PI / 2);
                     break;
                 case 8:
                     rotation = (float)Math.PI;
@@ -109,7 +109,7 @@ namespace Labyrinth
                     wall = true;
                     break;
                 case 32:
-                    rotation = (float)3 * ((float)Math.PI / 2);
+                    rotation = 3 * ((float)Math.PI / 2);
                     break;
                 case 33:
                     rotation = (float)Math.PI;
@@ -608,7 +608,7 @@ namespace Labyrinth
                     if (fx > 2.5f && fx < 7.5f)
                     {
                         if (fy > 2.0f && fy < 8.0f)
-                            result = (float)(1 - ((float)1 * Math.Abs(fy - 5.0f) / 3.0f));
+                            result = 1 - Math.Abs(fy - 5.0f) / 3.0f;
                         else
                             result = 0;
                     }
@@ -620,7 +620,7 @@ namespace Labyrinth
                     if (fy > 2.5f && fy < 7.5f)
                     {
                         if (fx > 2.0f && fx < 8.0f)
-                            result = (float)(1 - ((float)1 * Math.Abs(fx - 5.0f) / 3.0f));
+                            result = 1 - Math.Abs(fx - 5.0f) / 3.0f;
                         else
                             result = 0;
                     }
