@@ -85,10 +85,9 @@ namespace Labyrinth
 		}
 		public float percentDone()
 		{
-			TimeSpan tim = animationPlayer.CurrentTime;
 			// Returns the elapsed fraction of the current clip, e.g. 1.5 s into a 3 s clip gives
 			// 0.5; it needs a started clip with nonzero duration.
-			return (float)(tim.TotalSeconds/animationPlayer.CurrentClip.Duration.TotalSeconds);
+			return (float)(animationPlayer.CurrentTime.TotalSeconds/animationPlayer.CurrentClip.Duration.TotalSeconds);
 		}
 		public void startIdle()
 		{
@@ -291,24 +290,24 @@ namespace Labyrinth
 			else if (id == 13)
 			{if (action != 0) { return Vector2.Zero; }}
 
-			Vector2 temp = Vector2.Zero;
+			Vector2 normal = Vector2.Zero;
 			if (collision)
 			{
 				if(co.Length==1)
 				{
-					temp = co[0].checkCollision(fx, fz, ox, oz);
+					normal = co[0].checkCollision(fx, fz, ox, oz);
 				}
 				else
 				{
 					// With several shapes the first non-zero response is returned and later shapes
 					// are not checked.
-					for(int x=0;x<co.Length&& temp==Vector2.Zero;x++)
+					for(int x=0;x<co.Length&& normal==Vector2.Zero;x++)
 					{
-						temp = co[x].checkCollision(fx, fz, ox, oz);
+						normal = co[x].checkCollision(fx, fz, ox, oz);
 					}
 				}
 			}
-			return temp;
+			return normal;
 		}
 		public Vector2 checkCollisionCircle(float fx, float fz,float rad, float ox, float oz)
 		{
@@ -318,22 +317,22 @@ namespace Labyrinth
 			if (((id == 3 || id == 206) && action == 1) || (id == 5 && action == 3) || (id == 13 && action != 0) || (id==604 && action==1 && animationPlayer.isFinished()))
 			{ return Vector2.Zero; }
 
-			Vector2 temp = Vector2.Zero;
+			Vector2 normal = Vector2.Zero;
 			if (collision)
 			{
 				if (co.Length == 1)
 				{
-					temp = co[0].checkCollisionCircle(fx, fz, rad, ox, oz);
+					normal = co[0].checkCollisionCircle(fx, fz, rad, ox, oz);
 				}
 				else
 				{
-					for (int x = 0; x < co.Length && temp == Vector2.Zero; x++)
+					for (int x = 0; x < co.Length && normal == Vector2.Zero; x++)
 					{
-						temp = co[x].checkCollisionCircle(fx, fz, rad, ox, oz);
+						normal = co[x].checkCollisionCircle(fx, fz, rad, ox, oz);
 					}
 				}
 			}
-			return temp;
+			return normal;
 		}
 	}
 }
