@@ -339,29 +339,29 @@ namespace Labyrinth
                 return position;
 
             float movement;
-            float largement;
+            float fastmovement;
 
             if (aid == 0)
             {
                 movement = 0.070f;
-                largement = 0.15f;
+                fastmovement = 0.15f;
             }
             else if (difficulty == 0)
             {
                 if (aid == 3)
                 {
                     movement = 0.060f;
-                    largement = 0.23f;
+                    fastmovement = 0.23f;
                 }
                 else if (aid == 1)
                 {
                     movement = 0.065f;
-                    largement = 0.26f;
+                    fastmovement = 0.26f;
                 }
                 else
                 {
                     movement = 0.065f;
-                    largement = 0.18f;
+                    fastmovement = 0.18f;
                 }
             }
             else
@@ -369,22 +369,22 @@ namespace Labyrinth
                 if (aid == 3)
                 {
                     movement = 0.060f;
-                    largement = 0.26f;
+                    fastmovement = 0.26f;
                 }
                 else if (aid == 1)
                 {
                     movement = 0.075f;
-                    largement = 0.25f;
+                    fastmovement = 0.25f;
                 }
                 else
                 {
                     movement = 0.075f;
-                    largement = 0.22f;
+                    fastmovement = 0.22f;
                 }
             }
             // Attack for kinds other than 0, Run and Charge use the faster step.
             if ((action == 3 && aid != 0 ) || action == 1 || action == 7)
-                movement = largement;
+                movement = fastmovement;
 
             // Face 0 points along +X and grows toward -Z; at face = pi/2 with step 0.075 the
             // character moves (0, 0, -0.075).
