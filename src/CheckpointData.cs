@@ -292,7 +292,7 @@ namespace Labyrinth
                 if (ais[i].alive)
                     ais[i].startAction(0, true);
             }
-            // cover answer any unsaved ais
+            // cover any unsaved ais
             for (; i < ais.Length; i++)
                 ais[i].alive = false;
         }
