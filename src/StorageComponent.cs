@@ -127,12 +127,12 @@ namespace Labyrinth
                 using StorageContainer container = OpenContainer(storageDevice, container_name);
 
                 // Determine file loading name from file endwords, nothing if nothing exist.
-                string[] StringError;
+                string[] fileNames;
                 // The first file name matching "lbysave" is used. If there is no match,
                 // completepath becomes "fail" and nothing is read, but done is still set.
-                StringError = container.GetFileNames("lbysave");
-                if (StringError.Length > 0)
-                    completepath = StringError[0];
+                fileNames = container.GetFileNames("lbysave");
+                if (fileNames.Length > 0)
+                    completepath = fileNames[0];
                 else
                     completepath = "fail";
 
@@ -157,15 +157,15 @@ namespace Labyrinth
 
 
                     // read zee bytes:
-                    int a = int.Parse(format);
-                    int b = int.Parse(reader.ReadLine());
-                    int c = int.Parse(reader.ReadLine());
-                    int d = int.Parse(reader.ReadLine());
-                    int e = int.Parse(reader.ReadLine());
-                    bool[] f = new bool[20];
+                    int difficulty = int.Parse(format);
+                    int level = int.Parse(reader.ReadLine());
+                    int beaten = int.Parse(reader.ReadLine());
+                    int died = int.Parse(reader.ReadLine());
+                    int beatChallenges = int.Parse(reader.ReadLine());
+                    bool[] collectibles = new bool[20];
                     for (int i = 0; i < 20; i++)
                     {
-                        f[i] = bool.Parse(reader.ReadLine());
+                        collectibles[i] = bool.Parse(reader.ReadLine());
                     }
                     bool[] challenge = new bool[20];
                     // The loop runs up to gamedata.challenges.Length but fills a fixed 20-slot
@@ -175,96 +175,96 @@ namespace Labyrinth
                     {
                         challenge[i] = bool.Parse(reader.ReadLine());
                     }
-                    bool g = bool.Parse(reader.ReadLine());
-                    int h = int.Parse(reader.ReadLine());
-                    int j = int.Parse(reader.ReadLine());
+                    bool vibration = bool.Parse(reader.ReadLine());
+                    int cameraY = int.Parse(reader.ReadLine());
+                    int cameraX = int.Parse(reader.ReadLine());
 
 
                     // XP from Version 2 and up:
                     int xp = 0;
                     // A version 1 file has no XP data, so these defaults of xp 0 and level 1 go to
                     // InitXP.
-                    int q = 1;
+                    int exploreLevel = 1;
                     int eaten = 0;
-                    int grw = 0;
-                    int aw = 0;
+                    int grown = 0;
+                    int awardFlag = 0;
                     if (SaveVersion == 2)
                     {
                         xp = int.Parse(reader.ReadLine());
-                        q = int.Parse(reader.ReadLine());
+                        exploreLevel = int.Parse(reader.ReadLine());
                         // This value is the exploredLevels field written by save. It is parsed
                         // only to move past it, and exploredLevels is reset to 0 further down.
                         int.Parse(reader.ReadLine());
-                        grw = int.Parse(reader.ReadLine());
+                        grown = int.Parse(reader.ReadLine());
                         eaten = int.Parse(reader.ReadLine());  
-                        aw = int.Parse(reader.ReadLine());
+                        awardFlag = int.Parse(reader.ReadLine());
                     }
 
 
                     reader.Close();
 
                     // save the result that just got read to the gamedata variables:
-                    gamedata.difficulty = a;
-                    gamedata.currentlevel = gamedata.currentAdventure = b;
-                    gamedata.beaten = c;
-                    gamedata.died = d;
-                    gamedata.beatchallanges = e;
+                    gamedata.difficulty = difficulty;
+                    gamedata.currentlevel = gamedata.currentAdventure = level;
+                    gamedata.beaten = beaten;
+                    gamedata.died = died;
+                    gamedata.beatchallanges = beatChallenges;
                     for (int i = 0; i < 20; i++)
                     {
-                        gamedata.collectibles[i] = f[i];
+                        gamedata.collectibles[i] = collectibles[i];
                     }
                     for (int i = 0; i < gamedata.challenges.Length; i++)
                     {
                         gamedata.challenges[i] = challenge[i];
                     }
-                    gamedata.vibration = g;
-                    gamedata.cameraY = h;
-                    gamedata.cameraX = j;
+                    gamedata.vibration = vibration;
+                    gamedata.cameraY = cameraY;
+                    gamedata.cameraX = cameraX;
 
                     // xp related (version 2 and above)
                     gamedata.fruitEaten = eaten;
-                    gamedata.grownPlants = grw;
+                    gamedata.grownPlants = grown;
                     gamedata.exploredLevels = 0;
                     // The lines are read into locals and closed before any gamedata field is
                     // changed. Because of this, a parse failure in the middle of the file leaves
                     // the current gamedata untouched.
-                    gamedata.InitXP(xp, q);
+                    gamedata.InitXP(xp, exploreLevel);
 
 
                     // Version 1 saves had no award field, so awards are worked out from the
                     // progress that was loaded. Bits 1 to 32 are each set by one condition. If all
-                    // six are set, aw equals 0x3F and bit 64 is added on top.
+                    // six are set, awardFlag equals 0x3F and bit 64 is added on top.
                     if (SaveVersion == 1) // if read version 1:
                     {
                         mbox.SetMessage(MessageBox.Warnings.Upgrade1);
 
                         // if old game saw any progress (labyrinth entered), gets default award:
-                        if (b > 1 || c > 0)
-                            aw |= 1;
+                        if (level > 1 || beaten > 0)
+                            awardFlag |= 1;
 
                         // centipede awards can be awarded:
-                        if (c > 0)
-                            aw |= 2;
-                        if (e > 0)
-                            aw |= 4;
-                        if (e >= 12)
-                            aw |= 8;
-                        if (f[18] == true || f[19] == true)
-                            aw |= 16;
+                        if (beaten > 0)
+                            awardFlag |= 2;
+                        if (beatChallenges > 0)
+                            awardFlag |= 4;
+                        if (beatChallenges >= 12)
+                            awardFlag |= 8;
+                        if (collectibles[18] == true || collectibles[19] == true)
+                            awardFlag |= 16;
                         // This test uses gamedata.collectibles, so it depends on the collectibles
                         // already being copied above.
                         if (gamedata.collectiblesComplete() == true)
-                            aw |= 32;
-                        if (aw == 0x3F)
-                            aw |= 64;
-                        if (d >= 10)
-                            aw |= 512;
+                            awardFlag |= 32;
+                        if (awardFlag == 0x3F)
+                            awardFlag |= 64;
+                        if (died >= 10)
+                            awardFlag |= 512;
                         
                     }
 
 
                     // initiating awards:
-                    gamedata.SetAwards(aw);
+                    gamedata.SetAwards(awardFlag);
 
                     
                 }
@@ -299,12 +299,12 @@ namespace Labyrinth
                 using StorageContainer container = OpenContainer(storageDevice, container_name);
 
                 // Determine file loading name from file endwords, nothing if nothing exist.
-                string[] StringError;
+                string[] fileNames;
                 // save looks up the existing name only to choose CreateNew or Truncate. It always
                 // writes to "lbysave", while load reads whichever name the lookup returned.
-                StringError = container.GetFileNames("lbysave");
-                if (StringError.Length > 0)
-                    completepath = StringError[0];
+                fileNames = container.GetFileNames("lbysave");
+                if (fileNames.Length > 0)
+                    completepath = fileNames[0];
                 else
                     completepath = "";
 
@@ -359,7 +359,7 @@ namespace Labyrinth
                 //bytes for xp:
                 writer.Write(gamedata.GetXP());
                 writer.Write("\n");
-                // Exploration level is written here and read back into q, which is passed to
+                // Exploration level is written here and read back into exploreLevel, which is passed to
                 // InitXP as the second argument.
                 writer.Write(gamedata.GetExplorationLevel());
                 writer.Write("\n");
