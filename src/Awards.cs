@@ -19,7 +19,7 @@ namespace Labyrinth
         // Used to set the blend state of the 2d rendering system
         private BlendState customBlendState;
         // Fonts used for drawing the text next to the awards icon
-        private SpriteFont bigfont;
+        private SpriteFont smallfont;
         private SpriteFont font;
         // time remaining for displaying the award on the screen
         private TimeSpan activetime;
@@ -44,7 +44,7 @@ namespace Labyrinth
         {
             awardTex = content.Load<Texture2D>("2D/award");
             activetime = new TimeSpan();
-            bigfont = content.Load<SpriteFont>("SmallFont");
+            smallfont = content.Load<SpriteFont>("SmallFont");
             font = content.Load<SpriteFont>("GameFont");
             customBlendState = cbs;
             // set the flags to zero
@@ -323,12 +323,12 @@ namespace Labyrinth
                 }
 
                 // draw the background texture
-                sbatch.Draw(awardTex, new Vector2((float)x, (float)y),
+                sbatch.Draw(awardTex, new Vector2(x, y),
                     null, bgcol, 0.0f, Vector2.Zero, 0.7f, SpriteEffects.None, 0.0f);
 
                 // draw the text using the color to make it faded if necessary
-                sbatch.DrawString(font, GetAwardTitle(flag), new Vector2((float)(x + 32), (float)(y + 8)), fgcol);
-                sbatch.DrawString(bigfont, GetAwardText(flag), new Vector2((float)(x + 28), (float)(y + 40)), fgcol);
+                sbatch.DrawString(font, GetAwardTitle(flag), new Vector2(x + 32, y + 8), fgcol);
+                sbatch.DrawString(smallfont, GetAwardText(flag), new Vector2(x + 28, y + 40), fgcol);
 
                 if (dobatch)
                     sbatch.End();
