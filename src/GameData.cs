@@ -9,7 +9,7 @@ namespace Labyrinth
     {
         /// <summary>
         /// SetAwards(Awards) must be called before addXP can raise the level to 2 or to
-        /// maxDifficulty, or before GetAwardFlag or SetAwards(int) is used.
+        /// maxExplorationLevel, or before GetAwardFlag or SetAwards(int) is used.
         /// </summary>
         private Awards awards;	//controller for awards
 
@@ -109,7 +109,7 @@ namespace Labyrinth
         public int exploredLevels;
         public int grownPlants;
         public int fruitEaten;
-        public const int maxDifficulty = 10;
+        public const int maxExplorationLevel = 10;
 
         public int GetExplorationLevel()
         {
@@ -119,12 +119,12 @@ namespace Labyrinth
         /// <summary>
         /// Reaching the next level takes exploreLevel * 2 + 1 XP. Level 3 needs 7, and with 9 XP it
         /// moves to level 4 with 2 carried over. At most one level is gained per call. At
-        /// maxDifficulty, XP keeps accumulating but the method returns false.
+        /// maxExplorationLevel, XP keeps accumulating but the method returns false.
         /// </summary>
         public bool addXP(int axp)
         {
             xp += axp;
-            if (exploreLevel >= maxDifficulty) return false;
+            if (exploreLevel >= maxExplorationLevel) return false;
             int nextlevel = exploreLevel * 2 + 1;
             if (xp >= nextlevel)
             {
@@ -132,7 +132,7 @@ namespace Labyrinth
                 xp -= nextlevel;
                 if (exploreLevel == 2)
                     awards.ProcAward(8192);
-                else if (exploreLevel == maxDifficulty)
+                else if (exploreLevel == maxExplorationLevel)
                     awards.ProcAward(65536);
                 return true;
             }
@@ -146,12 +146,12 @@ namespace Labyrinth
         {
             // At the top level the maximum equals the current XP, so a progress display reads
             // full.
-            if (exploreLevel == maxDifficulty)
+            if (exploreLevel == maxExplorationLevel)
                 return xp;
             return exploreLevel * 2 + 1;
         }
         /// <summary>
-        /// Both values are taken as given, with no range check against maxDifficulty.
+        /// Both values are taken as given, with no range check against maxExplorationLevel.
         /// </summary>
         public void InitXP(int axp, int alevel)
         {

@@ -129,11 +129,11 @@ namespace Labyrinth.Tests
                 Assert.True(data.addXP(100));
                 Assert.Equal((3, 96), (data.GetExplorationLevel(), data.GetXP()));
 
-                data.InitXP(0, GameData.maxDifficulty - 1);
-                Assert.True(data.addXP(GameData.maxDifficulty * 2));
+                data.InitXP(0, GameData.maxExplorationLevel - 1);
+                Assert.True(data.addXP(GameData.maxExplorationLevel * 2));
                 Assert.Equal(65536, data.GetAwardFlag() & 65536);
                 Assert.False(data.addXP(50));
-                Assert.Equal(GameData.maxDifficulty, data.GetExplorationLevel());
+                Assert.Equal(GameData.maxExplorationLevel, data.GetExplorationLevel());
                 Assert.Equal(data.GetXP(), data.GetMaxXP());
             }
         }
