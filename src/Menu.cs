@@ -427,7 +427,7 @@ namespace Labyrinth
         /// </summary>
         private void updateParticles(GameTime gameTime)
         {
-            Vector2 g = new Vector2(0, (0.9f));
+            Vector2 gravity = new Vector2(0, (0.9f));
             float et = gameTime.ElapsedGameTime.Milliseconds / 100.0f;
             float displ;
             for (int i = 0; i < particles.Length; i++)
@@ -439,10 +439,10 @@ namespace Labyrinth
                         particles[i].alive = false;
                         continue;
                     }
-                    displ = (float)Math.Sin((double)((40.0f / 2) * (particles[i].x / 1280) / (50 * (float)Math.PI)));
+                    displ = (float)Math.Sin((40.0f / 2) * (particles[i].x / 1280) / (50 * (float)Math.PI));
 
-                    particles[i].speed.X += g.X * et * particles[i].mass;
-                    particles[i].speed.Y += (0.8f) * g.Y * et * particles[i].mass + displ;
+                    particles[i].speed.X += gravity.X * et * particles[i].mass;
+                    particles[i].speed.Y += (0.8f) * gravity.Y * et * particles[i].mass + displ;
                     particles[i].x += particles[i].speed.X * et;
                     particles[i].y += (1.5f) * particles[i].speed.Y * (et);
                     particles[i].angle += particles[i].mass * ((float)random.NextDouble()) / 8;
@@ -963,7 +963,7 @@ namespace Labyrinth
         {
             // Scroll offset in pixels, cycling 0-175 every 5 s. Example: 2.5 s into the cycle
             // gives 87. That is one tile width, so the row of tiles wraps seamlessly.
-            int s = (int)(((time.TotalSeconds - vinesoffset.TotalSeconds) % 5) * 175.0 / 5.0);
+            int scroll = (int)(((time.TotalSeconds - vinesoffset.TotalSeconds) % 5) * 175.0 / 5.0);
 
             if (introtime.Seconds < 3 && menumode == 1)
             {
@@ -1027,19 +1027,19 @@ namespace Labyrinth
                 if (vinesoffset.TotalSeconds == 0)
                 {
                     vinesoffset = time;
-                    s = (int)(((time.TotalSeconds - vinesoffset.TotalSeconds) % 5) * 175.0 / 5.0);
+                    scroll = (int)(((time.TotalSeconds - vinesoffset.TotalSeconds) % 5) * 175.0 / 5.0);
                 }
                 // Nine 175 px tiles from -235 to 1165 cover the 1280 px width across the whole
                 // 0-175 shift.
-                spritebatch.Draw(menuvines, new Rectangle(465 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(290 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(115 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(-60 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(-235 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(640 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(815 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(990 + s, 548, 175, 84), new Color(fade, fade, fade));
-                spritebatch.Draw(menuvines, new Rectangle(1165 + s, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(465 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(290 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(115 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(-60 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(-235 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(640 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(815 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(990 + scroll, 548, 175, 84), new Color(fade, fade, fade));
+                spritebatch.Draw(menuvines, new Rectangle(1165 + scroll, 548, 175, 84), new Color(fade, fade, fade));
             }
         }
 
@@ -1157,19 +1157,19 @@ namespace Labyrinth
                 spritebatch.Draw(awardBack, new Vector2(40, 30), Color.White);
                 // Award ids are powers of two: 1, 2, 4 … 2^17 across 3 columns of 6, one bit per
                 // award.
-                int v = 1;
+                int award = 1;
                 for (int i = 0; i < 3; i++)
                 {
                     for (int j = 0; j < 6; j++)
                     {                   
-                        awards.DrawAward(spritebatch, v, 80 + i*380, 64 + j*76, false, true);   
-                        v *= 2;
+                        awards.DrawAward(spritebatch, award, 80 + i*380, 64 + j*76, false, true);   
+                        award *= 2;
                     }
                 }
             }
         }
 
-        private void DrawAdventure(float fade, GameTime gameTime, float angle)
+        private void DrawExploration(float fade, GameTime gameTime, float angle)
         {        
             if (fade < 1) 
             {
@@ -1422,7 +1422,7 @@ namespace Labyrinth
                 float amt = (2000 - (fadeeffect.Milliseconds + 1000 * fadeeffect.Seconds))/2000f;
                 // During a fade-out the exploration panel uses the darker of its own fade-in and
                 // the global fade.
-                DrawAdventure(Math.Min(amt, fade), gameTime, angle/2f);
+                DrawExploration(Math.Min(amt, fade), gameTime, angle/2f);
             }
             awards.DrawActiveAward(spritebatch, false, gameTime);
             spritebatch.End();
