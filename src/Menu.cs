@@ -731,7 +731,7 @@ namespace Labyrinth
                                         // continuing.
                                         if (gamedata.currentlevel < 1 || gamedata.currentlevel > 10)
                                         {
-                                            gamedata.currentlevel = 1;
+                                            gamedata.currentlevel = startingLevel;
                                         }
                                         break;
                                     case 2:     //challenges
@@ -790,8 +790,8 @@ namespace Labyrinth
 
                                 tomode = 3;
                                 fadetime = new TimeSpan(0);
-                                gamedata.currentlevel = 1;
-                                gamedata.currentAdventure = 1;
+                                gamedata.currentlevel = startingLevel;
+                                gamedata.currentAdventure = startingLevel;
                                 // In the Normal/Hard choice, selected 0 is the upper item. The
                                 // code maps selected 1 to difficulty 0 and selected 0 to
                                 // difficulty 1.
@@ -832,8 +832,8 @@ namespace Labyrinth
                                 {
                                     tomode = 3;
                                     fadetime = new TimeSpan(0);
-                                    gamedata.currentlevel = 1;
-                                    gamedata.currentAdventure = 1;
+                                    gamedata.currentlevel = startingLevel;
+                                    gamedata.currentAdventure = startingLevel;
                                     gamedata.difficulty = 0;
                                 }
                                 else
