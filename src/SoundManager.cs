@@ -625,17 +625,17 @@ namespace Labyrinth
         /// </summary>
         public void playSoundEffect(string soundname, Vector3 source)
         {
-            int thegoat = -1;
-            for (int i = 0; i < sounds.Length && thegoat == -1; i++)
+            int slot = -1;
+            for (int i = 0; i < sounds.Length && slot == -1; i++)
             {
                 if (sounds[i] == null || sounds[i].State == SoundState.Stopped)
                 {
-                    thegoat = i;
+                    slot = i;
                 }
             }
             // When all four slots are busy, the effect is dropped rather than cutting off another
             // sound.
-            if (thegoat == -1)
+            if (slot == -1)
             {
                 // no open slot for instance for the sound effect
                 return;
@@ -646,93 +646,93 @@ namespace Labyrinth
                 // emitter is touched.
                 case "click":
                 case "Click":
-                    sounds[thegoat] = click.CreateInstance();
-                    sounds[thegoat].Volume = 0.3f;
-                    sounds[thegoat].Play();
+                    sounds[slot] = click.CreateInstance();
+                    sounds[slot].Volume = 0.3f;
+                    sounds[slot].Play();
                     return;
                 case "page_right":
-                    sounds[thegoat] = page_right.CreateInstance();
-                    sounds[thegoat].Volume = 0.5f;
-                    sounds[thegoat].Play();
+                    sounds[slot] = page_right.CreateInstance();
+                    sounds[slot].Volume = 0.5f;
+                    sounds[slot].Play();
                     return;
                 case "page_left":
-                    sounds[thegoat] = page_left.CreateInstance();
-                    sounds[thegoat].Volume = 0.5f;
-                    sounds[thegoat].Play();
+                    sounds[slot] = page_left.CreateInstance();
+                    sounds[slot].Volume = 0.5f;
+                    sounds[slot].Play();
                     return;
 
 
                 case "drama":
-                    sounds[thegoat] = drama.CreateInstance();
+                    sounds[slot] = drama.CreateInstance();
                     break;
                 case "adult":
-                    sounds[thegoat] = adultRoar.CreateInstance();
+                    sounds[slot] = adultRoar.CreateInstance();
                     break;
                 case "roar":
                 case "minotaur":
-                    sounds[thegoat] = minotaur.CreateInstance();
+                    sounds[slot] = minotaur.CreateInstance();
                     break;
                 case "caw":
                 case "cawing":
-                    sounds[thegoat] = cawing.CreateInstance();
+                    sounds[slot] = cawing.CreateInstance();
                     break;
                 case "gate":
-                    sounds[thegoat] = gate.CreateInstance();
+                    sounds[slot] = gate.CreateInstance();
                     break;
                 case "ravenscream":
-                    sounds[thegoat] = ravenscream.CreateInstance();
+                    sounds[slot] = ravenscream.CreateInstance();
                     break;
                 case "grinding":
-                    sounds[thegoat] = grinding.CreateInstance();
+                    sounds[slot] = grinding.CreateInstance();
                     break;
                 case "lever":
-                    sounds[thegoat] = lever.CreateInstance();
+                    sounds[slot] = lever.CreateInstance();
                     break;
                 case "metalwheel":
-                    sounds[thegoat] = metalwheel.CreateInstance();
+                    sounds[slot] = metalwheel.CreateInstance();
                     break;
                 case "door":
-                    sounds[thegoat] = door.CreateInstance();
+                    sounds[slot] = door.CreateInstance();
                     break;
                 case "growl":
-                    sounds[thegoat] = growl.CreateInstance();
+                    sounds[slot] = growl.CreateInstance();
                     break;
                 case "beach":
-                    sounds[thegoat] = beach.CreateInstance();
+                    sounds[slot] = beach.CreateInstance();
                     break;
                 case "shatter":
-                    sounds[thegoat] = shatter.CreateInstance();
+                    sounds[slot] = shatter.CreateInstance();
                     break;
                 case "branchbreak":
-                    sounds[thegoat] = branchBreak.CreateInstance();
+                    sounds[slot] = branchBreak.CreateInstance();
                     break;
                 case "treebreak":
-                    sounds[thegoat] = treeBreak.CreateInstance();
+                    sounds[slot] = treeBreak.CreateInstance();
                     break;
                 case "metalscreech":
-                    sounds[thegoat] = metalscreech.CreateInstance();
+                    sounds[slot] = metalscreech.CreateInstance();
                     break;
                 case "breakvase":
-                    sounds[thegoat] = breakVase.CreateInstance();
+                    sounds[slot] = breakVase.CreateInstance();
                     break;
                 case "fwoosh1":
-                    sounds[thegoat] = fwoosh1.CreateInstance();
+                    sounds[slot] = fwoosh1.CreateInstance();
                     break;
                 case "fwoosh2":
-                    sounds[thegoat] = fwoosh2.CreateInstance();
+                    sounds[slot] = fwoosh2.CreateInstance();
                     break;
                 case "shadowpit":
-                    sounds[thegoat] = shadowpit.CreateInstance();
+                    sounds[slot] = shadowpit.CreateInstance();
                     break;
                 case "trap":
-                    sounds[thegoat] = trap.CreateInstance();
+                    sounds[slot] = trap.CreateInstance();
                     break;
                 case "boardcreek":
                 case "boardcreak":
-                    sounds[thegoat] = boardcreek.CreateInstance();
+                    sounds[slot] = boardcreek.CreateInstance();
                     break;
                 case "gasp":
-                    sounds[thegoat] = gasp.CreateInstance();
+                    sounds[slot] = gasp.CreateInstance();
                     // The gasp source is lowered by 10. That is 5 below the caller's point once
                     // you account for the listener's +5 offset.
                     source.Y -= 10;
@@ -741,8 +741,8 @@ namespace Labyrinth
             // There is one shared emitter, so its position is valid only for the Apply3D call that
             // follows.
             emitter.Position = source;
-            sounds[thegoat].Apply3D(listener, emitter);
-            sounds[thegoat].Play();
+            sounds[slot].Apply3D(listener, emitter);
+            sounds[slot].Play();
         }
 
         /// <summary>
@@ -752,15 +752,15 @@ namespace Labyrinth
         public void playSoundEffect(int objid, int action, Vector3 source)
         {
             if (action == 0) return;
-            int thegoat = -1;
-            for (int i = 0; i < sounds.Length && thegoat == -1; i++)
+            int slot = -1;
+            for (int i = 0; i < sounds.Length && slot == -1; i++)
             {
                 if (sounds[i] == null || sounds[i].State == SoundState.Stopped)
                 {
-                    thegoat = i;
+                    slot = i;
                 }
             }
-            if (thegoat == -1)
+            if (slot == -1)
             {
                 // no open slot for instance for the sound effect
                 return;
@@ -768,81 +768,81 @@ namespace Labyrinth
             switch (objid)
             {
                 case 203:
-                    sounds[thegoat] = grinding.CreateInstance();
+                    sounds[slot] = grinding.CreateInstance();
                     break;
                 case 204:
-                    sounds[thegoat] = treeBreak.CreateInstance(); // wood breaking 
+                    sounds[slot] = treeBreak.CreateInstance(); // wood breaking 
                     break;
                 case 306:
-                    sounds[thegoat] = door.CreateInstance();
+                    sounds[slot] = door.CreateInstance();
                     break;
                 case 3:
-                    sounds[thegoat] = gate.CreateInstance();
+                    sounds[slot] = gate.CreateInstance();
                     break;
                 case 4:
                     // Object 4 makes a sound only on action 2. Any other action releases the slot
                     // without playing.
                     if (action == 2)
                     {
-                        sounds[thegoat] = trap.CreateInstance();
+                        sounds[slot] = trap.CreateInstance();
                         break;
                     }
                     else
                     {
-                        thegoat = -1;
+                        slot = -1;
                         break;
                     }
                 case 309:
-                    sounds[thegoat] = shatter.CreateInstance();
+                    sounds[slot] = shatter.CreateInstance();
                     break;
                 case 13: // metal screek
-                    sounds[thegoat] = metalscreech.CreateInstance();
+                    sounds[slot] = metalscreech.CreateInstance();
                     break;
                 case 505:
-                    sounds[thegoat] = metalwheel.CreateInstance();
+                    sounds[slot] = metalwheel.CreateInstance();
                     break;
                 case 506:
                 case 507:
                 case 509:
-                    sounds[thegoat] = lever.CreateInstance();
+                    sounds[slot] = lever.CreateInstance();
                     break;
                 case 15:
-                    sounds[thegoat] = shadowpit.CreateInstance();
+                    sounds[slot] = shadowpit.CreateInstance();
                     break;
                 case 6:
                     // Object 6 makes a sound only on action 3.
                     if (action == 3)
                     {
-                        sounds[thegoat] = ravenscream.CreateInstance();
+                        sounds[slot] = ravenscream.CreateInstance();
                         break;
                     }
                     else
                     {
-                        thegoat = -1;
+                        slot = -1;
                         break;
                     }
                     
                 case 603:
-                    sounds[thegoat] = breakVase.CreateInstance();
+                    sounds[slot] = breakVase.CreateInstance();
                     break;
                 case 909:
-                    sounds[thegoat] = branchBreak.CreateInstance();
+                    sounds[slot] = branchBreak.CreateInstance();
                     break;
                 case 908:
-                    sounds[thegoat] = grinding.CreateInstance();
+                    sounds[slot] = grinding.CreateInstance();
                     break;
                 default:
                     // Unmapped objects play nothing, and the slot stays free.
-                    thegoat = -1;
+                    slot = -1;
                     break;
             }
-            if (thegoat == -1)
+            if (slot == -1)
             {
                 return;
             }
             emitter.Position = source;
-            sounds[thegoat].Apply3D(listener, emitter);
-            sounds[thegoat].Play();
+            sounds[slot].Apply3D(listener, emitter);
+            sounds[slot].Play();
         }
 
         /// <summary>
