@@ -53,7 +53,7 @@ namespace Labyrinth
 
         public void Update(GameTime gameTime, ref Vector3 windDir, float windSpeed)
         {
-            int aktiv=0;
+            int freeSlots=0;
             for (int i = 0; i < NUMCLOUDS; i++)
             {
                 // A cloud whose far edge passes the map size on X is retired by zeroing its
@@ -61,13 +61,13 @@ namespace Labyrinth
                 if (clouds[i].center.X + clouds[i].radius > mapsize)
                 {
                     clouds[i].radius = 0;
-                    aktiv++;
+                    freeSlots++;
                     continue;
                 }
 
                 if (clouds[i].radius == 0) 
                 {
-                    aktiv++;
+                    freeSlots++;
                     continue;
                 }
                 
@@ -86,11 +86,11 @@ namespace Labyrinth
 
             // Respawning waits until at least three slots are free, so clouds arrive in groups
             // around one shared start point.
-            if (aktiv >= 3)
+            if (freeSlots >= 3)
             {
                 // The start point lies up to 60 units before X = 0 and anywhere from -100 to
                 // mapsize - 1 on Z; for mapsize 200, Z falls in -100..99.
-                Vector2 startpos = new Vector2((float)(-rand.NextDouble() * 60), (int)(rand.Next((int)(mapsize + 100)) - 100));
+                Vector2 startpos = new Vector2((float)(-rand.NextDouble() * 60), rand.Next(mapsize + 100) - 100);
                 for (int i = 0; i < NUMCLOUDS; i++)
                 {
                     if (clouds[i].radius == 0)
