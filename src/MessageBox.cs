@@ -85,20 +85,20 @@ namespace Labyrinth
 
         public void Draw(GameTime gameTime)
         {
-            float stF = 1;
-            // Scale factor: 0.5 s gives stF 0.5 (half size, half alpha); from 1 s up to 9 s it
+            float scale = 1;
+            // Scale factor: 0.5 s gives scale 0.5 (half size, half alpha); from 1 s up to 9 s it
             // stays 1.
-            if (this.time.TotalSeconds < 2) { stF = (float)Math.Min(this.time.TotalSeconds, 1); }
-            else if (this.time.TotalSeconds >= 9) { stF = 10f - (float)this.time.TotalSeconds; } 
+            if (this.time.TotalSeconds < 2) { scale = (float)Math.Min(this.time.TotalSeconds, 1); }
+            else if (this.time.TotalSeconds >= 9) { scale = 10f - (float)this.time.TotalSeconds; } 
 
             spritebatch.Begin(SpriteSortMode.Immediate, customBlendState);
 
-            // Centred on 640,360, the middle of a 1280x720 screen; width and height scale by stF,
+            // Centred on 640,360, the middle of a 1280x720 screen; width and height follow scale,
             // so the box grows from and shrinks into the centre.
-            spritebatch.Draw(back, new Rectangle(640 - (int)(stF * back.Width / 2), 360 - (int)(stF * back.Height / 2), (int)(stF * (float)back.Width), (int)(stF * (float)back.Height)), new Color(1f, 1f, 1f, stF));
-            // Text and buttons appear only at full size; stF is exactly 1 only on the held
+            spritebatch.Draw(back, new Rectangle(640 - (int)(scale * back.Width / 2), 360 - (int)(scale * back.Height / 2), (int)(scale * back.Width), (int)(scale * back.Height)), new Color(1f, 1f, 1f, scale));
+            // Text and buttons appear only at full size; scale is exactly 1 only on the held
             // stretch, since the grow-in clamps to 1 and the fade-out starts at 9 s.
-            if (stF == 1)
+            if (scale == 1)
             {
                 // Only the A prompt is drawn, though Update also accepts B to go back.
                 spritebatch.Draw(buttonA, new Rectangle(860, 500, 32, 32), Color.White);
