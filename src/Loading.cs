@@ -141,10 +141,10 @@ namespace Labyrinth
                 return true;
 
             // check if the string is finished drawing or not
-            if (seconds >= ( (float)text.Length * lettertime + 2.0f ))
+            if (seconds >= ( text.Length * lettertime + 2.0f ))
             {
                 // re-calc alpha and clamp it
-                alpha = 1.0f - ((float)seconds - ((float)text.Length * lettertime + 2.0f)) / 4.0f;
+                alpha = 1.0f - ((float)seconds - (text.Length * lettertime + 2.0f)) / 4.0f;
                 MathHelper.Clamp(alpha, 0.0f, 1.0f);
                 // if alpha is zero or less, its all done faded
                 if (alpha <= 0.1f)
@@ -186,123 +186,123 @@ namespace Labyrinth
         public void Draw(GameTime gameTime)
         {
             graphics.GraphicsDevice.Clear(new Microsoft.Xna.Framework.Color(0, 0, 0));
-            // Each drawString call overwrites tmp, so after the switch it holds only the last
-            // line's result; earlier lines report true once passed, so tmp turns true only when
+            // Each drawString call overwrites finished, so after the switch it holds only the last
+            // line's result; earlier lines report true once passed, so finished turns true only when
             // the final line has faded. It also gates the wait message.
-            bool tmp = true;
+            bool finished = true;
             spritebatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             switch (level)
             {
                 // Levels 1 to 10 each have four lines; any other level shows the single loading
                 // line.
                 case 1:
-                    tmp = drawString("\"Where am...?\"", 100, 200,
+                    finished = drawString("\"Where am...?\"", 100, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("\"How long have...  been trapped here?\"", 150, 300,
+                    finished = drawString("\"How long have...  been trapped here?\"", 150, 300,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref white);
-                    tmp = drawString("\"The Tower... remember... must find the Tower.\"", 200, 400,
+                    finished = drawString("\"The Tower... remember... must find the Tower.\"", 200, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref white);
-                    tmp = drawString("Seek and find, young one...", 500, 500,
+                    finished = drawString("Seek and find, young one...", 500, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 2:
-                    tmp = drawString("\"Cannot remember who... am.\"", 200, 200,
+                    finished = drawString("\"Cannot remember who... am.\"", 200, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("I found her, found her...", 600, 300,
+                    finished = drawString("I found her, found her...", 600, 300,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("\"Who said that?\"", 250, 400,
+                    finished = drawString("\"Who said that?\"", 250, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref white);
-                    tmp = drawString("Intelligent vessel, ready to learn...", 400, 500,
+                    finished = drawString("Intelligent vessel, ready to learn...", 400, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 3:
-                    tmp = drawString("\"How much of this place have... seen?\"", 100, 200,
+                    finished = drawString("\"How much of this place have... seen?\"", 100, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("\"Yet the Tower still lies buried in the Labyrinth.\"", 150, 350,
+                    finished = drawString("\"Yet the Tower still lies buried in the Labyrinth.\"", 150, 350,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref white);
-                    tmp = drawString("Poor daughter, so confused...", 300, 500,
+                    finished = drawString("Poor daughter, so confused...", 300, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref raven);
-                    tmp = drawString("Not as it seems, it seems...", 400, 300,
+                    finished = drawString("Not as it seems, it seems...", 400, 300,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 4:
-                    tmp = drawString("\"Voice in my head...\"", 200, 200,
+                    finished = drawString("\"Voice in my head...\"", 200, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("What comes of disuse, decay?", 350, 350,
+                    finished = drawString("What comes of disuse, decay?", 350, 350,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("\"Who is that?\"", 150, 150,
+                    finished = drawString("\"Who is that?\"", 150, 150,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref white); 
-                    tmp = drawString("No light is left after darkness comes, comes...", 100, 500,
+                    finished = drawString("No light is left after darkness comes, comes...", 100, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 5:
-                    tmp = drawString("\"Memories slowly return of another place.\"", 200, 200,
+                    finished = drawString("\"Memories slowly return of another place.\"", 200, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("Must unlearn to learn...", 350, 250,
+                    finished = drawString("Must unlearn to learn...", 350, 250,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("\"A house, a garden, the Labyrinth and Tower?\"", 300, 400,
+                    finished = drawString("\"A house, a garden, the Labyrinth and Tower?\"", 300, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref white);
-                    tmp = drawString("Listen daughter, to my sweet, silent song...", 400, 500,
+                    finished = drawString("Listen daughter, to my sweet, silent song...", 400, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 6:
-                    tmp = drawString("\"I... change. The Labyrinth, it...\"", 200, 200,
+                    finished = drawString("\"I... change. The Labyrinth, it...\"", 200, 200,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("Broken mind, filled with cracks...", 350, 350,
+                    finished = drawString("Broken mind, filled with cracks...", 350, 350,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("All starts to decay, to decay...", 300, 500,
+                    finished = drawString("All starts to decay, to decay...", 300, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref raven);
-                    tmp = drawString("\"It is shaping me, guiding me.\"", 200, 400,
+                    finished = drawString("\"It is shaping me, guiding me.\"", 200, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref white);
                     break;
                 case 7:
-                    tmp = drawString("Feel the hunters, they seek...", 200, 200,
+                    finished = drawString("Feel the hunters, they seek...", 200, 200,
                         time.TotalSeconds, 1, ref raven);
-                    tmp = drawString("\"My one friend...\"", 150, 400,
+                    finished = drawString("\"My one friend...\"", 150, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref white);
-                    tmp = drawString("Can't trust them, can't hope...", 350, 500,
+                    finished = drawString("Can't trust them, can't hope...", 350, 500,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref raven);
-                    tmp = drawString("Trust me, trust me...", 350, 200,
+                    finished = drawString("Trust me, trust me...", 350, 200,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 8:
-                    tmp = drawString("\"They started it. Their fault...\"", 200, 400,
+                    finished = drawString("\"They started it. Their fault...\"", 200, 400,
                         time.TotalSeconds, 1, ref white);
-                    tmp = drawString("Find strength in darkness...", 350, 200,
+                    finished = drawString("Find strength in darkness...", 350, 200,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("\"Came to my house...\"", 250, 400,
+                    finished = drawString("\"Came to my house...\"", 250, 400,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref white);
-                    tmp = drawString("Find satisfaction in death...", 500, 600,
+                    finished = drawString("Find satisfaction in death...", 500, 600,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 case 9:
-                    tmp = drawString("Pain, Fear, Despair...", 400, 200,
+                    finished = drawString("Pain, Fear, Despair...", 400, 200,
                         time.TotalSeconds, 1, ref raven);
-                    tmp = drawString("Terror once more...", 300, 300,
+                    finished = drawString("Terror once more...", 300, 300,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("Take your gifts, my child...", 100, 100,
+                    finished = drawString("Take your gifts, my child...", 100, 100,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref raven);
-                    tmp = drawString("\"I am not who I once was.\"", 300, 360,
+                    finished = drawString("\"I am not who I once was.\"", 300, 360,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref white);
                     break;
                 case 10:      
-                    tmp = drawString("Hear my voice, heed my instructions...", 100, 150,
+                    finished = drawString("Hear my voice, heed my instructions...", 100, 150,
                         time.TotalSeconds, 1, ref raven);
-                    tmp = drawString("I will teach you...", 150, 250,
+                    finished = drawString("I will teach you...", 150, 250,
                         time.TotalSeconds - texttime.TotalSeconds, 2, ref raven);
-                    tmp = drawString("And you will be my hand of darkness...", 150, 350,
+                    finished = drawString("And you will be my hand of darkness...", 150, 350,
                         time.TotalSeconds - texttime.TotalSeconds, 3, ref raven);
-                    tmp = drawString("Open your eyes. Welcome home...", 100, 600,
+                    finished = drawString("Open your eyes. Welcome home...", 100, 600,
                         time.TotalSeconds - texttime.TotalSeconds, 4, ref raven);
                     break;
                 default:
-                    tmp = drawString("Loading . . . . . . . . .   ", 200, 500,
+                    finished = drawString("Loading . . . . . . . . .   ", 200, 500,
                         time.TotalSeconds, 1, ref white);
                     break;
             }
             // tell player to wait if its taking a while
             if (time.TotalSeconds > 15.0)
-                if (tmp)
+                if (finished)
                     spritebatch.DrawString(font, "Still loading, please wait...",
                         new Vector2((float)(500f + (100.0 * Math.Cos(time.TotalSeconds))), 400f), Microsoft.Xna.Framework.Color.White);
             // The wait message above appears only after 15 seconds and after the last line has
@@ -311,7 +311,7 @@ namespace Labyrinth
             spritebatch.End();
 
             // if the completed text screen was just shown, signal done
-            if (tmp)
+            if (finished)
                 done = true;
         }
     }
