@@ -51,7 +51,7 @@ namespace Labyrinth
 				// Fade runs from 0 to 1 over the first 2 seconds; e.g. 1.5 s gives 1500 / 2000 =
 				// 0.75, and the light Y moves to 0.75 * 250 / 720.
 				float fadein = ((time.Seconds * 1000) + time.Milliseconds) / 2000f;
-				lightPosition.Y = ((float)(fadein) * 250 / 720);
+				lightPosition.Y = (fadein * 250 / 720);
 				bloom.lightPosition = lightPosition;
 			}
 		}
@@ -60,12 +60,12 @@ namespace Labyrinth
 		{
 			spritebatch.Begin(SpriteSortMode.Immediate, BlendState.Additive);
 			spritebatch.GraphicsDevice.Clear(Color.Black);
-			float change,fixLineBloom = 250;
+			float change,slide = 250;
 			if (time < TimeSpan.FromSeconds(2))
 			{
 				change = ((time.Seconds * 1000) + time.Milliseconds) / 2000f;
 				// The burst slides down with the fade, from y = -358 at 0 s to -108 at 2 s.
-				spritebatch.Draw(splashback, new Vector2(20, ((float)(change) * fixLineBloom - (fixLineBloom + 108))), 
+				spritebatch.Draw(splashback, new Vector2(20, (change * slide - (slide + 108))), 
 					new Color(1,1,1,change));
 				spritebatch.Draw(splashfront, new Vector2(0,0), new Color(1,1,1,change));
 			}
