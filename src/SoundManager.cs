@@ -448,34 +448,34 @@ namespace Labyrinth
             if (playing == PlayState.Stopped)
             {
                 //find wind instance slot
-                int winstd = -1;
+                int slot = -1;
                 // The first empty or stopped slot is taken. If every slot is busy, nothing starts,
                 // and the check repeats on the next frame.
-                for (int i = 0; i < sounds.Length && winstd == -1; i++)
+                for (int i = 0; i < sounds.Length && slot == -1; i++)
                 {
                     if (sounds[i] == null || sounds[i].State == SoundState.Stopped)
                     {
-                        winstd = i;
+                        slot = i;
                     }
                 }
-                if (queuesong != -1 && winstd != -1)
+                if (queuesong != -1 && slot != -1)
                 {
                     switch (queuesong)
                     {
                         case 0:
-                            sounds[winstd] = ambient_light.CreateInstance();
+                            sounds[slot] = ambient_light.CreateInstance();
                             break;
                         case 1:
-                            sounds[winstd] = ambient_dark.CreateInstance();
+                            sounds[slot] = ambient_dark.CreateInstance();
                             break;
                         case 2:
-                            sounds[winstd] = theme.CreateInstance();
+                            sounds[slot] = theme.CreateInstance();
                             break;
                         case 3: //finale
-                            sounds[winstd] = finale.CreateInstance();
+                            sounds[slot] = finale.CreateInstance();
                             break;
                         case 4:
-                            sounds[winstd] = buildupdown.CreateInstance();
+                            sounds[slot] = buildupdown.CreateInstance();
                             break;
                     }
                     // lastSong lets playSong refuse to queue this same song again right after it.
@@ -485,19 +485,19 @@ namespace Labyrinth
                     playing = PlayState.Playing;
                     // volume is the level last set by playSong, chancePlaySong or forcePlaySong's
                     // caller. It is 1 after LoadContent.
-                    sounds[winstd].Volume = volume;
-                    sounds[winstd].Play();
-                    songIndex = winstd;
+                    sounds[slot].Volume = volume;
+                    sounds[slot].Play();
+                    songIndex = slot;
                 }
-                else if (winstd != -1)
+                else if (slot != -1)
                 {
                     // Wind resets lastSong, so after a gust any song may be queued again.
                     lastSong = -1;
-                    sounds[winstd] = wind[rand.Next(wind.Length)].CreateInstance();
+                    sounds[slot] = wind[rand.Next(wind.Length)].CreateInstance();
                     playing = PlayState.Playing;
-                    sounds[winstd].Volume = 1;
-                    sounds[winstd].Play();
-                    songIndex = winstd;
+                    sounds[slot].Volume = 1;
+                    sounds[slot].Play();
+                    songIndex = slot;
                 }
             }
 
