@@ -909,12 +909,12 @@ namespace Labyrinth
         /// </summary>
         public void registerWater(ref Vector3 wpos, float radius)
         {
-            float volume = computeWaterVolume(ref wpos, radius);
-            if (volume > waterVolume || waterRadius == 0)
+            float sourceVolume = computeWaterVolume(ref wpos, radius);
+            if (sourceVolume > waterVolume || waterRadius == 0)
             {
                 waterRadius = radius;
                 waterPosition = wpos;
-                waterVolume = volume;
+                waterVolume = sourceVolume;
             }
         }
     }
