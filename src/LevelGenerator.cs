@@ -1061,48 +1061,48 @@ namespace Labyrinth
                     numDispenser = var;
             }
             // Finds the first dispenser. The loop below assumes the dispensers were stored in
-            // consecutive slots from this index, since firefly is incremented once per placed
+            // consecutive slots from this index, since dispenser is incremented once per placed
             // dispenser.
-            int firefly = -1;
-            for (int i = 0; i < objects.Length && firefly == -1; i++)
+            int dispenser = -1;
+            for (int i = 0; i < objects.Length && dispenser == -1; i++)
                 if (objects[i].id == 3)
-                    firefly = i;
+                    dispenser = i;
             for (var = 0; var < numDispenser; var++)
             {
                 // Looks for a free wall-adjacent tile no deeper than the dispenser, about 1 tile
                 // away from it. An id-2 object is placed on the wall side and linked to the
                 // dispenser's index through child.
-                gtemp = GrabLessWallNearTile((int)(objects[firefly].position.X / 10), (int)(objects[firefly].position.Z / 10), 1, map[(int)(objects[firefly].position.X / 10)][(int)(objects[firefly].position.Z / 10)].depth, true);
-                depth = map[(int)(objects[firefly].position.X / 10)][(int)(objects[firefly].position.Z / 10)].depth;
+                gtemp = GrabLessWallNearTile((int)(objects[dispenser].position.X / 10), (int)(objects[dispenser].position.Z / 10), 1, map[(int)(objects[dispenser].position.X / 10)][(int)(objects[dispenser].position.Z / 10)].depth, true);
+                depth = map[(int)(objects[dispenser].position.X / 10)][(int)(objects[dispenser].position.Z / 10)].depth;
                 if (gtemp != Vector2.Zero)
                 {
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 1, 0, (gtemp.Y * 10) + 5), 0f, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 1, 0, (gtemp.Y * 10) + 5), 0f, dispenser));
                     else
                         if (map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                            AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 9), MathHelper.PiOver2, firefly));
+                            AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 9), MathHelper.PiOver2, dispenser));
                         else
                             if (map[(int)gtemp.X + 1][(int)gtemp.Y].wall)
-                                AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 9, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, firefly));
+                                AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 9, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, dispenser));
                             else
                                 if (map[(int)gtemp.X][(int)gtemp.Y - 1].wall)
-                                    AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 1), 3 * MathHelper.PiOver2, firefly));
+                                    AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 1), 3 * MathHelper.PiOver2, dispenser));
                 }
                 else
                 {
                     // When no tile fits, the object goes inside the dispenser's own tile, offset 1
                     // unit toward the first open neighbour that is shallower than it.
-                    gtemp = new Vector2((int)(objects[firefly].position.X / 10), (int)(objects[firefly].position.Z / 10));
+                    gtemp = new Vector2((int)(objects[dispenser].position.X / 10), (int)(objects[dispenser].position.Z / 10));
                     if (!map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X - 1][(int)gtemp.Y].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 4, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 4, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, dispenser));
                     else if (!map[(int)gtemp.X][(int)gtemp.Y + 1].wall && map[(int)gtemp.X][(int)gtemp.Y + 1].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 6), 3f / 2f * (float)System.Math.PI, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 6), 3f / 2f * (float)System.Math.PI, dispenser));
                     else if (!map[(int)gtemp.X + 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 6, 0, (gtemp.Y * 10) + 5), 0, firefly));
-                    else AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 4), (float)(System.Math.PI / 2), firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 6, 0, (gtemp.Y * 10) + 5), 0, dispenser));
+                    else AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 4), (float)(System.Math.PI / 2), dispenser));
 
                 }
-                firefly++;
+                dispenser++;
             }
 
             // Coverable objects (id 1) number at most diff * spaces / 6. For example, spaces 120
@@ -1136,32 +1136,32 @@ namespace Labyrinth
             // Finds the first tree (id 7). The trees fill consecutive slots from this index, so
             // each blossom (id 8) below is linked to the next tree in turn and is placed against a
             // wall 1 to 3*diff tiles away from it.
-            int blossom = -1;
-            for (int i = 0; i < objects.Length && blossom == -1; i++)
+            int tree = -1;
+            for (int i = 0; i < objects.Length && tree == -1; i++)
                 if (objects[i].id == 7)
-                    blossom = i;
+                    tree = i;
 
             for (var = 0; var < numTree; var++)
             {
-                gtemp = GrabLessWallNearTile((int)(objects[blossom].position.X / 10), (int)(objects[blossom].position.Z / 10), rand.Next((int)(3 * diff)) + 1, map[(int)(objects[blossom].position.X / 10)][(int)(objects[blossom].position.Z / 10)].depth, true);
+                gtemp = GrabLessWallNearTile((int)(objects[tree].position.X / 10), (int)(objects[tree].position.Z / 10), rand.Next((int)(3 * diff)) + 1, map[(int)(objects[tree].position.X / 10)][(int)(objects[tree].position.Z / 10)].depth, true);
 
                 if (gtemp != Vector2.Zero)
                 {
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall)//treat like a wall to draw against
-                        AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10), 0, (gtemp.Y * 10 + 5)), 0f, blossom));
+                        AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10), 0, (gtemp.Y * 10 + 5)), 0f, tree));
                     else
                         if (map[(int)gtemp.X][(int)gtemp.Y + 1].wall)//treat like a wall to draw against
-                            AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 10), (float)System.Math.PI / 2, blossom));
+                            AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 10), (float)System.Math.PI / 2, tree));
                         else
                             if (map[(int)gtemp.X + 1][(int)gtemp.Y].wall)//treat like a wall to draw against
-                                AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 10, 0, (gtemp.Y * 10) + 5), (float)System.Math.PI, blossom));
+                                AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 10, 0, (gtemp.Y * 10) + 5), (float)System.Math.PI, tree));
                             else
                                 if (map[(int)gtemp.X][(int)gtemp.Y - 1].wall)//treat like a wall to draw against
-                                    AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10)), 3 * MathHelper.PiOver2, blossom));
+                                    AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10)), 3 * MathHelper.PiOver2, tree));
                 }
                 else
-                    putBlossomOnNearestWall((int)(objects[blossom].position.X / 10), (int)(objects[blossom].position.Z / 10), blossom);
-                blossom++;
+                    putBlossomOnNearestWall((int)(objects[tree].position.X / 10), (int)(objects[tree].position.Z / 10), tree);
+                tree++;
             }
 
             // Water and fruit share one budget. Each water patch placed costs 3 fruit, and at
