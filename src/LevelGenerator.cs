@@ -1167,11 +1167,11 @@ namespace Labyrinth
             // Water and fruit share one budget. Each water patch placed costs 3 fruit, and at
             // least one fruit is always kept. For example, a budget of 12 allows up to 2 water
             // patches; with 2 placed, 12 - 6 = 6 fruit remain.
-            int numWaterPatch = 1 + numDispenser + numCoverable / 2 + rand.Next((int)((1 - diff) * 8));
+            int numFruit = 1 + numDispenser + numCoverable / 2 + rand.Next((int)((1 - diff) * 8));
             // Integer division happens before the random scaling, so a budget below 4 always gives
             // zero water.
-            int numWater = (int)(rand.NextDouble() * (numWaterPatch / 4));
-            numWaterPatch = System.Math.Max(1, numWaterPatch - numWater * 3);
+            int numWater = (int)(rand.NextDouble() * (numFruit / 4));
+            numFruit = System.Math.Max(1, numFruit - numWater * 3);
             for (var = 0; var < numWater; var++)
             {
                 gtemp = GrabClearHall();
@@ -1195,13 +1195,13 @@ namespace Labyrinth
                     if (gtemp != Vector2.Zero)
                         AddObject(new ObjectStruct(5, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), rand.Next(4) * MathHelper.PiOver2, -1));
                     else
-                        numWaterPatch += 3;
+                        numFruit += 3;
                 }
             }
             // Fruit positions are random open tiles anywhere in the map, not taken from the free
             // list, so fruit can share a tile with other objects.
-            fruit = new Vector3[numWaterPatch];
-            for (int i = 0; i < numWaterPatch; i++)
+            fruit = new Vector3[numFruit];
+            for (int i = 0; i < numFruit; i++)
                 fruit[i] = getRandomLocation();
 
             // The exit is placed after all random props. The end tile was already removed from the
@@ -1221,7 +1221,7 @@ namespace Labyrinth
             // Uses up every remaining free tile and gives each one a 1 in 10 chance of scenery.
             // The hundreds digit of the id picks a group and the lower digits pick an item within
             // that group, so 1xx, 3xx, 701, 8xx and 9xx are the only possible results.
-            int distanceID = 0;
+            int sceneryID = 0;
             gtemp = GrabClearTile();
             Vector3 temppos = new Vector3();
             // The loop ends when the free list is empty and GrabClearTile returns Vector2.Zero.
@@ -1231,44 +1231,44 @@ namespace Labyrinth
                 {
                     do
                     {
-                        distanceID = 1 + rand.Next(9);
-                    } while (distanceID == 2 || distanceID == 5 || distanceID == 6);
-                    switch (distanceID)
+                        sceneryID = 1 + rand.Next(9);
+                    } while (sceneryID == 2 || sceneryID == 5 || sceneryID == 6);
+                    switch (sceneryID)
                     {
                         case 1:
                             do
                             {
-                                distanceID = 2 + rand.Next(17);
-                            } while (distanceID == 11 || distanceID == 14);
-                            distanceID += 100;
+                                sceneryID = 2 + rand.Next(17);
+                            } while (sceneryID == 11 || sceneryID == 14);
+                            sceneryID += 100;
                             break;
                         case 3:
-                            distanceID = 16 + rand.Next(11);
-                            distanceID += 300;
+                            sceneryID = 16 + rand.Next(11);
+                            sceneryID += 300;
                             break;
                         case 7:
-                            distanceID = 701;
+                            sceneryID = 701;
                             break;
                         case 8:
                             do
                             {
-                                distanceID = 1 + rand.Next(4);
-                            } while (distanceID == 3);
-                            distanceID += 800;
+                                sceneryID = 1 + rand.Next(4);
+                            } while (sceneryID == 3);
+                            sceneryID += 800;
                             break;
                         case 9:
                             do
                             {
-                                distanceID = 1 + rand.Next(10);
-                            } while (distanceID >= 6 && distanceID <= 8);
-                            distanceID += 900;
+                                sceneryID = 1 + rand.Next(10);
+                            } while (sceneryID >= 6 && sceneryID <= 8);
+                            sceneryID += 900;
                             break;
                     }
                     // A random whole-unit offset of 1..8 keeps the decoration inside its 10-unit
                     // tile.
                     temppos.X = rand.Next(8) + 1 + (gtemp.X * 10);
                     temppos.Z = rand.Next(8) + 1 + (gtemp.Y * 10);
-                    AddArtObject(new ObjectStruct(distanceID, temppos,
+                    AddArtObject(new ObjectStruct(sceneryID, temppos,
                         (float)(rand.Next(4) * MathHelper.PiOver2), -1));
                 }
             }
