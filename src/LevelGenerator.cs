@@ -1044,13 +1044,13 @@ namespace Labyrinth
             // There are at most spaces/2 dispensers (id 3). rand.Next(2 + diff*4) gives 0..1 at
             // diff 0 and 0..5 at diff 1.
             int numDispenser = System.Math.Min(spaces / 2, rand.Next(2 + (int)(diff * 4)));
-            int var;
-            for (var = 0; var < numDispenser; var++)
+            int n;
+            for (n = 0; n < numDispenser; n++)
             {
                 gtemp = GrabClearHall();
                 // Vector2.Zero means the free list had no usable tile. Tile (0,0) is a border tile
                 // and is never opened, so it cannot be mistaken for a real result. Setting the
-                // loop bound to var stops the loop and records how many were placed.
+                // loop bound to n stops the loop and records how many were placed.
                 if (gtemp != Vector2.Zero)
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].wall &&
                         !map[(int)gtemp.X][(int)gtemp.Y - 1].wall && !map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
@@ -1058,7 +1058,7 @@ namespace Labyrinth
                     else
                         AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
                 else
-                    numDispenser = var;
+                    numDispenser = n;
             }
             // Finds the first dispenser. The loop below assumes the dispensers were stored in
             // consecutive slots from this index, since dispenser is incremented once per placed
@@ -1067,7 +1067,7 @@ namespace Labyrinth
             for (int i = 0; i < objects.Length && dispenser == -1; i++)
                 if (objects[i].id == 3)
                     dispenser = i;
-            for (var = 0; var < numDispenser; var++)
+            for (n = 0; n < numDispenser; n++)
             {
                 // Looks for a free wall-adjacent tile no deeper than the dispenser, about 1 tile
                 // away from it. An id-2 object is placed on the wall side and linked to the
@@ -1108,7 +1108,7 @@ namespace Labyrinth
             // Coverable objects (id 1) number at most diff * spaces / 6. For example, spaces 120
             // at diff 0.5 gives rand.Next(10), so 0..9.
             int numCoverable = System.Math.Min(spaces, rand.Next((int)(diff * (float)spaces / 6f)));
-            for (var = 0; var < numCoverable; var++)
+            for (n = 0; n < numCoverable; n++)
             {
                 gtemp = GrabClearHall();
                 if (gtemp != Vector2.Zero)
@@ -1118,19 +1118,19 @@ namespace Labyrinth
                     else
                         AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
                 else
-                    numCoverable = var;
+                    numCoverable = n;
             }
 
             //Create the trees
 
             int numTree = System.Math.Min(spaces, rand.Next(2 + (int)(diff * 4)));
-            for (var = 0; var < numTree; var++)
+            for (n = 0; n < numTree; n++)
             {
                 gtemp = GrabClearTile();
                 if (gtemp != Vector2.Zero)
                     AddObject(new ObjectStruct(7, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 * rand.Next(4)), 0));
                 else
-                    numTree = var;
+                    numTree = n;
             }
 
             // Finds the first tree (id 7). The trees fill consecutive slots from this index, so
@@ -1141,7 +1141,7 @@ namespace Labyrinth
                 if (objects[i].id == 7)
                     tree = i;
 
-            for (var = 0; var < numTree; var++)
+            for (n = 0; n < numTree; n++)
             {
                 gtemp = GrabLessWallNearTile((int)(objects[tree].position.X / 10), (int)(objects[tree].position.Z / 10), rand.Next((int)(3 * diff)) + 1, map[(int)(objects[tree].position.X / 10)][(int)(objects[tree].position.Z / 10)].depth, true);
 
@@ -1172,7 +1172,7 @@ namespace Labyrinth
             // zero water.
             int numWater = (int)(rand.NextDouble() * (numFruit / 4));
             numFruit = System.Math.Max(1, numFruit - numWater * 3);
-            for (var = 0; var < numWater; var++)
+            for (n = 0; n < numWater; n++)
             {
                 gtemp = GrabClearHall();
                 if (gtemp != Vector2.Zero)
@@ -1302,7 +1302,7 @@ namespace Labyrinth
             if (rand.NextDouble() < endChance && distance > 0)//small chance to quit when placing down tiles
                 return false;
 
-            bool temp = false;
+            bool reachesEnd = false;
             // The chance of going straight falls by 0.04 for each straight step and never drops
             // below 0.4. For example, after 5 straights it is max(0.9 - 0.2, 0.4) = 0.7, and after
             // 13 or more it stays at 0.4.
@@ -1311,40 +1311,40 @@ namespace Labyrinth
                 // A second roll with the same odds: if it fails, the branch turns left or right
                 // with even odds instead of going straight. Turns reset the straight count to 1.
                 if (rand.NextDouble() < System.Math.Max(straightchance - straights * straightoffset, straightMinChance))
-                    temp = map[spot.X][spot.Y].SetCritical(
+                    reachesEnd = map[spot.X][spot.Y].SetCritical(
                         runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1));
                 else
                     if (rand.NextDouble() < 0.5)
-                        temp = map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = map[spot.X][spot.Y].SetCritical(
                             runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1));
                     else
-                        temp = map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = map[spot.X][spot.Y].SetCritical(
                             runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1));
             }
             else//set a new direction
                 if (rand.NextDouble() < intersectionChance)
-                    temp = (map[spot.X][spot.Y].SetCritical(
+                    reachesEnd = (map[spot.X][spot.Y].SetCritical(
                         runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1) ||
                         runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1) ||
                         runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)));
                 else
                     if (rand.NextDouble() < straightchance - straights * straightoffset / 2 - .1f)
                         if (rand.NextDouble() < 0.5)
-                            temp = (map[spot.X][spot.Y].SetCritical(
+                            reachesEnd = (map[spot.X][spot.Y].SetCritical(
                                 runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1)) ||
                                 map[spot.X][spot.Y].SetCritical(
                                 runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1)));
                         else
-                            temp = (map[spot.X][spot.Y].SetCritical(
+                            reachesEnd = (map[spot.X][spot.Y].SetCritical(
                                 runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)) ||
                                 map[spot.X][spot.Y].SetCritical(
                                 runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1)));
                     else
-                        temp = (map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = (map[spot.X][spot.Y].SetCritical(
                         runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1) ||
                         runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)));
 
-            return temp;
+            return reachesEnd;
         }
         #endregion
     }
