@@ -977,8 +977,7 @@ namespace Labyrinth
                 endart.angle = 3 * MathHelper.PiOver2;
             }
             AddArtObject(endart);
-            ObjectStruct button = new ObjectStruct(6, new Vector3((end.X * 10) + 5f, 0f, (end.Y * 10) + 5f), 0f, -1);
-            AddObject(button);
+            AddObject(new ObjectStruct(6, new Vector3((end.X * 10) + 5f, 0f, (end.Y * 10) + 5f), 0f, -1));
         }
         /// <summary>
         /// Removes the first free-list node equal to start, if there is one, keeping numfree
@@ -1032,7 +1031,6 @@ namespace Labyrinth
             removeStartNode();
 
             Vector2 gtemp;
-            gtemp = new Vector2();
             // Target distance mapsize with a depth limit of mapsize² means any free tile
             // qualifies, and the tile whose distance from start is closest to mapsize becomes the
             // exit.
@@ -1054,9 +1052,9 @@ namespace Labyrinth
                 if (gtemp != Vector2.Zero)
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].wall &&
                         !map[(int)gtemp.X][(int)gtemp.Y - 1].wall && !map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2)), 0));
+                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2), 0));
                     else
-                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
+                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.Pi * rand.Next(2), 0));
                 else
                     numDispenser = n;
             }
@@ -1107,16 +1105,16 @@ namespace Labyrinth
 
             // Coverable objects (id 1) number at most diff * spaces / 6. For example, spaces 120
             // at diff 0.5 gives rand.Next(10), so 0..9.
-            int numCoverable = System.Math.Min(spaces, rand.Next((int)(diff * (float)spaces / 6f)));
+            int numCoverable = System.Math.Min(spaces, rand.Next((int)(diff * spaces / 6f)));
             for (n = 0; n < numCoverable; n++)
             {
                 gtemp = GrabClearHall();
                 if (gtemp != Vector2.Zero)
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].wall &&
                         !map[(int)gtemp.X][(int)gtemp.Y - 1].wall && !map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2)), 0));
+                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2), 0));
                     else
-                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
+                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.Pi * rand.Next(2), 0));
                 else
                     numCoverable = n;
             }
@@ -1128,7 +1126,7 @@ namespace Labyrinth
             {
                 gtemp = GrabClearTile();
                 if (gtemp != Vector2.Zero)
-                    AddObject(new ObjectStruct(7, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 * rand.Next(4)), 0));
+                    AddObject(new ObjectStruct(7, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 * rand.Next(4), 0));
                 else
                     numTree = n;
             }
@@ -1269,7 +1267,7 @@ namespace Labyrinth
                     temppos.X = rand.Next(8) + 1 + (gtemp.X * 10);
                     temppos.Z = rand.Next(8) + 1 + (gtemp.Y * 10);
                     AddArtObject(new ObjectStruct(sceneryID, temppos,
-                        (float)(rand.Next(4) * MathHelper.PiOver2), -1));
+                        rand.Next(4) * MathHelper.PiOver2, -1));
                 }
             }
             return (true);
