@@ -741,12 +741,12 @@ namespace Labyrinth
             double r1 = (curlevel - 1) / 180d, r2 = (curlevel - 1) / 80d, r3 = curlevel / 128d;
             // Growth is capped at 64 objects. Both loop conditions and each branch check numwood,
             // so the array never overflows; later tiles simply get nothing.
-            Object[] temp = new Object[64]; //doesnt need to be large...it just patches up holes
+            Object[] grown = new Object[64]; //doesnt need to be large...it just patches up holes
 
             int numwood = 0; //this is hte current numebr of added stuff
             int numwalls;
-            for (int x2 = 0; x2 < mapsize && numwood < temp.Length; x2++)
-                for (int z2 = 0; z2 < mapsize && numwood < temp.Length; z2++)
+            for (int x2 = 0; x2 < mapsize && numwood < grown.Length; x2++)
+                for (int z2 = 0; z2 < mapsize && numwood < grown.Length; z2++)
                 {
                     // Only clear tiles grow things. Each neighbouring wall gives a chance of a
                     // plant placed against that wall, rotated to face away from it.
@@ -763,156 +763,156 @@ namespace Labyrinth
                             // later branches also skip spots within 5 units of another object.
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+0.5f, 0, z2 * 10 + 5), 0, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+0.5f, 0, z2 * 10 + 5), 0, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, .5f, z2 * 10 + 4), 0, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, .5f, z2 * 10 + 4), 0, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2*10, 0, z2*10+5), ref artobjects, fruit) > 5.0) 
                             {
                                 //we need to check to ensure we're not placing these in important places though
-                                temp[numwood] = new Object(new Vector3(x2*10, 0, z2*10+5), 0, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2*10, 0, z2*10+5), 0, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
  
                         }
-                        if (validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall && numwood < temp.Length)
+                        if (validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall && numwood < grown.Length)
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+9.5f, 0, z2 * 10 +5), (float)Math.PI, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+9.5f, 0, z2 * 10 +5), (float)Math.PI, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+10, .5f, z2 * 10 + 4), (float)Math.PI, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+10, .5f, z2 * 10 + 4), (float)Math.PI, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
                         }
-                        if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && numwood < temp.Length)//ABSOLUTE MASS
+                        if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && numwood < grown.Length)//ABSOLUTE MASS
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 +.5f), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 +.5f), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+4, .5f, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+4, .5f, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
                         }
-                        if (validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall && numwood < temp.Length)
+                        if (validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall && numwood < grown.Length)
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10+9.5f), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10+9.5f), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 4, .5f, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 4, .5f, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10+10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10 + 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10+5, 0, z2 * 10 + 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
 
                         }
 
                         //other
-                        if (ran.NextDouble() < r3 && numwood < temp.Length)
+                        if (ran.NextDouble() < r3 && numwood < grown.Length)
                         {
                             fx = x2 * 10 + 2 + 6 * (float)ran.NextDouble();
                             z = z2 * 10 + 2 + 6 * (float)ran.NextDouble();
 
                             if (nearestObject(new Vector3(fx, 0, z), ref artobjects, fruit) > 3.0)
                             {
-                                temp[numwood] = new Object(new Vector3(fx, 0, z), ran.Next(4) * (float)Math.PI/2.0f, (int)ObjectType.POLLEN_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(fx, 0, z), ran.Next(4) * (float)Math.PI/2.0f, (int)ObjectType.POLLEN_BLOSSOM);
                                 numwood++;
                             }
                         }
 
                         //flowers
-                        if (numwalls >= 2 && ran.NextDouble() < 0.03 && numwood < temp.Length)
+                        if (numwalls >= 2 && ran.NextDouble() < 0.03 && numwood < grown.Length)
                         {
-                            temp[numwood] = new Object(new Vector3(x2*10+5, 0, z2*10+5), ran.Next(4)*(float)Math.PI/2.0f, (int)ObjectType.GIANT_BUD);
+                            grown[numwood] = new Object(new Vector3(x2*10+5, 0, z2*10+5), ran.Next(4)*(float)Math.PI/2.0f, (int)ObjectType.GIANT_BUD);
                             numwood++;
                         }
 
                         // A wall blossom needs exactly two walls on opposite sides, meaning a
                         // straight corridor. Two walls forming a corner match neither branch.
-                        if (numwalls == 2 && ran.NextDouble() < 0.01 && numwood < temp.Length)
+                        if (numwalls == 2 && ran.NextDouble() < 0.01 && numwood < grown.Length)
                         {
                             if (validMapTile(x2 - 1, z2) && map[x2 - 1][z2].wall && validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall)
                             {
-                                temp[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), (float)Math.PI/2.0f, (int)ObjectType.WALL_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), (float)Math.PI/2.0f, (int)ObjectType.WALL_BLOSSOM);
                                 numwood++;
                             }
                             else if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall)
                             {
-                                temp[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), 0, (int)ObjectType.WALL_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), 0, (int)ObjectType.WALL_BLOSSOM);
                                 numwood++;
                             }
                         }
@@ -929,7 +929,7 @@ namespace Labyrinth
             //randomness
             int numrand = 4 + (curlevel + 1) / 3;
             // Example: level 5 gives 4 + 6 / 3 = 6 falling objects.
-            Object[] temp2 = new Object[numrand];
+            Object[] falling = new Object[numrand];
             int x1 = 0, z1 = 0;
 
             for (int g = 0; g < numrand; g++)
@@ -943,13 +943,13 @@ namespace Labyrinth
                     // centre is within 5 units of an art object, or within 5 units of a grown
                     // object. Each draw is independent, so the loop can spin for a long time on a
                     // crowded map, and it never ends if no tile meets the condition.
-                    if (map[x1][z1].id == 0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref artobjects, fruit) <= 5.0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref temp, fruit) <= 5.0)
+                    if (map[x1][z1].id == 0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref artobjects, fruit) <= 5.0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref grown, fruit) <= 5.0)
                         break;
                 }
                 // The falling object is placed within the tile's central 6 by 6 square, at a
                 // random full-turn angle.
-                temp2[g] = new Object(new Vector3(x1 * 10+2+6*(float)ran.NextDouble(),0,z1*10+2+6*(float)ran.NextDouble()), (float)ran.NextDouble() * (float)Math.PI * 2, (int)ObjectType.RANDFALLING);
-                objectloader.loadObject(false, ref temp2[g]);
+                falling[g] = new Object(new Vector3(x1 * 10+2+6*(float)ran.NextDouble(),0,z1*10+2+6*(float)ran.NextDouble()), (float)ran.NextDouble() * (float)Math.PI * 2, (int)ObjectType.RANDFALLING);
+                objectloader.loadObject(false, ref falling[g]);
             }
 
             //we're going to load these just to keep memory low last minute...
@@ -968,7 +968,7 @@ namespace Labyrinth
             x1 = artobjects.Length;
             for (int x = artobjects.Length; x < newart.Length-numrand; x++)
             {
-                newart[x] = temp[x - artobjects.Length];
+                newart[x] = grown[x - artobjects.Length];
                 // Same angle rule as in getArtObjects: 0 or near pi takes the plain load, any
                 // other angle takes the rotated one.
                 if (newart[x].angle == 0 || Math.Abs(newart[x].angle - (float)Math.PI) < 0.1f) //because picks up increments
@@ -980,7 +980,7 @@ namespace Labyrinth
             }
 
             for (int x = 0; x < numrand; x++)
-                newart[x1++] = temp2[x]; //less and less meaning named things
+                newart[x1++] = falling[x];
 
             //cleanup
             artobjects = null;
