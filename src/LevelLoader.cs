@@ -953,10 +953,10 @@ namespace Labyrinth
             }
 
             //we're going to load these just to keep memory low last minute...
-            Model m1 = content.Load<Model>("models/objects/spikey");
-            Model m2 = content.Load<Model>("models/objects/fruitvine");
-            Model m3 = content.Load<Model>("models/objects/viewplant");
-            Model m4 = content.Load<Model>("models/objects/100/normal_tree");
+            content.Load<Model>("models/objects/spikey");
+            content.Load<Model>("models/objects/fruitvine");
+            content.Load<Model>("models/objects/viewplant");
+            content.Load<Model>("models/objects/100/normal_tree");
 
             //add all these things together
             Object[] newart = new Object[artobjects.Length+numwood+numrand];
