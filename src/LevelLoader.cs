@@ -45,9 +45,9 @@ namespace Labyrinth
 
         }
         //lame way to do this
-        public void initStuff(ObjectLoader ooll, ContentManager cm)
+        public void initStuff(ObjectLoader ol, ContentManager cm)
         {
-            objectloader = ooll;
+            objectloader = ol;
             content = cm;
         }
 
@@ -414,19 +414,19 @@ namespace Labyrinth
             //the files storing it all
             int i;
             string line;
-            Vector2 temp;
-            Model[] indics = new Model[11];
-            indics[0] = content.Load<Model>("models/tiles/clear");
-            indics[1] = content.Load<Model>("models/tiles/top");
-            indics[2] = content.Load<Model>("models/tiles/endR");
-            indics[3] = content.Load<Model>("models/tiles/endTR");
-            indics[4] = content.Load<Model>("models/tiles/hedgeLR");
-            indics[5] = content.Load<Model>("models/tiles/hedge_peekLR");
-            indics[6] = content.Load<Model>("models/tiles/hedge");
-            indics[7] = content.Load<Model>("models/tiles/bridgeLR");
-            indics[8] = content.Load<Model>("models/tiles/drybridgeLR");
-            indics[9] = content.Load<Model>("models/tiles/hedge_wallR");
-            indics[10] = content.Load<Model>("models/tiles/waterwayLR");
+            Vector2 spot;
+            Model[] tilemodels = new Model[11];
+            tilemodels[0] = content.Load<Model>("models/tiles/clear");
+            tilemodels[1] = content.Load<Model>("models/tiles/top");
+            tilemodels[2] = content.Load<Model>("models/tiles/endR");
+            tilemodels[3] = content.Load<Model>("models/tiles/endTR");
+            tilemodels[4] = content.Load<Model>("models/tiles/hedgeLR");
+            tilemodels[5] = content.Load<Model>("models/tiles/hedge_peekLR");
+            tilemodels[6] = content.Load<Model>("models/tiles/hedge");
+            tilemodels[7] = content.Load<Model>("models/tiles/bridgeLR");
+            tilemodels[8] = content.Load<Model>("models/tiles/drybridgeLR");
+            tilemodels[9] = content.Load<Model>("models/tiles/hedge_wallR");
+            tilemodels[10] = content.Load<Model>("models/tiles/waterwayLR");
 
             //start rrreading stuff from files
             mapsize = int.Parse(sreader.ReadLine());
@@ -443,7 +443,7 @@ namespace Labyrinth
                     i = int.Parse(sreader.ReadLine());
                     buildObjects(i, x, y);
                     // Ids with no case in findTileIndex get model index 0 (clear).
-                    map[x][y] = new Tile(i,ref indics[findTileIndex(i)]);
+                    map[x][y] = new Tile(i,ref tilemodels[findTileIndex(i)]);
                 }
             }
             
@@ -454,17 +454,17 @@ namespace Labyrinth
             {
                 if (line == "I")//ID of an object
                 {
-                    temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                    spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
                     // findTileObject returns -1 when no tile object sits at (x, y). Indexing with
                     // that throws, so "I" and "C" records must name tiles that buildObjects
                     // filled.
-                    tileobjects[findTileObject((int)temp.X, (int)temp.Y)].identifier = sreader.ReadLine();
+                    tileobjects[findTileObject((int)spot.X, (int)spot.Y)].identifier = sreader.ReadLine();
 
                 }
                 else if (line =="C")//child of an object
                 {
-                    temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
-                    i = findTileObject((int)temp.X, (int)temp.Y);//parent
+                    spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                    i = findTileObject((int)spot.X, (int)spot.Y);//parent
 
                     // child holds an index into tileobjects, not a reference. It is -1 when no
                     // object sits at the child coordinates.
@@ -482,16 +482,16 @@ namespace Labyrinth
             float ang = 0;
             for (int x = 0; x < numai; x++)
             {
-                temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
                 int aid = int.Parse(sreader.ReadLine());
                 int mks = int.Parse(sreader.ReadLine());
-                ai[x] = new AI(aid, mks, temp);
+                ai[x] = new AI(aid, mks, spot);
                 // The tile id picks the orientation. The tile is then reset to 0 (clear ground),
                 // so the AI object stands alone on open land. Tile ids other than those listed
                 // pass to loadAI unchanged, with the angle left over from the previous AI.
-                i = map[(int)temp.X][(int)temp.Y].id;
+                i = map[(int)spot.X][(int)spot.Y].id;
 
-                map[(int)temp.X][(int)temp.Y].id = 0;
+                map[(int)spot.X][(int)spot.Y].id = 0;
 
                 //needs to load with the right angle, and then have its tile replaced with clear land
                 switch (i)
@@ -576,20 +576,20 @@ namespace Labyrinth
         }
         public int getArtObjects(ref Object[] artobjects)
         {
-            int addplus = 0; //need extra cuz we need an fventstarter for each ai
+            int numstarters = 0; //need extra cuz we need an fventstarter for each ai
             foreach (AI a in ai)
             {
                 // Counts RANDOM ai to size the starter slots. ai must already be filled, so getMap
                 // has to run before this method.
                 if (a.aid == (int)AIDESC.RANDOM)
-                    addplus++;
+                    numstarters++;
             }
 
             int numobjects = int.Parse(sreader.ReadLine()); //number of artobjects
             // Layout is numobjects file objects, then one AI_STARTER per RANDOM ai, then the
-            // ending in the very last slot. addplus must match the number of RANDOM ai handled in
+            // ending in the very last slot. numstarters must match the number of RANDOM ai handled in
             // the loop below, or a slot stays null or the write overruns.
-            artobjects = new Object[numobjects+addplus+1]; //+1 is overhead de ending
+            artobjects = new Object[numobjects+numstarters+1]; //+1 is overhead de ending
 
             for (int x = 0; x < numobjects; x++)
             {
