@@ -101,7 +101,7 @@ namespace Labyrinth
                 case 17:
                     // One tile is 10 world units, so x * 10 + 5 is the tile centre. Example: tile
                     // (3, 2) is centred at (35, 0, 25).
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, 3);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, (int)ObjectType.GATE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/gateObject");
                     // The collision strip is 2 units wide across the tile's middle in X (34 to 36
                     // for x = 3). The case below rotates it by 90 degrees.
@@ -113,7 +113,7 @@ namespace Labyrinth
                 
                 case 16:
                 case 18:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), (float)Math.PI / 2.0f * 3, 3);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), (float)Math.PI / 2.0f * 3, (int)ObjectType.GATE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/gateObject");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 4, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -123,7 +123,7 @@ namespace Labyrinth
 
                 case 19:
                     
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 1, 0, y * 10 + 5), 0, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 1, 0, y * 10 + 5), 0, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     // Fruit locks sit 1 unit in from one tile edge. Cases 19 to 22 cover the four
                     // edges with matching angles, and each collision box is 1 by 1 at that edge.
@@ -134,7 +134,7 @@ namespace Labyrinth
                     break;
                 
                 case 20:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 1), (float)Math.PI/2.0f*3, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 1), (float)Math.PI/2.0f*3, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -143,7 +143,7 @@ namespace Labyrinth
                     break;
                 
                 case 21:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 10, 0, y * 10 + 5), (float)Math.PI, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 10, 0, y * 10 + 5), (float)Math.PI, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 9, y * 10 + 4.5f, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -152,7 +152,7 @@ namespace Labyrinth
                     break;
                 
                 case 22:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2.0f, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10 + 9, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -253,7 +253,7 @@ namespace Labyrinth
                     break;
                
                 case 70:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10+10, 0, y * 10+5), (float)Math.PI, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10+10, 0, y * 10+5), (float)Math.PI, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10+9, y * 10, 2, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -266,7 +266,7 @@ namespace Labyrinth
                     // (case 72) or +10 in Z (case 73). Their 2-unit collision strip straddles that
                     // edge, so case 71 starts at y * 10 - 1 and reaches into the neighbouring
                     // tile.
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2.0f * 3, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 - 1, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -275,7 +275,7 @@ namespace Labyrinth
                     break;
 
                 case 72:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5), 0, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5), 0, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 - 1, y * 10, 2, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -284,7 +284,7 @@ namespace Labyrinth
                     break;
 
                 case 73:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 9, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -293,7 +293,7 @@ namespace Labyrinth
                     break;
 
                 case 74:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, 7);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, (int)ObjectType.GIANT_BUD);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/giant_bud");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10, 10, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -302,7 +302,7 @@ namespace Labyrinth
                     break;
 
                 case 75:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5),0 , 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5),0 , (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 4.5f, 2, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -311,7 +311,7 @@ namespace Labyrinth
                     break;
 
                 case 76:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2 * 3, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2 * 3, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10, 1, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -321,7 +321,7 @@ namespace Labyrinth
 
                 case 77:
                     // 9.9 rather than 10 keeps the blossom just inside the tile's far edge.
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 9.9f, 0, y * 10 + 5), (float)Math.PI, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 9.9f, 0, y * 10 + 5), (float)Math.PI, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10+8, y * 10+4.5f, 2, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -330,7 +330,7 @@ namespace Labyrinth
                     break;
 
                 case 78:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 9.9f), (float)Math.PI / 2, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 9.9f), (float)Math.PI / 2, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10 + 8, 1, 2);
                     tileobjects[numtileobjects].animate = true;
