@@ -977,8 +977,7 @@ namespace Labyrinth
                 endart.angle = 3 * MathHelper.PiOver2;
             }
             AddArtObject(endart);
-            ObjectStruct button = new ObjectStruct(6, new Vector3((end.X * 10) + 5f, 0f, (end.Y * 10) + 5f), 0f, -1);
-            AddObject(button);
+            AddObject(new ObjectStruct(6, new Vector3((end.X * 10) + 5f, 0f, (end.Y * 10) + 5f), 0f, -1));
         }
         /// <summary>
         /// Removes the first free-list node equal to start, if there is one, keeping numfree
@@ -1032,7 +1031,6 @@ namespace Labyrinth
             removeStartNode();
 
             Vector2 gtemp;
-            gtemp = new Vector2();
             // Target distance mapsize with a depth limit of mapsize² means any free tile
             // qualifies, and the tile whose distance from start is closest to mapsize becomes the
             // exit.
@@ -1044,135 +1042,135 @@ namespace Labyrinth
             // There are at most spaces/2 dispensers (id 3). rand.Next(2 + diff*4) gives 0..1 at
             // diff 0 and 0..5 at diff 1.
             int numDispenser = System.Math.Min(spaces / 2, rand.Next(2 + (int)(diff * 4)));
-            int var;
-            for (var = 0; var < numDispenser; var++)
+            int n;
+            for (n = 0; n < numDispenser; n++)
             {
                 gtemp = GrabClearHall();
                 // Vector2.Zero means the free list had no usable tile. Tile (0,0) is a border tile
                 // and is never opened, so it cannot be mistaken for a real result. Setting the
-                // loop bound to var stops the loop and records how many were placed.
+                // loop bound to n stops the loop and records how many were placed.
                 if (gtemp != Vector2.Zero)
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].wall &&
                         !map[(int)gtemp.X][(int)gtemp.Y - 1].wall && !map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2)), 0));
+                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2), 0));
                     else
-                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
+                        AddObject(new ObjectStruct(3, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.Pi * rand.Next(2), 0));
                 else
-                    numDispenser = var;
+                    numDispenser = n;
             }
             // Finds the first dispenser. The loop below assumes the dispensers were stored in
-            // consecutive slots from this index, since firefly is incremented once per placed
+            // consecutive slots from this index, since dispenser is incremented once per placed
             // dispenser.
-            int firefly = -1;
-            for (int i = 0; i < objects.Length && firefly == -1; i++)
+            int dispenser = -1;
+            for (int i = 0; i < objects.Length && dispenser == -1; i++)
                 if (objects[i].id == 3)
-                    firefly = i;
-            for (var = 0; var < numDispenser; var++)
+                    dispenser = i;
+            for (n = 0; n < numDispenser; n++)
             {
                 // Looks for a free wall-adjacent tile no deeper than the dispenser, about 1 tile
                 // away from it. An id-2 object is placed on the wall side and linked to the
                 // dispenser's index through child.
-                gtemp = GrabLessWallNearTile((int)(objects[firefly].position.X / 10), (int)(objects[firefly].position.Z / 10), 1, map[(int)(objects[firefly].position.X / 10)][(int)(objects[firefly].position.Z / 10)].depth, true);
-                depth = map[(int)(objects[firefly].position.X / 10)][(int)(objects[firefly].position.Z / 10)].depth;
+                gtemp = GrabLessWallNearTile((int)(objects[dispenser].position.X / 10), (int)(objects[dispenser].position.Z / 10), 1, map[(int)(objects[dispenser].position.X / 10)][(int)(objects[dispenser].position.Z / 10)].depth, true);
+                depth = map[(int)(objects[dispenser].position.X / 10)][(int)(objects[dispenser].position.Z / 10)].depth;
                 if (gtemp != Vector2.Zero)
                 {
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 1, 0, (gtemp.Y * 10) + 5), 0f, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 1, 0, (gtemp.Y * 10) + 5), 0f, dispenser));
                     else
                         if (map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                            AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 9), MathHelper.PiOver2, firefly));
+                            AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 9), MathHelper.PiOver2, dispenser));
                         else
                             if (map[(int)gtemp.X + 1][(int)gtemp.Y].wall)
-                                AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 9, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, firefly));
+                                AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 9, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, dispenser));
                             else
                                 if (map[(int)gtemp.X][(int)gtemp.Y - 1].wall)
-                                    AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 1), 3 * MathHelper.PiOver2, firefly));
+                                    AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 1), 3 * MathHelper.PiOver2, dispenser));
                 }
                 else
                 {
                     // When no tile fits, the object goes inside the dispenser's own tile, offset 1
                     // unit toward the first open neighbour that is shallower than it.
-                    gtemp = new Vector2((int)(objects[firefly].position.X / 10), (int)(objects[firefly].position.Z / 10));
+                    gtemp = new Vector2((int)(objects[dispenser].position.X / 10), (int)(objects[dispenser].position.Z / 10));
                     if (!map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X - 1][(int)gtemp.Y].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 4, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 4, 0, (gtemp.Y * 10) + 5), MathHelper.Pi, dispenser));
                     else if (!map[(int)gtemp.X][(int)gtemp.Y + 1].wall && map[(int)gtemp.X][(int)gtemp.Y + 1].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 6), 3f / 2f * (float)System.Math.PI, firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 6), 3f / 2f * (float)System.Math.PI, dispenser));
                     else if (!map[(int)gtemp.X + 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].depth < depth)
-                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 6, 0, (gtemp.Y * 10) + 5), 0, firefly));
-                    else AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 4), (float)(System.Math.PI / 2), firefly));
+                        AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 6, 0, (gtemp.Y * 10) + 5), 0, dispenser));
+                    else AddObject(new ObjectStruct(2, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 4), (float)(System.Math.PI / 2), dispenser));
 
                 }
-                firefly++;
+                dispenser++;
             }
 
             // Coverable objects (id 1) number at most diff * spaces / 6. For example, spaces 120
             // at diff 0.5 gives rand.Next(10), so 0..9.
-            int numCoverable = System.Math.Min(spaces, rand.Next((int)(diff * (float)spaces / 6f)));
-            for (var = 0; var < numCoverable; var++)
+            int numCoverable = System.Math.Min(spaces, rand.Next((int)(diff * spaces / 6f)));
+            for (n = 0; n < numCoverable; n++)
             {
                 gtemp = GrabClearHall();
                 if (gtemp != Vector2.Zero)
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall && map[(int)gtemp.X + 1][(int)gtemp.Y].wall &&
                         !map[(int)gtemp.X][(int)gtemp.Y - 1].wall && !map[(int)gtemp.X][(int)gtemp.Y + 1].wall)
-                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2)), 0));
+                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 + MathHelper.Pi * rand.Next(2), 0));
                     else
-                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)MathHelper.Pi * rand.Next(2), 0));
+                        AddObject(new ObjectStruct(1, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.Pi * rand.Next(2), 0));
                 else
-                    numCoverable = var;
+                    numCoverable = n;
             }
 
             //Create the trees
 
             int numTree = System.Math.Min(spaces, rand.Next(2 + (int)(diff * 4)));
-            for (var = 0; var < numTree; var++)
+            for (n = 0; n < numTree; n++)
             {
                 gtemp = GrabClearTile();
                 if (gtemp != Vector2.Zero)
-                    AddObject(new ObjectStruct(7, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), (float)(MathHelper.PiOver2 * rand.Next(4)), 0));
+                    AddObject(new ObjectStruct(7, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), MathHelper.PiOver2 * rand.Next(4), 0));
                 else
-                    numTree = var;
+                    numTree = n;
             }
 
             // Finds the first tree (id 7). The trees fill consecutive slots from this index, so
             // each blossom (id 8) below is linked to the next tree in turn and is placed against a
             // wall 1 to 3*diff tiles away from it.
-            int blossom = -1;
-            for (int i = 0; i < objects.Length && blossom == -1; i++)
+            int tree = -1;
+            for (int i = 0; i < objects.Length && tree == -1; i++)
                 if (objects[i].id == 7)
-                    blossom = i;
+                    tree = i;
 
-            for (var = 0; var < numTree; var++)
+            for (n = 0; n < numTree; n++)
             {
-                gtemp = GrabLessWallNearTile((int)(objects[blossom].position.X / 10), (int)(objects[blossom].position.Z / 10), rand.Next((int)(3 * diff)) + 1, map[(int)(objects[blossom].position.X / 10)][(int)(objects[blossom].position.Z / 10)].depth, true);
+                gtemp = GrabLessWallNearTile((int)(objects[tree].position.X / 10), (int)(objects[tree].position.Z / 10), rand.Next((int)(3 * diff)) + 1, map[(int)(objects[tree].position.X / 10)][(int)(objects[tree].position.Z / 10)].depth, true);
 
                 if (gtemp != Vector2.Zero)
                 {
                     if (map[(int)gtemp.X - 1][(int)gtemp.Y].wall)//treat like a wall to draw against
-                        AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10), 0, (gtemp.Y * 10 + 5)), 0f, blossom));
+                        AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10), 0, (gtemp.Y * 10 + 5)), 0f, tree));
                     else
                         if (map[(int)gtemp.X][(int)gtemp.Y + 1].wall)//treat like a wall to draw against
-                            AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 10), (float)System.Math.PI / 2, blossom));
+                            AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 10), (float)System.Math.PI / 2, tree));
                         else
                             if (map[(int)gtemp.X + 1][(int)gtemp.Y].wall)//treat like a wall to draw against
-                                AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 10, 0, (gtemp.Y * 10) + 5), (float)System.Math.PI, blossom));
+                                AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 10, 0, (gtemp.Y * 10) + 5), (float)System.Math.PI, tree));
                             else
                                 if (map[(int)gtemp.X][(int)gtemp.Y - 1].wall)//treat like a wall to draw against
-                                    AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10)), 3 * MathHelper.PiOver2, blossom));
+                                    AddObject(new ObjectStruct(8, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10)), 3 * MathHelper.PiOver2, tree));
                 }
                 else
-                    putBlossomOnNearestWall((int)(objects[blossom].position.X / 10), (int)(objects[blossom].position.Z / 10), blossom);
-                blossom++;
+                    putBlossomOnNearestWall((int)(objects[tree].position.X / 10), (int)(objects[tree].position.Z / 10), tree);
+                tree++;
             }
 
             // Water and fruit share one budget. Each water patch placed costs 3 fruit, and at
             // least one fruit is always kept. For example, a budget of 12 allows up to 2 water
             // patches; with 2 placed, 12 - 6 = 6 fruit remain.
-            int numWaterPatch = 1 + numDispenser + numCoverable / 2 + rand.Next((int)((1 - diff) * 8));
+            int numFruit = 1 + numDispenser + numCoverable / 2 + rand.Next((int)((1 - diff) * 8));
             // Integer division happens before the random scaling, so a budget below 4 always gives
             // zero water.
-            int numWater = (int)(rand.NextDouble() * (numWaterPatch / 4));
-            numWaterPatch = System.Math.Max(1, numWaterPatch - numWater * 3);
-            for (var = 0; var < numWater; var++)
+            int numWater = (int)(rand.NextDouble() * (numFruit / 4));
+            numFruit = System.Math.Max(1, numFruit - numWater * 3);
+            for (n = 0; n < numWater; n++)
             {
                 gtemp = GrabClearHall();
                 if (gtemp != Vector2.Zero)
@@ -1195,13 +1193,13 @@ namespace Labyrinth
                     if (gtemp != Vector2.Zero)
                         AddObject(new ObjectStruct(5, new Vector3((gtemp.X * 10) + 5, 0, (gtemp.Y * 10) + 5), rand.Next(4) * MathHelper.PiOver2, -1));
                     else
-                        numWaterPatch += 3;
+                        numFruit += 3;
                 }
             }
             // Fruit positions are random open tiles anywhere in the map, not taken from the free
             // list, so fruit can share a tile with other objects.
-            fruit = new Vector3[numWaterPatch];
-            for (int i = 0; i < numWaterPatch; i++)
+            fruit = new Vector3[numFruit];
+            for (int i = 0; i < numFruit; i++)
                 fruit[i] = getRandomLocation();
 
             // The exit is placed after all random props. The end tile was already removed from the
@@ -1221,7 +1219,7 @@ namespace Labyrinth
             // Uses up every remaining free tile and gives each one a 1 in 10 chance of scenery.
             // The hundreds digit of the id picks a group and the lower digits pick an item within
             // that group, so 1xx, 3xx, 701, 8xx and 9xx are the only possible results.
-            int distanceID = 0;
+            int sceneryID = 0;
             gtemp = GrabClearTile();
             Vector3 temppos = new Vector3();
             // The loop ends when the free list is empty and GrabClearTile returns Vector2.Zero.
@@ -1231,45 +1229,45 @@ namespace Labyrinth
                 {
                     do
                     {
-                        distanceID = 1 + rand.Next(9);
-                    } while (distanceID == 2 || distanceID == 5 || distanceID == 6);
-                    switch (distanceID)
+                        sceneryID = 1 + rand.Next(9);
+                    } while (sceneryID == 2 || sceneryID == 5 || sceneryID == 6);
+                    switch (sceneryID)
                     {
                         case 1:
                             do
                             {
-                                distanceID = 2 + rand.Next(17);
-                            } while (distanceID == 11 || distanceID == 14);
-                            distanceID += 100;
+                                sceneryID = 2 + rand.Next(17);
+                            } while (sceneryID == 11 || sceneryID == 14);
+                            sceneryID += 100;
                             break;
                         case 3:
-                            distanceID = 16 + rand.Next(11);
-                            distanceID += 300;
+                            sceneryID = 16 + rand.Next(11);
+                            sceneryID += 300;
                             break;
                         case 7:
-                            distanceID = 701;
+                            sceneryID = 701;
                             break;
                         case 8:
                             do
                             {
-                                distanceID = 1 + rand.Next(4);
-                            } while (distanceID == 3);
-                            distanceID += 800;
+                                sceneryID = 1 + rand.Next(4);
+                            } while (sceneryID == 3);
+                            sceneryID += 800;
                             break;
                         case 9:
                             do
                             {
-                                distanceID = 1 + rand.Next(10);
-                            } while (distanceID >= 6 && distanceID <= 8);
-                            distanceID += 900;
+                                sceneryID = 1 + rand.Next(10);
+                            } while (sceneryID >= 6 && sceneryID <= 8);
+                            sceneryID += 900;
                             break;
                     }
                     // A random whole-unit offset of 1..8 keeps the decoration inside its 10-unit
                     // tile.
                     temppos.X = rand.Next(8) + 1 + (gtemp.X * 10);
                     temppos.Z = rand.Next(8) + 1 + (gtemp.Y * 10);
-                    AddArtObject(new ObjectStruct(distanceID, temppos,
-                        (float)(rand.Next(4) * MathHelper.PiOver2), -1));
+                    AddArtObject(new ObjectStruct(sceneryID, temppos,
+                        rand.Next(4) * MathHelper.PiOver2, -1));
                 }
             }
             return (true);
@@ -1302,7 +1300,7 @@ namespace Labyrinth
             if (rand.NextDouble() < endChance && distance > 0)//small chance to quit when placing down tiles
                 return false;
 
-            bool temp = false;
+            bool reachesEnd = false;
             // The chance of going straight falls by 0.04 for each straight step and never drops
             // below 0.4. For example, after 5 straights it is max(0.9 - 0.2, 0.4) = 0.7, and after
             // 13 or more it stays at 0.4.
@@ -1311,40 +1309,40 @@ namespace Labyrinth
                 // A second roll with the same odds: if it fails, the branch turns left or right
                 // with even odds instead of going straight. Turns reset the straight count to 1.
                 if (rand.NextDouble() < System.Math.Max(straightchance - straights * straightoffset, straightMinChance))
-                    temp = map[spot.X][spot.Y].SetCritical(
+                    reachesEnd = map[spot.X][spot.Y].SetCritical(
                         runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1));
                 else
                     if (rand.NextDouble() < 0.5)
-                        temp = map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = map[spot.X][spot.Y].SetCritical(
                             runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1));
                     else
-                        temp = map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = map[spot.X][spot.Y].SetCritical(
                             runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1));
             }
             else//set a new direction
                 if (rand.NextDouble() < intersectionChance)
-                    temp = (map[spot.X][spot.Y].SetCritical(
+                    reachesEnd = (map[spot.X][spot.Y].SetCritical(
                         runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1) ||
                         runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1) ||
                         runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)));
                 else
                     if (rand.NextDouble() < straightchance - straights * straightoffset / 2 - .1f)
                         if (rand.NextDouble() < 0.5)
-                            temp = (map[spot.X][spot.Y].SetCritical(
+                            reachesEnd = (map[spot.X][spot.Y].SetCritical(
                                 runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1)) ||
                                 map[spot.X][spot.Y].SetCritical(
                                 runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1)));
                         else
-                            temp = (map[spot.X][spot.Y].SetCritical(
+                            reachesEnd = (map[spot.X][spot.Y].SetCritical(
                                 runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)) ||
                                 map[spot.X][spot.Y].SetCritical(
                                 runMaze(new INT2(spot.X + dir.X, spot.Y + dir.Y), dir, distance + 1, straights + 1)));
                     else
-                        temp = (map[spot.X][spot.Y].SetCritical(
+                        reachesEnd = (map[spot.X][spot.Y].SetCritical(
                         runMaze(INT2.LeftOffset(spot, dir), INT2.GetLeft(dir), distance + 1, 1) ||
                         runMaze(INT2.RightOffset(spot, dir), INT2.GetRight(dir), distance + 1, 1)));
 
-            return temp;
+            return reachesEnd;
         }
         #endregion
     }

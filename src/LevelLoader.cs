@@ -45,9 +45,9 @@ namespace Labyrinth
 
         }
         //lame way to do this
-        public void initStuff(ObjectLoader ooll, ContentManager cm)
+        public void initStuff(ObjectLoader ol, ContentManager cm)
         {
-            objectloader = ooll;
+            objectloader = ol;
             content = cm;
         }
 
@@ -101,7 +101,7 @@ namespace Labyrinth
                 case 17:
                     // One tile is 10 world units, so x * 10 + 5 is the tile centre. Example: tile
                     // (3, 2) is centred at (35, 0, 25).
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, 3);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, (int)ObjectType.GATE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/gateObject");
                     // The collision strip is 2 units wide across the tile's middle in X (34 to 36
                     // for x = 3). The case below rotates it by 90 degrees.
@@ -113,7 +113,7 @@ namespace Labyrinth
                 
                 case 16:
                 case 18:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), (float)Math.PI / 2.0f * 3, 3);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), (float)Math.PI / 2.0f * 3, (int)ObjectType.GATE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/gateObject");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 4, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -123,7 +123,7 @@ namespace Labyrinth
 
                 case 19:
                     
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 1, 0, y * 10 + 5), 0, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 1, 0, y * 10 + 5), 0, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     // Fruit locks sit 1 unit in from one tile edge. Cases 19 to 22 cover the four
                     // edges with matching angles, and each collision box is 1 by 1 at that edge.
@@ -134,7 +134,7 @@ namespace Labyrinth
                     break;
                 
                 case 20:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 1), (float)Math.PI/2.0f*3, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 1), (float)Math.PI/2.0f*3, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -143,7 +143,7 @@ namespace Labyrinth
                     break;
                 
                 case 21:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 10, 0, y * 10 + 5), (float)Math.PI, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 10, 0, y * 10 + 5), (float)Math.PI, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 9, y * 10 + 4.5f, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -152,7 +152,7 @@ namespace Labyrinth
                     break;
                 
                 case 22:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2.0f, 2);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_LOCK);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruitLock");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10 + 9, 1, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -253,7 +253,7 @@ namespace Labyrinth
                     break;
                
                 case 70:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10+10, 0, y * 10+5), (float)Math.PI, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10+10, 0, y * 10+5), (float)Math.PI, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10+9, y * 10, 2, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -266,7 +266,7 @@ namespace Labyrinth
                     // (case 72) or +10 in Z (case 73). Their 2-unit collision strip straddles that
                     // edge, so case 71 starts at y * 10 - 1 and reaches into the neighbouring
                     // tile.
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2.0f * 3, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 - 1, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -275,7 +275,7 @@ namespace Labyrinth
                     break;
 
                 case 72:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5), 0, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5), 0, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 - 1, y * 10, 2, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -284,7 +284,7 @@ namespace Labyrinth
                     break;
 
                 case 73:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2, 5);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 10), (float)Math.PI / 2, (int)ObjectType.FRUIT_TREE);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/fruittree");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 9, 10, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -293,7 +293,7 @@ namespace Labyrinth
                     break;
 
                 case 74:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, 7);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 5), 0, (int)ObjectType.GIANT_BUD);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/giant_bud");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10, 10, 10);
                     tileobjects[numtileobjects].animate = true;
@@ -302,7 +302,7 @@ namespace Labyrinth
                     break;
 
                 case 75:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5),0 , 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10, 0, y * 10 + 5),0 , (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10, y * 10 + 4.5f, 2, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -311,7 +311,7 @@ namespace Labyrinth
                     break;
 
                 case 76:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2 * 3, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10), (float)Math.PI / 2 * 3, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10, 1, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -321,7 +321,7 @@ namespace Labyrinth
 
                 case 77:
                     // 9.9 rather than 10 keeps the blossom just inside the tile's far edge.
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 9.9f, 0, y * 10 + 5), (float)Math.PI, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 9.9f, 0, y * 10 + 5), (float)Math.PI, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10+8, y * 10+4.5f, 2, 1);
                     tileobjects[numtileobjects].animate = true;
@@ -330,7 +330,7 @@ namespace Labyrinth
                     break;
 
                 case 78:
-                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 9.9f), (float)Math.PI / 2, 8);
+                    tileobjects[numtileobjects] = new Object(new Vector3(x * 10 + 5, 0, y * 10 + 9.9f), (float)Math.PI / 2, (int)ObjectType.WALL_BLOSSOM);
                     tileobjects[numtileobjects].model = content.Load<Model>("models/objects/wall_blossom");
                     tileobjects[numtileobjects].createCollisionRect(x * 10 + 4.5f, y * 10 + 8, 1, 2);
                     tileobjects[numtileobjects].animate = true;
@@ -414,19 +414,19 @@ namespace Labyrinth
             //the files storing it all
             int i;
             string line;
-            Vector2 temp;
-            Model[] indics = new Model[11];
-            indics[0] = content.Load<Model>("models/tiles/clear");
-            indics[1] = content.Load<Model>("models/tiles/top");
-            indics[2] = content.Load<Model>("models/tiles/endR");
-            indics[3] = content.Load<Model>("models/tiles/endTR");
-            indics[4] = content.Load<Model>("models/tiles/hedgeLR");
-            indics[5] = content.Load<Model>("models/tiles/hedge_peekLR");
-            indics[6] = content.Load<Model>("models/tiles/hedge");
-            indics[7] = content.Load<Model>("models/tiles/bridgeLR");
-            indics[8] = content.Load<Model>("models/tiles/drybridgeLR");
-            indics[9] = content.Load<Model>("models/tiles/hedge_wallR");
-            indics[10] = content.Load<Model>("models/tiles/waterwayLR");
+            Vector2 spot;
+            Model[] tilemodels = new Model[11];
+            tilemodels[0] = content.Load<Model>("models/tiles/clear");
+            tilemodels[1] = content.Load<Model>("models/tiles/top");
+            tilemodels[2] = content.Load<Model>("models/tiles/endR");
+            tilemodels[3] = content.Load<Model>("models/tiles/endTR");
+            tilemodels[4] = content.Load<Model>("models/tiles/hedgeLR");
+            tilemodels[5] = content.Load<Model>("models/tiles/hedge_peekLR");
+            tilemodels[6] = content.Load<Model>("models/tiles/hedge");
+            tilemodels[7] = content.Load<Model>("models/tiles/bridgeLR");
+            tilemodels[8] = content.Load<Model>("models/tiles/drybridgeLR");
+            tilemodels[9] = content.Load<Model>("models/tiles/hedge_wallR");
+            tilemodels[10] = content.Load<Model>("models/tiles/waterwayLR");
 
             //start rrreading stuff from files
             mapsize = int.Parse(sreader.ReadLine());
@@ -443,7 +443,7 @@ namespace Labyrinth
                     i = int.Parse(sreader.ReadLine());
                     buildObjects(i, x, y);
                     // Ids with no case in findTileIndex get model index 0 (clear).
-                    map[x][y] = new Tile(i,ref indics[findTileIndex(i)]);
+                    map[x][y] = new Tile(i,ref tilemodels[findTileIndex(i)]);
                 }
             }
             
@@ -454,17 +454,17 @@ namespace Labyrinth
             {
                 if (line == "I")//ID of an object
                 {
-                    temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                    spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
                     // findTileObject returns -1 when no tile object sits at (x, y). Indexing with
                     // that throws, so "I" and "C" records must name tiles that buildObjects
                     // filled.
-                    tileobjects[findTileObject((int)temp.X, (int)temp.Y)].identifier = sreader.ReadLine();
+                    tileobjects[findTileObject((int)spot.X, (int)spot.Y)].identifier = sreader.ReadLine();
 
                 }
                 else if (line =="C")//child of an object
                 {
-                    temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
-                    i = findTileObject((int)temp.X, (int)temp.Y);//parent
+                    spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                    i = findTileObject((int)spot.X, (int)spot.Y);//parent
 
                     // child holds an index into tileobjects, not a reference. It is -1 when no
                     // object sits at the child coordinates.
@@ -482,16 +482,16 @@ namespace Labyrinth
             float ang = 0;
             for (int x = 0; x < numai; x++)
             {
-                temp = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
+                spot = new Vector2(int.Parse(sreader.ReadLine()), int.Parse(sreader.ReadLine()));
                 int aid = int.Parse(sreader.ReadLine());
                 int mks = int.Parse(sreader.ReadLine());
-                ai[x] = new AI(aid, mks, temp);
+                ai[x] = new AI(aid, mks, spot);
                 // The tile id picks the orientation. The tile is then reset to 0 (clear ground),
                 // so the AI object stands alone on open land. Tile ids other than those listed
                 // pass to loadAI unchanged, with the angle left over from the previous AI.
-                i = map[(int)temp.X][(int)temp.Y].id;
+                i = map[(int)spot.X][(int)spot.Y].id;
 
-                map[(int)temp.X][(int)temp.Y].id = 0;
+                map[(int)spot.X][(int)spot.Y].id = 0;
 
                 //needs to load with the right angle, and then have its tile replaced with clear land
                 switch (i)
@@ -576,20 +576,20 @@ namespace Labyrinth
         }
         public int getArtObjects(ref Object[] artobjects)
         {
-            int addplus = 0; //need extra cuz we need an fventstarter for each ai
+            int numstarters = 0; //need extra cuz we need an fventstarter for each ai
             foreach (AI a in ai)
             {
                 // Counts RANDOM ai to size the starter slots. ai must already be filled, so getMap
                 // has to run before this method.
                 if (a.aid == (int)AIDESC.RANDOM)
-                    addplus++;
+                    numstarters++;
             }
 
             int numobjects = int.Parse(sreader.ReadLine()); //number of artobjects
             // Layout is numobjects file objects, then one AI_STARTER per RANDOM ai, then the
-            // ending in the very last slot. addplus must match the number of RANDOM ai handled in
+            // ending in the very last slot. numstarters must match the number of RANDOM ai handled in
             // the loop below, or a slot stays null or the write overruns.
-            artobjects = new Object[numobjects+addplus+1]; //+1 is overhead de ending
+            artobjects = new Object[numobjects+numstarters+1]; //+1 is overhead de ending
 
             for (int x = 0; x < numobjects; x++)
             {
@@ -741,12 +741,12 @@ namespace Labyrinth
             double r1 = (curlevel - 1) / 180d, r2 = (curlevel - 1) / 80d, r3 = curlevel / 128d;
             // Growth is capped at 64 objects. Both loop conditions and each branch check numwood,
             // so the array never overflows; later tiles simply get nothing.
-            Object[] temp = new Object[64]; //doesnt need to be large...it just patches up holes
+            Object[] grown = new Object[64]; //doesnt need to be large...it just patches up holes
 
             int numwood = 0; //this is hte current numebr of added stuff
             int numwalls;
-            for (int x2 = 0; x2 < mapsize && numwood < temp.Length; x2++)
-                for (int z2 = 0; z2 < mapsize && numwood < temp.Length; z2++)
+            for (int x2 = 0; x2 < mapsize && numwood < grown.Length; x2++)
+                for (int z2 = 0; z2 < mapsize && numwood < grown.Length; z2++)
                 {
                     // Only clear tiles grow things. Each neighbouring wall gives a chance of a
                     // plant placed against that wall, rotated to face away from it.
@@ -763,156 +763,156 @@ namespace Labyrinth
                             // later branches also skip spots within 5 units of another object.
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+0.5f, 0, z2 * 10 + 5), 0, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+0.5f, 0, z2 * 10 + 5), 0, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, .5f, z2 * 10 + 4), 0, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, .5f, z2 * 10 + 4), 0, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2*10, 0, z2*10+5), ref artobjects, fruit) > 5.0) 
                             {
                                 //we need to check to ensure we're not placing these in important places though
-                                temp[numwood] = new Object(new Vector3(x2*10, 0, z2*10+5), 0, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2*10, 0, z2*10+5), 0, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10, 0, z2 * 10 + 5), 0, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
  
                         }
-                        if (validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall && numwood < temp.Length)
+                        if (validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall && numwood < grown.Length)
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+9.5f, 0, z2 * 10 +5), (float)Math.PI, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+9.5f, 0, z2 * 10 +5), (float)Math.PI, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+10, .5f, z2 * 10 + 4), (float)Math.PI, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+10, .5f, z2 * 10 + 4), (float)Math.PI, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10 +10, 0, z2 * 10 + 5), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 10, 0, z2 * 10 + 5), (float)Math.PI, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
                         }
-                        if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && numwood < temp.Length)//ABSOLUTE MASS
+                        if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && numwood < grown.Length)//ABSOLUTE MASS
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 +.5f), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 +.5f), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+4, .5f, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+4, .5f, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10), (float)Math.PI / 2.0f * 3, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
                         }
-                        if (validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall && numwood < temp.Length)
+                        if (validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall && numwood < grown.Length)
                         {
                             numwalls++;
 
                             if (ran.NextDouble() < .01)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10+9.5f), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_VINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 5, 0, z2 * 10+9.5f), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_VINE);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .008)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 + 4, .5f, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_SPIKEY);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 + 4, .5f, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.FRUIT_SPIKEY);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < .005 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10+10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TALL_BUDDING_FLOWER);
+                                grown[numwood] = new Object(new Vector3(x2 * 10+5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TALL_BUDDING_FLOWER);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r1 && nearestObject(new Vector3(x2 * 10 + 5, 0, z2 * 10 + 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_NORMAL);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10 + 10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_NORMAL);
                                 numwood++;
                             }
                             else if (ran.NextDouble() < r2 && nearestObject(new Vector3(x2 * 10+5, 0, z2 * 10 + 10), ref artobjects, fruit) > 5.0)
                             {
-                                temp[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_PINE);
+                                grown[numwood] = new Object(new Vector3(x2 * 10 +5, 0, z2 * 10+10), (float)Math.PI / 2.0f, (int)ObjectType.TREE_PINE);
                                 numwood++;
                             }
 
                         }
 
                         //other
-                        if (ran.NextDouble() < r3 && numwood < temp.Length)
+                        if (ran.NextDouble() < r3 && numwood < grown.Length)
                         {
                             fx = x2 * 10 + 2 + 6 * (float)ran.NextDouble();
                             z = z2 * 10 + 2 + 6 * (float)ran.NextDouble();
 
                             if (nearestObject(new Vector3(fx, 0, z), ref artobjects, fruit) > 3.0)
                             {
-                                temp[numwood] = new Object(new Vector3(fx, 0, z), ran.Next(4) * (float)Math.PI/2.0f, (int)ObjectType.POLLEN_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(fx, 0, z), ran.Next(4) * (float)Math.PI/2.0f, (int)ObjectType.POLLEN_BLOSSOM);
                                 numwood++;
                             }
                         }
 
                         //flowers
-                        if (numwalls >= 2 && ran.NextDouble() < 0.03 && numwood < temp.Length)
+                        if (numwalls >= 2 && ran.NextDouble() < 0.03 && numwood < grown.Length)
                         {
-                            temp[numwood] = new Object(new Vector3(x2*10+5, 0, z2*10+5), ran.Next(4)*(float)Math.PI/2.0f, (int)ObjectType.GIANT_BUD);
+                            grown[numwood] = new Object(new Vector3(x2*10+5, 0, z2*10+5), ran.Next(4)*(float)Math.PI/2.0f, (int)ObjectType.GIANT_BUD);
                             numwood++;
                         }
 
                         // A wall blossom needs exactly two walls on opposite sides, meaning a
                         // straight corridor. Two walls forming a corner match neither branch.
-                        if (numwalls == 2 && ran.NextDouble() < 0.01 && numwood < temp.Length)
+                        if (numwalls == 2 && ran.NextDouble() < 0.01 && numwood < grown.Length)
                         {
                             if (validMapTile(x2 - 1, z2) && map[x2 - 1][z2].wall && validMapTile(x2 + 1, z2) && map[x2 + 1][z2].wall)
                             {
-                                temp[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), (float)Math.PI/2.0f, (int)ObjectType.WALL_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), (float)Math.PI/2.0f, (int)ObjectType.WALL_BLOSSOM);
                                 numwood++;
                             }
                             else if (validMapTile(x2, z2 - 1) && map[x2][z2 - 1].wall && validMapTile(x2, z2 + 1) && map[x2][z2 + 1].wall)
                             {
-                                temp[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), 0, (int)ObjectType.WALL_BLOSSOM);
+                                grown[numwood] = new Object(new Vector3(x2*10+5,0, z2*10+5), 0, (int)ObjectType.WALL_BLOSSOM);
                                 numwood++;
                             }
                         }
@@ -929,7 +929,7 @@ namespace Labyrinth
             //randomness
             int numrand = 4 + (curlevel + 1) / 3;
             // Example: level 5 gives 4 + 6 / 3 = 6 falling objects.
-            Object[] temp2 = new Object[numrand];
+            Object[] falling = new Object[numrand];
             int x1 = 0, z1 = 0;
 
             for (int g = 0; g < numrand; g++)
@@ -943,20 +943,20 @@ namespace Labyrinth
                     // centre is within 5 units of an art object, or within 5 units of a grown
                     // object. Each draw is independent, so the loop can spin for a long time on a
                     // crowded map, and it never ends if no tile meets the condition.
-                    if (map[x1][z1].id == 0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref artobjects, fruit) <= 5.0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref temp, fruit) <= 5.0)
+                    if (map[x1][z1].id == 0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref artobjects, fruit) <= 5.0 || nearestObject(new Vector3(x1 * 10 + 5, 0, z1 * 10 + 5), ref grown, fruit) <= 5.0)
                         break;
                 }
                 // The falling object is placed within the tile's central 6 by 6 square, at a
                 // random full-turn angle.
-                temp2[g] = new Object(new Vector3(x1 * 10+2+6*(float)ran.NextDouble(),0,z1*10+2+6*(float)ran.NextDouble()), (float)ran.NextDouble() * (float)Math.PI * 2, (int)ObjectType.RANDFALLING);
-                objectloader.loadObject(false, ref temp2[g]);
+                falling[g] = new Object(new Vector3(x1 * 10+2+6*(float)ran.NextDouble(),0,z1*10+2+6*(float)ran.NextDouble()), (float)ran.NextDouble() * (float)Math.PI * 2, (int)ObjectType.RANDFALLING);
+                objectloader.loadObject(false, ref falling[g]);
             }
 
             //we're going to load these just to keep memory low last minute...
-            Model m1 = content.Load<Model>("models/objects/spikey");
-            Model m2 = content.Load<Model>("models/objects/fruitvine");
-            Model m3 = content.Load<Model>("models/objects/viewplant");
-            Model m4 = content.Load<Model>("models/objects/100/normal_tree");
+            content.Load<Model>("models/objects/spikey");
+            content.Load<Model>("models/objects/fruitvine");
+            content.Load<Model>("models/objects/viewplant");
+            content.Load<Model>("models/objects/100/normal_tree");
 
             //add all these things together
             Object[] newart = new Object[artobjects.Length+numwood+numrand];
@@ -968,7 +968,7 @@ namespace Labyrinth
             x1 = artobjects.Length;
             for (int x = artobjects.Length; x < newart.Length-numrand; x++)
             {
-                newart[x] = temp[x - artobjects.Length];
+                newart[x] = grown[x - artobjects.Length];
                 // Same angle rule as in getArtObjects: 0 or near pi takes the plain load, any
                 // other angle takes the rotated one.
                 if (newart[x].angle == 0 || Math.Abs(newart[x].angle - (float)Math.PI) < 0.1f) //because picks up increments
@@ -980,7 +980,7 @@ namespace Labyrinth
             }
 
             for (int x = 0; x < numrand; x++)
-                newart[x1++] = temp2[x]; //less and less meaning named things
+                newart[x1++] = falling[x];
 
             //cleanup
             artobjects = null;
