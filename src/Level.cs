@@ -351,7 +351,7 @@ namespace Labyrinth
                     if (map[i][j].id == 0 || map[i][j].id == 14)
                     {
                         // rgen.Next(4) gives 0 to 3, so the rotation is 0, pi/2, pi or 3pi/2.
-                        map[i][j].rotation = (float)rgen.Next(4) * (float)Math.PI / 2f;
+                        map[i][j].rotation = rgen.Next(4) * (float)Math.PI / 2f;
                         num++;
                     }
                     else if (map[i][j].id >= 10 && map[i][j].id <= 14 && rgen.Next(2) == 1)
@@ -464,7 +464,7 @@ namespace Labyrinth
                     skydome = Content.Load<Model>("models//skydome_day_back");
                 }
                 skyinner = Content.Load<Model>("models//skydome_day_inner");
-                emissive = new Vector3(.2f, .2f, .2f); ;
+                emissive = new Vector3(.2f, .2f, .2f);
             }
 
 
@@ -926,9 +926,9 @@ namespace Labyrinth
             if (res < 0)
                 res += MathHelper.TwoPi;
 
-            res = (float)Math.Abs(res - angle);
+            res = Math.Abs(res - angle);
             if (res > Math.PI)
-                res = (float)Math.Abs(res - MathHelper.TwoPi);
+                res = Math.Abs(res - MathHelper.TwoPi);
 
             return res;
         }
@@ -1365,7 +1365,7 @@ namespace Labyrinth
 
                 if (abs(pull) > 0)
                 {
-                    accel = pull * ((float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f);
+                    accel = pull * (gameTime.ElapsedGameTime.Milliseconds / 1000.0f);
                     // Damping: 9% of the current speed is removed each frame, so the angle settles
                     // without overshooting.
                     accel -= camAngleSpeed * camAngleCatchUp;
@@ -1400,7 +1400,7 @@ namespace Labyrinth
 
             // First-person skips collision, because the camera sits inside the player.
             if (!firstPerson) cameraPosition = camCollision(cameraPosition.X, cameraPosition.Y, cameraPosition.Z, oldCamSpot);
-            cameraTile.X = (int)(cameraPosition.X / 10); ;
+            cameraTile.X = (int)(cameraPosition.X / 10);
             cameraTile.Y = (int)(cameraPosition.Z / 10);
 
             cameraPosition.Y = lastspot.Y;
@@ -3229,8 +3229,8 @@ namespace Labyrinth
                         // Ravens fly 0.4 units per frame and die beyond 5 tiles from the player.
                         // Each creature they touch loses one health and is stunned, or killed at
                         // zero.
-                        o.position.X += .4f * (float)Math.Cos((double)o.angle);
-                        o.position.Z -= .4f * (float)Math.Sin((double)o.angle);
+                        o.position.X += .4f * (float)Math.Cos(o.angle);
+                        o.position.Z -= .4f * (float)Math.Sin(o.angle);
 
                         o.tile.X = (int)(o.position.X / tilesize);
                         o.tile.Y = (int)(o.position.Z / tilesize);
@@ -3299,7 +3299,7 @@ namespace Labyrinth
                         }
                         else
                         {
-                            o.animationPlayer.Update(gameTime.ElapsedGameTime, true, (Matrix.CreateFromYawPitchRoll(o.angle, (float)(0), 0) * Matrix.CreateTranslation(o.position)));
+                            o.animationPlayer.Update(gameTime.ElapsedGameTime, true, (Matrix.CreateFromYawPitchRoll(o.angle, 0, 0) * Matrix.CreateTranslation(o.position)));
                         }
                     }
                 }
@@ -4221,7 +4221,7 @@ namespace Labyrinth
                                             if (!groundflowers[k].alive)
                                             {
                                                 groundflowers[k].setPosition(new Vector3(i * 10 + 3 + 4f * (float)rand.NextDouble(), (float)rand.NextDouble() / tilesize, j * 10 + 3 + 4f * (float)rand.NextDouble()));
-                                                groundflowers[k].angle = (float)MathHelper.TwoPi * (float)rand.NextDouble();
+                                                groundflowers[k].angle = MathHelper.TwoPi * (float)rand.NextDouble();
                                                 groundflowers[k].alive = true;
                                                 break;
                                             }
@@ -4921,7 +4921,7 @@ namespace Labyrinth
                                         free.vector2a.Y = 100 + j * 16;
                                         if (exploredtiles != -1)
                                         {
-                                            spritebatch.Draw(pauseMap[exploredtiles], free.vector2a, null, Color.White, (float)MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
+                                            spritebatch.Draw(pauseMap[exploredtiles], free.vector2a, null, Color.White, MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
                                         }
                                     }
                                     else if (!map[i][j].onmap)
@@ -4943,7 +4943,7 @@ namespace Labyrinth
                             {
                                 free.vector2a.X = tilespot.X * 16 + 592;
                                 free.vector2a.Y = tilespot.Y * 16 + 100;
-                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, (float)MathHelper.TwoPi - oldface * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
+                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, MathHelper.TwoPi - oldface * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
                             }
                             //finish location
                             spritebatch.Draw(pauseMap[11], new Vector2(finish.X * 16 + 592, finish.Y * 16 + 100), null, Color.White, 0, free.vector2b, 1, SpriteEffects.None, 0);
