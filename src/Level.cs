@@ -1394,14 +1394,14 @@ namespace Labyrinth
                     cameraPosition.X = lastspot.X - (float)Math.Cos(camang) * camdistance;
                     cameraPosition.Z = lastspot.Z + (float)Math.Sin(camang) * camdistance;
                 }
-                cameraTile.X = (int)(cameraPosition.X / 10);
-                cameraTile.Y = (int)(cameraPosition.Z / 10);
+                cameraTile.X = (int)(cameraPosition.X / tilesize);
+                cameraTile.Y = (int)(cameraPosition.Z / tilesize);
             }
 
             // First-person skips collision, because the camera sits inside the player.
             if (!firstPerson) cameraPosition = camCollision(cameraPosition.X, cameraPosition.Y, cameraPosition.Z, oldCamSpot);
-            cameraTile.X = (int)(cameraPosition.X / 10);
-            cameraTile.Y = (int)(cameraPosition.Z / 10);
+            cameraTile.X = (int)(cameraPosition.X / tilesize);
+            cameraTile.Y = (int)(cameraPosition.Z / tilesize);
 
             cameraPosition.Y = lastspot.Y;
             // tempcamdistance equals camdistance here, so this term adds zero to the height.
@@ -2884,8 +2884,8 @@ namespace Labyrinth
                 float moda, modb, oldmoda, oldmodb;
                 Vector2 res = Vector2.Zero;
 
-                t1 = (int)(x / 10);
-                t2 = (int)(z / 10);
+                t1 = (int)(x / tilesize);
+                t2 = (int)(z / tilesize);
 
                 moda = x - t1*10;
                 modb = z - t2*10;
