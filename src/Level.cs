@@ -4500,8 +4500,7 @@ namespace Labyrinth
                 }
                 
                 updateAI(gameTime);
-                bool pp = updateTileObjects(gameTime,oldspot);
-                if (!pp)
+                if (!updateTileObjects(gameTime,oldspot))
                     pain = false;
 
                 maybeLaunchParticles(gameTime);
@@ -5244,17 +5243,16 @@ namespace Labyrinth
             //draw fruit
             foreach (Fruit f in fruit)
             {
-                Fruit t = f;
-                if (t.alive) //only draw fruit in front of you
+                if (f.alive) //only draw fruit in front of you
                 {
-                    if (angleDiff(lastspot, t.position, (float)camang) < 1.5 || distanceIgnoreY(lastspot, t.position) < tilesize)
+                    if (angleDiff(lastspot, f.position, (float)camang) < 1.5 || distanceIgnoreY(lastspot, f.position) < tilesize)
                     {
-                        if (t.position.X < 0 || t.position.X > 10 * mapsize || t.position.Z < 0 || t.position.Z > 10 * mapsize
-                            || map[(int)(t.position.X / tilesize)][(int)(t.position.Z / tilesize)].active)
+                        if (f.position.X < 0 || f.position.X > 10 * mapsize || f.position.Z < 0 || f.position.Z > 10 * mapsize
+                            || map[(int)(f.position.X / tilesize)][(int)(f.position.Z / tilesize)].active)
                         {
-                            fruitobject.position.X = t.position.X;
-                            fruitobject.position.Y = t.position.Y;
-                            fruitobject.position.Z = t.position.Z;
+                            fruitobject.position.X = f.position.X;
+                            fruitobject.position.Y = f.position.Y;
+                            fruitobject.position.Z = f.position.Z;
                             worldpiece.drawSomeObject(ref fruitobject, ref gameTime);
                         }
                     }
