@@ -339,7 +339,7 @@ namespace Labyrinth
             
             //my own hack to random tile rotation
             Random rgen = new Random();
-            int num = 0;
+            int flowertiles = 0;
             // One pass over every tile sets a random rotation, neighbour-wall flags and a cached
             // world matrix, and counts the tiles that may later hold ground flowers.
             for (int i = 0; i < mapsize; i++)
@@ -347,12 +347,12 @@ namespace Labyrinth
                 for (int j = 0; j < mapsize; j++)
                 {
                     // Tiles with id 0 or 14 get one of four quarter-turn rotations. Each one adds
-                    // to num, which sizes the groundflowers pool.
+                    // to flowertiles, which sizes the groundflowers pool.
                     if (map[i][j].id == 0 || map[i][j].id == 14)
                     {
                         // rgen.Next(4) gives 0 to 3, so the rotation is 0, pi/2, pi or 3pi/2.
                         map[i][j].rotation = rgen.Next(4) * (float)Math.PI / 2f;
-                        num++;
+                        flowertiles++;
                     }
                     else if (map[i][j].id >= 10 && map[i][j].id <= 14 && rgen.Next(2) == 1)
                     {
@@ -393,8 +393,8 @@ namespace Labyrinth
 
             // The pool is only reallocated when it is too small, so an existing larger pool is
             // reused.
-            if (groundflowers == null || groundflowers.Length<num)
-                groundflowers = new Object[num];
+            if (groundflowers == null || groundflowers.Length<flowertiles)
+                groundflowers = new Object[flowertiles];
             // Every pooled flower starts dead. UpdatePauseMap brings them to life as tiles get
             // revealed.
             for (int i = 0; i < groundflowers.Length; i++)
@@ -1051,13 +1051,13 @@ namespace Labyrinth
         /// </summary>
         private bool shootRayCorner(Vector2 source, Vector2 target, bool aiview,float closedistance)
         {
-            bool b = false; 
+            bool blocked = false; 
             if (aiview)
             {
                 // The distance to the target. Only hedges nearer than the target are tested.
                 free.doublea = Math.Sqrt((source.X - target.X) * (source.X - target.X) + (source.Y - target.Y) * (source.Y - target.Y));
 
-                for (int i = 0; i < tileobjects.Length && !b; i++)
+                for (int i = 0; i < tileobjects.Length && !blocked; i++)
                 {
                     
                     free.doubleb=Math.Sqrt((source.X - tileobjects[i].position.X) * (source.X - tileobjects[i].position.X) 
@@ -1083,11 +1083,11 @@ namespace Labyrinth
                                 //check hedge collision
                                 if (tileobjects[i].angle == 0f)
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -5, (int)tileobjects[i].position.Z -1, 10, 2);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -5, (int)tileobjects[i].position.Z -1, 10, 2);
                                 }
                                 else
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 1, (int)tileobjects[i].position.Z - 5, 2, 10);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 1, (int)tileobjects[i].position.Z - 5, 2, 10);
                                 }
 
                             }
@@ -1097,11 +1097,11 @@ namespace Labyrinth
                                 //check hedge BB collision
                                 if (tileobjects[i].angle == 0f)
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -1, (int)tileobjects[i].position.Z - 5, 2, 10);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -1, (int)tileobjects[i].position.Z - 5, 2, 10);
                                 }
                                 else
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 5, (int)tileobjects[i].position.Z - 1, 10, 2);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 5, (int)tileobjects[i].position.Z - 1, 10, 2);
                                 }
                             }
                         }
@@ -1109,7 +1109,7 @@ namespace Labyrinth
 
                 }
 
-                if (b)
+                if (blocked)
                     return false;
             }
 
@@ -1130,9 +1130,9 @@ namespace Labyrinth
             if (zdir == 0)
                 zdir = 1;
 
-            for (int i = ccx; !b && ((i <= ttx && xdir == 1) || (i >= ttx && xdir == -1)); i += xdir)
+            for (int i = ccx; !blocked && ((i <= ttx && xdir == 1) || (i >= ttx && xdir == -1)); i += xdir)
             {
-                for (int j = ccz; !b && ((j <= ttz && zdir == 1) || (j >= ttz && zdir == -1)); j += zdir)
+                for (int j = ccz; !blocked && ((j <= ttz && zdir == 1) || (j >= ttz && zdir == -1)); j += zdir)
                 {
                     // AI cannot see across pit tiles (ids 12 and 13). The player camera can.
                     if (map[i][j].wall ||
@@ -1140,13 +1140,13 @@ namespace Labyrinth
                     {
                         if (i != ttx || j != ttz)
                         {
-                            b = rayTileCollision(ref source, ref target, i, j, closedistance);
+                            blocked = rayTileCollision(ref source, ref target, i, j, closedistance);
                         }
                     }
                 }
             }
 
-            return !b;// = perfect ray
+            return !blocked;// = perfect ray
         }
 
 
@@ -1897,9 +1897,9 @@ namespace Labyrinth
         /// change action, keeping the current clip. Looping clips are 0 to 2. The rest play once,
         /// and endAnimChecks moves on when they finish.
         /// </summary>
-        private void startAnimation(int aid)
+        private void startAnimation(int newaction)
         {
-            action = aid;
+            action = newaction;
 
             switch (action)
             {
@@ -2276,10 +2276,10 @@ namespace Labyrinth
                                 objects[i].alive = false;
                                 startAnimation(12);
 
-                                int temp = int.Parse(objects[i].identifier);
-                                drawText("Found Collectible: Journal Page " + temp, 300, 100, 5);
+                                int page = int.Parse(objects[i].identifier);
+                                drawText("Found Collectible: Journal Page " + page, 300, 100, 5);
                                 // Collectible pages are 1-based, so page 1 sets index 0.
-                                gamedata.collectibles[temp-1] = true;
+                                gamedata.collectibles[page-1] = true;
                                 if (gamedata.collectiblesComplete())
                                     awards.ProcAward(32);
                             }
@@ -3052,7 +3052,7 @@ namespace Labyrinth
         private bool updateTileObjects(GameTime gameTime, Vector3 oldspot)
         {
             bool isHit = false;
-            bool intotraptemp = false;
+            bool intrapnow = false;
             foreach (Object o in tileobjects)
             {
                 if (o.alive) //check the hit detection parts here 
@@ -3142,7 +3142,7 @@ namespace Labyrinth
                         if ((o.angle == (float)Math.PI / 2 && range(lastspot.Z, o.position.Z, tilesize * .05f) && range(lastspot.X, o.position.X, tilesize * .6f))
                                 || (o.angle == 0 && range(lastspot.Z, o.position.Z, tilesize * .6f) && range(lastspot.X, o.position.X, tilesize*.1f)))
                         {
-                            intotraptemp = true;
+                            intrapnow = true;
                         }
                     }
                     else if (o.id == 6)
@@ -3305,7 +3305,7 @@ namespace Labyrinth
                 }
             }
             // intrap holds whether any spike pit covered the player this frame.
-            intrap = intotraptemp;
+            intrap = intrapnow;
 
             return isHit;
         }
