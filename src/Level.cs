@@ -4191,7 +4191,7 @@ namespace Labyrinth
         /// </summary>
         private void UpdatePauseMap()
         {
-            bool touchingcreature;
+            bool nearweed;
             for (int i = (int)tilespot.X - 2; i <= (int)tilespot.X + 2; i++)
             {
                 if (i >= 0 && i < mapsize)
@@ -4202,16 +4202,16 @@ namespace Labyrinth
                         {
                             if (!map[i][j].onmap)
                             {
-                                touchingcreature = false;
-                                for (int o = 0; o < objects.Length && !touchingcreature; o++)
+                                nearweed = false;
+                                for (int o = 0; o < objects.Length && !nearweed; o++)
                                 {
                                     if (objects[o].id == 28 && objects[o].alive)
                                     {
                                         if (Math.Abs(objects[o].tile.X - i) <= 2 && Math.Abs(objects[o].tile.Y - j) <= 2)
-                                            touchingcreature = true;
+                                            nearweed = true;
                                     }
                                 }
-                                if (!touchingcreature)
+                                if (!nearweed)
                                 {
                                     map[i][j].onmap = true;
                                     if (map[i][j].id == 0)
@@ -4850,8 +4850,8 @@ namespace Labyrinth
                         //code for map
                         if (gamedata.mode != 4 && gamedata.mode<7)
                         {
-                            int exploredtiles = 0;
-                            int totaltiles = 0;
+                            int mapimage = 0;
+                            int hiddentiles = 0;
                             free.vector2b.X = 8;
                             free.vector2b.Y = 8;
 
@@ -4859,58 +4859,58 @@ namespace Labyrinth
                             {
                                 for (int j = 0; j < mapsize; j++)
                                 {
-                                    // exploredtiles is reused here as an index into pauseMap, not
-                                    // as a count.
+                                    // mapimage is the index into pauseMap for the tile's kind,
+                                    // or -1 for none.
                                     if (map[i][j].onmap && map[i][j].id!=0)
                                     {
                                         switch (map[i][j].id)
                                         {
                                             case 1: //start
-                                                exploredtiles = 0;
+                                                mapimage = 0;
                                                 break;
                                             case 2:
                                             case 3:
                                             case 4://hedge ---these are black
                                             case 5://hedge ---these are black
-                                                exploredtiles = 1;
+                                                mapimage = 1;
                                                 break;
                                             case 6://waterway stuff
                                             case 7:
                                             case 8:
                                             case 9:
-                                                exploredtiles = 2;
+                                                mapimage = 2;
                                                 break;
                                             case 10:
                                             case 11:
-                                                exploredtiles = 3;
+                                                mapimage = 3;
                                                 break;
                                             case 12:
                                             case 13:
-                                                exploredtiles = 4;
+                                                mapimage = 4;
                                                 break;
                                             case 14:
-                                                exploredtiles = 5;
+                                                mapimage = 5;
                                                 break;
                                             case 25:
                                             case 26:
-                                                exploredtiles = 6;
+                                                mapimage = 6;
                                                 break;
                                             case 27:
                                             case 28:
-                                                exploredtiles = 7;
+                                                mapimage = 7;
                                                 break;
                                             case 30:
                                             case 31:
                                             case 32:
                                             case 33:
-                                                exploredtiles = 8;
+                                                mapimage = 8;
                                                 break;
                                             case 34:
                                             case 35:
-                                                exploredtiles = 9;
+                                                mapimage = 9;
                                                 break;
                                             default:
-                                                exploredtiles = -1;
+                                                mapimage = -1;
                                                 break;
                                         }
 
@@ -4918,19 +4918,19 @@ namespace Labyrinth
                                         // rotated by its tile rotation about its centre (8, 8).
                                         free.vector2a.X = 592 + i * 16;
                                         free.vector2a.Y = 100 + j * 16;
-                                        if (exploredtiles != -1)
+                                        if (mapimage != -1)
                                         {
-                                            spritebatch.Draw(pauseMap[exploredtiles], free.vector2a, null, Color.White, MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
+                                            spritebatch.Draw(pauseMap[mapimage], free.vector2a, null, Color.White, MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
                                         }
                                     }
                                     else if (!map[i][j].onmap)
                                     {
-                                        totaltiles++;
+                                        hiddentiles++;
                                     }
                                 }
                             }
                             // No unrevealed tiles left earns the full-map award.
-                            if (totaltiles == 0)
+                            if (hiddentiles == 0)
                                 awards.ProcAward(128);
                             //map border
                             spritebatch.Draw(blackpixel, new Rectangle(580, 88, 16 * mapsize + 4, 4), new Color(1, 1, 1, .5f));
@@ -5259,8 +5259,8 @@ namespace Labyrinth
                 }
             }
             //add objects
-            Matrix oldface = Matrix.CreateFromYawPitchRoll(0f,0f,(float)(3*Math.PI/2))*Matrix.CreateTranslation(.2f, 0 , 0);
-            Matrix enemyface = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI / 2), 0) * Matrix.CreateTranslation(-.2f, 0, -2);
+            Matrix handoffset = Matrix.CreateFromYawPitchRoll(0f,0f,(float)(3*Math.PI/2))*Matrix.CreateTranslation(.2f, 0 , 0);
+            Matrix chestoffset = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI / 2), 0) * Matrix.CreateTranslation(-.2f, 0, -2);
 
             for (int i = 0; i < objects.Length; i++)
             {
@@ -5280,16 +5280,16 @@ namespace Labyrinth
                             //handle cases where the wand is dropped or held by AI
                             if (objects[i].child == -2)
                             {
-                                oldface = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI), (float)(Math.PI / 2)) * Matrix.CreateTranslation(.2f, .25f, -.1f);
-                                worldpiece.drawHeldObject(ref objects[i], ref skinningData, ref animationPlayer, "Hand_R", oldface);
+                                handoffset = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI), (float)(Math.PI / 2)) * Matrix.CreateTranslation(.2f, .25f, -.1f);
+                                worldpiece.drawHeldObject(ref objects[i], ref skinningData, ref animationPlayer, "Hand_R", handoffset);
                             }
                             else if (ai[objects[i].child].aid == 3)
                             {
-                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "UpperChest", enemyface);
+                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "UpperChest", chestoffset);
                             }
                             else if (lastspot.Y < tilesize)
                             {
-                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "Hand_R.001", oldface);
+                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "Hand_R.001", handoffset);
                             }
                         }
                         else
@@ -5469,12 +5469,12 @@ namespace Labyrinth
             {
                 string temp;
                 int time = 0;
-                int xmax = 0;
-                int ymax = 0;
-                temp = worldpiece.getText(ref xmax, ref ymax, ref time, lastspot);
+                int textx = 0;
+                int texty = 0;
+                temp = worldpiece.getText(ref textx, ref texty, ref time, lastspot);
                 if (temp != "")
                 {
-                    drawText(temp, xmax, ymax, time);
+                    drawText(temp, textx, texty, time);
                 }
                 else if (gamedata.currentlevel <= 2 && gamedata.difficulty == 0)
                 {
