@@ -36,7 +36,7 @@ namespace Labyrinth
         int leveltoload;
         string leveladdr = "";
 
-        int tempseed = 0;
+        int levelseed = 0;
 
         //shared game services
         ContentManager Content;
@@ -269,9 +269,9 @@ namespace Labyrinth
                 
                 worldpiece.LoadContent(); //first step -- loads the models used by the world piece
                 // A stored seed of zero means "pick one at random". The seed actually used is kept
-                // in tempseed so it can be shown to the player.
-                tempseed = (gamedata.seed == 0 ? rand.Next() : gamedata.seed);
-                LevelGenerator lg = new LevelGenerator(tempseed);
+                // in levelseed so it can be shown to the player.
+                levelseed = (gamedata.seed == 0 ? rand.Next() : gamedata.seed);
+                LevelGenerator lg = new LevelGenerator(levelseed);
                 // The stored seed is cleared once used, so the next generated level gets a fresh
                 // random seed unless one is set again.
                 gamedata.seed = 0;
@@ -530,7 +530,7 @@ namespace Labyrinth
 
             //if adventure level, show level name. If exploration level, show seed
             if((gamedata.mode==7 || gamedata.mode==8))
-                drawText("Seed " + tempseed, 300, 100, 12);
+                drawText("Seed " + levelseed, 300, 100, 12);
             else if (leveltoload > 0)
                 drawText("Level " + leveltoload, 300, 100, 6);
 
@@ -665,7 +665,7 @@ namespace Labyrinth
 
             if ((gamedata.mode == 7 || gamedata.mode == 8))
             {
-                drawText("Seed " + tempseed, 300, 100, 10);
+                drawText("Seed " + levelseed, 300, 100, 10);
             }
             else if (leveltoload > 0)
                 drawText("Level " + leveltoload, 300, 100, 6);

@@ -159,7 +159,7 @@ namespace Labyrinth.Tests
                 Assert.True(run.Until(() => run.Data.loaded, 3000));
                 run.Frames(30);
                 Assert.Equal(0, run.Data.seed);
-                Assert.Equal(4242, GameRunner.Get<int>(GameRunner.Get<Level>(run.Game, "lvl"), "tempseed"));
+                Assert.Equal(4242, GameRunner.Get<int>(GameRunner.Get<Level>(run.Game, "lvl"), "levelseed"));
             }
         }
 
