@@ -127,7 +127,7 @@ namespace Labyrinth
         float face;
         Vector3 startspot;
         float startface;
-        int oldface;
+        int camsector;
         int action;
         Vector2 lastCollision;
         int numfruit;
@@ -471,9 +471,9 @@ namespace Labyrinth
             //general misc. variables
             
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
-            // oldface here counts quarter turns of face. After the first Update it is recomputed
+            // camsector here counts quarter turns of face. After the first Update it is recomputed
             // in sixteenths of a turn from camang.
-            oldface = (int)(face / (float)(Math.PI / 2));
+            camsector = (int)(face / (float)(Math.PI / 2));
             action = 0;
             lastCollision = new Vector2(0, 0);
             numfruit = 0;
@@ -627,7 +627,7 @@ namespace Labyrinth
 
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
             // This divides by pi, unlike LoadContent, which divides by pi/2.
-            oldface = (int)(face / (float)Math.PI);
+            camsector = (int)(face / (float)Math.PI);
             action = 0;
             lastCollision = new Vector2(0, 0);
             numfruit = 0;
@@ -1716,7 +1716,7 @@ namespace Labyrinth
             animationPlayer.StartClip(clip, false);
 
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
-            oldface = (int)(face / (float)Math.PI);
+            camsector = (int)(face / (float)Math.PI);
             action = 0;
             lastCollision = new Vector2(0, 0);
             intrap = pain = false;
@@ -2035,10 +2035,10 @@ namespace Labyrinth
                     temp[i] = tileobjects[i];
 
                 Vector3 spawn = new Vector3();
-                // oldface counts sixteenths of a turn, so oldface*(pi/4)/2 gives the camera sector
+                // camsector counts sixteenths of a turn, so camsector*(pi/4)/2 gives the camera sector
                 // angle.
-                spawn.X = lastspot.X + (float)Math.Cos(oldface * (float)(Math.PI * 2 / 8) / 2);
-                spawn.Z = lastspot.Z - (float)Math.Sin(oldface * (float)(Math.PI * 2 / 8) / 2);
+                spawn.X = lastspot.X + (float)Math.Cos(camsector * (float)(Math.PI * 2 / 8) / 2);
+                spawn.Z = lastspot.Z - (float)Math.Sin(camsector * (float)(Math.PI * 2 / 8) / 2);
                 spawn.Y = 3 + lastspot.Y;
 
                 soundmanager.playSoundEffect("cawing", spawn);
@@ -2080,8 +2080,8 @@ namespace Labyrinth
                 Random r = new Random();
 
                 Vector3 spawn = new Vector3();
-                spawn.X = lastspot.X + 2 * (float)Math.Cos(oldface * (float)(Math.PI * 2 / 8) / 2);
-                spawn.Z = lastspot.Z - 2 * (float)Math.Sin(oldface * (float)(Math.PI * 2 / 8) / 2);
+                spawn.X = lastspot.X + 2 * (float)Math.Cos(camsector * (float)(Math.PI * 2 / 8) / 2);
+                spawn.Z = lastspot.Z - 2 * (float)Math.Sin(camsector * (float)(Math.PI * 2 / 8) / 2);
                 spawn.Y = 3 + lastspot.Y;
 
                 soundmanager.playSoundEffect("cawing", spawn);
@@ -4509,11 +4509,11 @@ namespace Labyrinth
 
             }
 
-            // oldface now tracks camang in sixteenths of a turn (0 to 15). BuildTileArray uses it
+            // camsector now tracks camang in sixteenths of a turn (0 to 15). BuildTileArray uses it
             // to choose the draw order.
-            if ((int)(camang / (Math.PI / 8)) != oldface || cameraTile != oldcameratile || tilespot != oldtilespot)
+            if ((int)(camang / (Math.PI / 8)) != camsector || cameraTile != oldcameratile || tilespot != oldtilespot)
             {
-                oldface = (int)(camang / (Math.PI / 8));
+                camsector = (int)(camang / (Math.PI / 8));
                 updateActiveTiles();
                 rayCheckAllTiles(); //don't count shrubs
                 UpdatePauseMap();
@@ -4942,7 +4942,7 @@ namespace Labyrinth
                             {
                                 free.vector2a.X = tilespot.X * 16 + 592;
                                 free.vector2a.Y = tilespot.Y * 16 + 100;
-                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, MathHelper.TwoPi - oldface * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
+                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, MathHelper.TwoPi - camsector * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
                             }
                             //finish location
                             spritebatch.Draw(pauseMap[11], new Vector2(finish.X * 16 + 592, finish.Y * 16 + 100), null, Color.White, 0, free.vector2b, 1, SpriteEffects.None, 0);
@@ -4982,13 +4982,13 @@ namespace Labyrinth
 
         /// <summary>
         /// Collects the active tiles that the world accepts into drawtiles, ordered back to front
-        /// for the camera's quadrant (oldface 0 to 15 in blocks of 4). It then copies them into
+        /// for the camera's quadrant (camsector 0 to 15 in blocks of 4). It then copies them into
         /// sortedTiles, grouped by simple tile type for batching.
         /// </summary>
         private void BuildTileArray()
         {
             drawtilecount = 0;
-            switch (oldface)
+            switch (camsector)
             {
                 case 0:case 1:case 2:case 3:
                     for (int i = (mapsize - 1); i >= 0; i--)
