@@ -36,7 +36,7 @@ namespace Labyrinth
         int leveltoload;
         string leveladdr = "";
 
-        int tempseed = 0;
+        int levelseed = 0;
 
         //shared game services
         ContentManager Content;
@@ -127,7 +127,7 @@ namespace Labyrinth
         float face;
         Vector3 startspot;
         float startface;
-        int oldface;
+        int camsector;
         int action;
         Vector2 lastCollision;
         int numfruit;
@@ -269,9 +269,9 @@ namespace Labyrinth
                 
                 worldpiece.LoadContent(); //first step -- loads the models used by the world piece
                 // A stored seed of zero means "pick one at random". The seed actually used is kept
-                // in tempseed so it can be shown to the player.
-                tempseed = (gamedata.seed == 0 ? rand.Next() : gamedata.seed);
-                LevelGenerator lg = new LevelGenerator(tempseed);
+                // in levelseed so it can be shown to the player.
+                levelseed = (gamedata.seed == 0 ? rand.Next() : gamedata.seed);
+                LevelGenerator lg = new LevelGenerator(levelseed);
                 // The stored seed is cleared once used, so the next generated level gets a fresh
                 // random seed unless one is set again.
                 gamedata.seed = 0;
@@ -339,7 +339,7 @@ namespace Labyrinth
             
             //my own hack to random tile rotation
             Random rgen = new Random();
-            int num = 0;
+            int flowertiles = 0;
             // One pass over every tile sets a random rotation, neighbour-wall flags and a cached
             // world matrix, and counts the tiles that may later hold ground flowers.
             for (int i = 0; i < mapsize; i++)
@@ -347,12 +347,12 @@ namespace Labyrinth
                 for (int j = 0; j < mapsize; j++)
                 {
                     // Tiles with id 0 or 14 get one of four quarter-turn rotations. Each one adds
-                    // to num, which sizes the groundflowers pool.
+                    // to flowertiles, which sizes the groundflowers pool.
                     if (map[i][j].id == 0 || map[i][j].id == 14)
                     {
                         // rgen.Next(4) gives 0 to 3, so the rotation is 0, pi/2, pi or 3pi/2.
-                        map[i][j].rotation = (float)rgen.Next(4) * (float)Math.PI / 2f;
-                        num++;
+                        map[i][j].rotation = rgen.Next(4) * (float)Math.PI / 2f;
+                        flowertiles++;
                     }
                     else if (map[i][j].id >= 10 && map[i][j].id <= 14 && rgen.Next(2) == 1)
                     {
@@ -393,8 +393,8 @@ namespace Labyrinth
 
             // The pool is only reallocated when it is too small, so an existing larger pool is
             // reused.
-            if (groundflowers == null || groundflowers.Length<num)
-                groundflowers = new Object[num];
+            if (groundflowers == null || groundflowers.Length<flowertiles)
+                groundflowers = new Object[flowertiles];
             // Every pooled flower starts dead. UpdatePauseMap brings them to life as tiles get
             // revealed.
             for (int i = 0; i < groundflowers.Length; i++)
@@ -464,16 +464,16 @@ namespace Labyrinth
                     skydome = Content.Load<Model>("models//skydome_day_back");
                 }
                 skyinner = Content.Load<Model>("models//skydome_day_inner");
-                emissive = new Vector3(.2f, .2f, .2f); ;
+                emissive = new Vector3(.2f, .2f, .2f);
             }
 
 
             //general misc. variables
             
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
-            // oldface here counts quarter turns of face. After the first Update it is recomputed
+            // camsector here counts quarter turns of face. After the first Update it is recomputed
             // in sixteenths of a turn from camang.
-            oldface = (int)(face / (float)(Math.PI / 2));
+            camsector = (int)(face / (float)(Math.PI / 2));
             action = 0;
             lastCollision = new Vector2(0, 0);
             numfruit = 0;
@@ -530,7 +530,7 @@ namespace Labyrinth
 
             //if adventure level, show level name. If exploration level, show seed
             if((gamedata.mode==7 || gamedata.mode==8))
-                drawText("Seed " + tempseed, 300, 100, 12);
+                drawText("Seed " + levelseed, 300, 100, 12);
             else if (leveltoload > 0)
                 drawText("Level " + leveltoload, 300, 100, 6);
 
@@ -627,7 +627,7 @@ namespace Labyrinth
 
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
             // This divides by pi, unlike LoadContent, which divides by pi/2.
-            oldface = (int)(face / (float)Math.PI);
+            camsector = (int)(face / (float)Math.PI);
             action = 0;
             lastCollision = new Vector2(0, 0);
             numfruit = 0;
@@ -665,7 +665,7 @@ namespace Labyrinth
 
             if ((gamedata.mode == 7 || gamedata.mode == 8))
             {
-                drawText("Seed " + tempseed, 300, 100, 10);
+                drawText("Seed " + levelseed, 300, 100, 10);
             }
             else if (leveltoload > 0)
                 drawText("Level " + leveltoload, 300, 100, 6);
@@ -926,9 +926,9 @@ namespace Labyrinth
             if (res < 0)
                 res += MathHelper.TwoPi;
 
-            res = (float)Math.Abs(res - angle);
+            res = Math.Abs(res - angle);
             if (res > Math.PI)
-                res = (float)Math.Abs(res - MathHelper.TwoPi);
+                res = Math.Abs(res - MathHelper.TwoPi);
 
             return res;
         }
@@ -1051,13 +1051,13 @@ namespace Labyrinth
         /// </summary>
         private bool shootRayCorner(Vector2 source, Vector2 target, bool aiview,float closedistance)
         {
-            bool b = false; 
+            bool blocked = false; 
             if (aiview)
             {
                 // The distance to the target. Only hedges nearer than the target are tested.
                 free.doublea = Math.Sqrt((source.X - target.X) * (source.X - target.X) + (source.Y - target.Y) * (source.Y - target.Y));
 
-                for (int i = 0; i < tileobjects.Length && !b; i++)
+                for (int i = 0; i < tileobjects.Length && !blocked; i++)
                 {
                     
                     free.doubleb=Math.Sqrt((source.X - tileobjects[i].position.X) * (source.X - tileobjects[i].position.X) 
@@ -1083,11 +1083,11 @@ namespace Labyrinth
                                 //check hedge collision
                                 if (tileobjects[i].angle == 0f)
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -5, (int)tileobjects[i].position.Z -1, 10, 2);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -5, (int)tileobjects[i].position.Z -1, 10, 2);
                                 }
                                 else
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 1, (int)tileobjects[i].position.Z - 5, 2, 10);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 1, (int)tileobjects[i].position.Z - 5, 2, 10);
                                 }
 
                             }
@@ -1097,11 +1097,11 @@ namespace Labyrinth
                                 //check hedge BB collision
                                 if (tileobjects[i].angle == 0f)
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -1, (int)tileobjects[i].position.Z - 5, 2, 10);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X -1, (int)tileobjects[i].position.Z - 5, 2, 10);
                                 }
                                 else
                                 {
-                                    b = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 5, (int)tileobjects[i].position.Z - 1, 10, 2);
+                                    blocked = rayRectCollision(ref source, ref target, (int)tileobjects[i].position.X - 5, (int)tileobjects[i].position.Z - 1, 10, 2);
                                 }
                             }
                         }
@@ -1109,7 +1109,7 @@ namespace Labyrinth
 
                 }
 
-                if (b)
+                if (blocked)
                     return false;
             }
 
@@ -1130,9 +1130,9 @@ namespace Labyrinth
             if (zdir == 0)
                 zdir = 1;
 
-            for (int i = ccx; !b && ((i <= ttx && xdir == 1) || (i >= ttx && xdir == -1)); i += xdir)
+            for (int i = ccx; !blocked && ((i <= ttx && xdir == 1) || (i >= ttx && xdir == -1)); i += xdir)
             {
-                for (int j = ccz; !b && ((j <= ttz && zdir == 1) || (j >= ttz && zdir == -1)); j += zdir)
+                for (int j = ccz; !blocked && ((j <= ttz && zdir == 1) || (j >= ttz && zdir == -1)); j += zdir)
                 {
                     // AI cannot see across pit tiles (ids 12 and 13). The player camera can.
                     if (map[i][j].wall ||
@@ -1140,13 +1140,13 @@ namespace Labyrinth
                     {
                         if (i != ttx || j != ttz)
                         {
-                            b = rayTileCollision(ref source, ref target, i, j, closedistance);
+                            blocked = rayTileCollision(ref source, ref target, i, j, closedistance);
                         }
                     }
                 }
             }
 
-            return !b;// = perfect ray
+            return !blocked;// = perfect ray
         }
 
 
@@ -1365,7 +1365,7 @@ namespace Labyrinth
 
                 if (abs(pull) > 0)
                 {
-                    accel = pull * ((float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f);
+                    accel = pull * (gameTime.ElapsedGameTime.Milliseconds / 1000.0f);
                     // Damping: 9% of the current speed is removed each frame, so the angle settles
                     // without overshooting.
                     accel -= camAngleSpeed * camAngleCatchUp;
@@ -1394,14 +1394,14 @@ namespace Labyrinth
                     cameraPosition.X = lastspot.X - (float)Math.Cos(camang) * camdistance;
                     cameraPosition.Z = lastspot.Z + (float)Math.Sin(camang) * camdistance;
                 }
-                cameraTile.X = (int)(cameraPosition.X / 10);
-                cameraTile.Y = (int)(cameraPosition.Z / 10);
+                cameraTile.X = (int)(cameraPosition.X / tilesize);
+                cameraTile.Y = (int)(cameraPosition.Z / tilesize);
             }
 
             // First-person skips collision, because the camera sits inside the player.
             if (!firstPerson) cameraPosition = camCollision(cameraPosition.X, cameraPosition.Y, cameraPosition.Z, oldCamSpot);
-            cameraTile.X = (int)(cameraPosition.X / 10); ;
-            cameraTile.Y = (int)(cameraPosition.Z / 10);
+            cameraTile.X = (int)(cameraPosition.X / tilesize);
+            cameraTile.Y = (int)(cameraPosition.Z / tilesize);
 
             cameraPosition.Y = lastspot.Y;
             // tempcamdistance equals camdistance here, so this term adds zero to the height.
@@ -1716,7 +1716,7 @@ namespace Labyrinth
             animationPlayer.StartClip(clip, false);
 
             tilespot = new Vector2((int)(lastspot.X / tilesize), (int)(lastspot.Z / tilesize));
-            oldface = (int)(face / (float)Math.PI);
+            camsector = (int)(face / (float)Math.PI);
             action = 0;
             lastCollision = new Vector2(0, 0);
             intrap = pain = false;
@@ -1897,9 +1897,9 @@ namespace Labyrinth
         /// change action, keeping the current clip. Looping clips are 0 to 2. The rest play once,
         /// and endAnimChecks moves on when they finish.
         /// </summary>
-        private void startAnimation(int aid)
+        private void startAnimation(int newaction)
         {
-            action = aid;
+            action = newaction;
 
             switch (action)
             {
@@ -2035,10 +2035,10 @@ namespace Labyrinth
                     temp[i] = tileobjects[i];
 
                 Vector3 spawn = new Vector3();
-                // oldface counts sixteenths of a turn, so oldface*(pi/4)/2 gives the camera sector
+                // camsector counts sixteenths of a turn, so camsector*(pi/4)/2 gives the camera sector
                 // angle.
-                spawn.X = lastspot.X + (float)Math.Cos(oldface * (float)(Math.PI * 2 / 8) / 2);
-                spawn.Z = lastspot.Z - (float)Math.Sin(oldface * (float)(Math.PI * 2 / 8) / 2);
+                spawn.X = lastspot.X + (float)Math.Cos(camsector * (float)(Math.PI * 2 / 8) / 2);
+                spawn.Z = lastspot.Z - (float)Math.Sin(camsector * (float)(Math.PI * 2 / 8) / 2);
                 spawn.Y = 3 + lastspot.Y;
 
                 soundmanager.playSoundEffect("cawing", spawn);
@@ -2080,8 +2080,8 @@ namespace Labyrinth
                 Random r = new Random();
 
                 Vector3 spawn = new Vector3();
-                spawn.X = lastspot.X + 2 * (float)Math.Cos(oldface * (float)(Math.PI * 2 / 8) / 2);
-                spawn.Z = lastspot.Z - 2 * (float)Math.Sin(oldface * (float)(Math.PI * 2 / 8) / 2);
+                spawn.X = lastspot.X + 2 * (float)Math.Cos(camsector * (float)(Math.PI * 2 / 8) / 2);
+                spawn.Z = lastspot.Z - 2 * (float)Math.Sin(camsector * (float)(Math.PI * 2 / 8) / 2);
                 spawn.Y = 3 + lastspot.Y;
 
                 soundmanager.playSoundEffect("cawing", spawn);
@@ -2276,10 +2276,10 @@ namespace Labyrinth
                                 objects[i].alive = false;
                                 startAnimation(12);
 
-                                int temp = int.Parse(objects[i].identifier);
-                                drawText("Found Collectible: Journal Page " + temp, 300, 100, 5);
+                                int page = int.Parse(objects[i].identifier);
+                                drawText("Found Collectible: Journal Page " + page, 300, 100, 5);
                                 // Collectible pages are 1-based, so page 1 sets index 0.
-                                gamedata.collectibles[temp-1] = true;
+                                gamedata.collectibles[page-1] = true;
                                 if (gamedata.collectiblesComplete())
                                     awards.ProcAward(32);
                             }
@@ -2884,8 +2884,8 @@ namespace Labyrinth
                 float moda, modb, oldmoda, oldmodb;
                 Vector2 res = Vector2.Zero;
 
-                t1 = (int)(x / 10);
-                t2 = (int)(z / 10);
+                t1 = (int)(x / tilesize);
+                t2 = (int)(z / tilesize);
 
                 moda = x - t1*10;
                 modb = z - t2*10;
@@ -3052,7 +3052,7 @@ namespace Labyrinth
         private bool updateTileObjects(GameTime gameTime, Vector3 oldspot)
         {
             bool isHit = false;
-            bool intotraptemp = false;
+            bool intrapnow = false;
             foreach (Object o in tileobjects)
             {
                 if (o.alive) //check the hit detection parts here 
@@ -3142,7 +3142,7 @@ namespace Labyrinth
                         if ((o.angle == (float)Math.PI / 2 && range(lastspot.Z, o.position.Z, tilesize * .05f) && range(lastspot.X, o.position.X, tilesize * .6f))
                                 || (o.angle == 0 && range(lastspot.Z, o.position.Z, tilesize * .6f) && range(lastspot.X, o.position.X, tilesize*.1f)))
                         {
-                            intotraptemp = true;
+                            intrapnow = true;
                         }
                     }
                     else if (o.id == 6)
@@ -3229,8 +3229,8 @@ namespace Labyrinth
                         // Ravens fly 0.4 units per frame and die beyond 5 tiles from the player.
                         // Each creature they touch loses one health and is stunned, or killed at
                         // zero.
-                        o.position.X += .4f * (float)Math.Cos((double)o.angle);
-                        o.position.Z -= .4f * (float)Math.Sin((double)o.angle);
+                        o.position.X += .4f * (float)Math.Cos(o.angle);
+                        o.position.Z -= .4f * (float)Math.Sin(o.angle);
 
                         o.tile.X = (int)(o.position.X / tilesize);
                         o.tile.Y = (int)(o.position.Z / tilesize);
@@ -3299,13 +3299,13 @@ namespace Labyrinth
                         }
                         else
                         {
-                            o.animationPlayer.Update(gameTime.ElapsedGameTime, true, (Matrix.CreateFromYawPitchRoll(o.angle, (float)(0), 0) * Matrix.CreateTranslation(o.position)));
+                            o.animationPlayer.Update(gameTime.ElapsedGameTime, true, (Matrix.CreateFromYawPitchRoll(o.angle, 0, 0) * Matrix.CreateTranslation(o.position)));
                         }
                     }
                 }
             }
             // intrap holds whether any spike pit covered the player this frame.
-            intrap = intotraptemp;
+            intrap = intrapnow;
 
             return isHit;
         }
@@ -4191,7 +4191,7 @@ namespace Labyrinth
         /// </summary>
         private void UpdatePauseMap()
         {
-            bool touchingcreature;
+            bool nearweed;
             for (int i = (int)tilespot.X - 2; i <= (int)tilespot.X + 2; i++)
             {
                 if (i >= 0 && i < mapsize)
@@ -4202,16 +4202,16 @@ namespace Labyrinth
                         {
                             if (!map[i][j].onmap)
                             {
-                                touchingcreature = false;
-                                for (int o = 0; o < objects.Length && !touchingcreature; o++)
+                                nearweed = false;
+                                for (int o = 0; o < objects.Length && !nearweed; o++)
                                 {
                                     if (objects[o].id == 28 && objects[o].alive)
                                     {
                                         if (Math.Abs(objects[o].tile.X - i) <= 2 && Math.Abs(objects[o].tile.Y - j) <= 2)
-                                            touchingcreature = true;
+                                            nearweed = true;
                                     }
                                 }
-                                if (!touchingcreature)
+                                if (!nearweed)
                                 {
                                     map[i][j].onmap = true;
                                     if (map[i][j].id == 0)
@@ -4221,7 +4221,7 @@ namespace Labyrinth
                                             if (!groundflowers[k].alive)
                                             {
                                                 groundflowers[k].setPosition(new Vector3(i * 10 + 3 + 4f * (float)rand.NextDouble(), (float)rand.NextDouble() / tilesize, j * 10 + 3 + 4f * (float)rand.NextDouble()));
-                                                groundflowers[k].angle = (float)MathHelper.TwoPi * (float)rand.NextDouble();
+                                                groundflowers[k].angle = MathHelper.TwoPi * (float)rand.NextDouble();
                                                 groundflowers[k].alive = true;
                                                 break;
                                             }
@@ -4500,8 +4500,7 @@ namespace Labyrinth
                 }
                 
                 updateAI(gameTime);
-                bool pp = updateTileObjects(gameTime,oldspot);
-                if (!pp)
+                if (!updateTileObjects(gameTime,oldspot))
                     pain = false;
 
                 maybeLaunchParticles(gameTime);
@@ -4510,11 +4509,11 @@ namespace Labyrinth
 
             }
 
-            // oldface now tracks camang in sixteenths of a turn (0 to 15). BuildTileArray uses it
+            // camsector now tracks camang in sixteenths of a turn (0 to 15). BuildTileArray uses it
             // to choose the draw order.
-            if ((int)(camang / (Math.PI / 8)) != oldface || cameraTile != oldcameratile || tilespot != oldtilespot)
+            if ((int)(camang / (Math.PI / 8)) != camsector || cameraTile != oldcameratile || tilespot != oldtilespot)
             {
-                oldface = (int)(camang / (Math.PI / 8));
+                camsector = (int)(camang / (Math.PI / 8));
                 updateActiveTiles();
                 rayCheckAllTiles(); //don't count shrubs
                 UpdatePauseMap();
@@ -4851,8 +4850,8 @@ namespace Labyrinth
                         //code for map
                         if (gamedata.mode != 4 && gamedata.mode<7)
                         {
-                            int exploredtiles = 0;
-                            int totaltiles = 0;
+                            int mapimage = 0;
+                            int hiddentiles = 0;
                             free.vector2b.X = 8;
                             free.vector2b.Y = 8;
 
@@ -4860,58 +4859,58 @@ namespace Labyrinth
                             {
                                 for (int j = 0; j < mapsize; j++)
                                 {
-                                    // exploredtiles is reused here as an index into pauseMap, not
-                                    // as a count.
+                                    // mapimage is the index into pauseMap for the tile's kind,
+                                    // or -1 for none.
                                     if (map[i][j].onmap && map[i][j].id!=0)
                                     {
                                         switch (map[i][j].id)
                                         {
                                             case 1: //start
-                                                exploredtiles = 0;
+                                                mapimage = 0;
                                                 break;
                                             case 2:
                                             case 3:
                                             case 4://hedge ---these are black
                                             case 5://hedge ---these are black
-                                                exploredtiles = 1;
+                                                mapimage = 1;
                                                 break;
                                             case 6://waterway stuff
                                             case 7:
                                             case 8:
                                             case 9:
-                                                exploredtiles = 2;
+                                                mapimage = 2;
                                                 break;
                                             case 10:
                                             case 11:
-                                                exploredtiles = 3;
+                                                mapimage = 3;
                                                 break;
                                             case 12:
                                             case 13:
-                                                exploredtiles = 4;
+                                                mapimage = 4;
                                                 break;
                                             case 14:
-                                                exploredtiles = 5;
+                                                mapimage = 5;
                                                 break;
                                             case 25:
                                             case 26:
-                                                exploredtiles = 6;
+                                                mapimage = 6;
                                                 break;
                                             case 27:
                                             case 28:
-                                                exploredtiles = 7;
+                                                mapimage = 7;
                                                 break;
                                             case 30:
                                             case 31:
                                             case 32:
                                             case 33:
-                                                exploredtiles = 8;
+                                                mapimage = 8;
                                                 break;
                                             case 34:
                                             case 35:
-                                                exploredtiles = 9;
+                                                mapimage = 9;
                                                 break;
                                             default:
-                                                exploredtiles = -1;
+                                                mapimage = -1;
                                                 break;
                                         }
 
@@ -4919,19 +4918,19 @@ namespace Labyrinth
                                         // rotated by its tile rotation about its centre (8, 8).
                                         free.vector2a.X = 592 + i * 16;
                                         free.vector2a.Y = 100 + j * 16;
-                                        if (exploredtiles != -1)
+                                        if (mapimage != -1)
                                         {
-                                            spritebatch.Draw(pauseMap[exploredtiles], free.vector2a, null, Color.White, (float)MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
+                                            spritebatch.Draw(pauseMap[mapimage], free.vector2a, null, Color.White, MathHelper.TwoPi - map[i][j].rotation, free.vector2b, 1, SpriteEffects.None, 0);
                                         }
                                     }
                                     else if (!map[i][j].onmap)
                                     {
-                                        totaltiles++;
+                                        hiddentiles++;
                                     }
                                 }
                             }
                             // No unrevealed tiles left earns the full-map award.
-                            if (totaltiles == 0)
+                            if (hiddentiles == 0)
                                 awards.ProcAward(128);
                             //map border
                             spritebatch.Draw(blackpixel, new Rectangle(580, 88, 16 * mapsize + 4, 4), new Color(1, 1, 1, .5f));
@@ -4943,7 +4942,7 @@ namespace Labyrinth
                             {
                                 free.vector2a.X = tilespot.X * 16 + 592;
                                 free.vector2a.Y = tilespot.Y * 16 + 100;
-                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, (float)MathHelper.TwoPi - oldface * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
+                                spritebatch.Draw(pauseMap[10], free.vector2a, null, Color.White, MathHelper.TwoPi - camsector * (float)(Math.PI * 2 / 8) / 2, free.vector2b, 1, SpriteEffects.None, 0);
                             }
                             //finish location
                             spritebatch.Draw(pauseMap[11], new Vector2(finish.X * 16 + 592, finish.Y * 16 + 100), null, Color.White, 0, free.vector2b, 1, SpriteEffects.None, 0);
@@ -4983,13 +4982,13 @@ namespace Labyrinth
 
         /// <summary>
         /// Collects the active tiles that the world accepts into drawtiles, ordered back to front
-        /// for the camera's quadrant (oldface 0 to 15 in blocks of 4). It then copies them into
+        /// for the camera's quadrant (camsector 0 to 15 in blocks of 4). It then copies them into
         /// sortedTiles, grouped by simple tile type for batching.
         /// </summary>
         private void BuildTileArray()
         {
             drawtilecount = 0;
-            switch (oldface)
+            switch (camsector)
             {
                 case 0:case 1:case 2:case 3:
                     for (int i = (mapsize - 1); i >= 0; i--)
@@ -5244,25 +5243,24 @@ namespace Labyrinth
             //draw fruit
             foreach (Fruit f in fruit)
             {
-                Fruit t = f;
-                if (t.alive) //only draw fruit in front of you
+                if (f.alive) //only draw fruit in front of you
                 {
-                    if (angleDiff(lastspot, t.position, (float)camang) < 1.5 || distanceIgnoreY(lastspot, t.position) < tilesize)
+                    if (angleDiff(lastspot, f.position, (float)camang) < 1.5 || distanceIgnoreY(lastspot, f.position) < tilesize)
                     {
-                        if (t.position.X < 0 || t.position.X > 10 * mapsize || t.position.Z < 0 || t.position.Z > 10 * mapsize
-                            || map[(int)(t.position.X / tilesize)][(int)(t.position.Z / tilesize)].active)
+                        if (f.position.X < 0 || f.position.X > 10 * mapsize || f.position.Z < 0 || f.position.Z > 10 * mapsize
+                            || map[(int)(f.position.X / tilesize)][(int)(f.position.Z / tilesize)].active)
                         {
-                            fruitobject.position.X = t.position.X;
-                            fruitobject.position.Y = t.position.Y;
-                            fruitobject.position.Z = t.position.Z;
+                            fruitobject.position.X = f.position.X;
+                            fruitobject.position.Y = f.position.Y;
+                            fruitobject.position.Z = f.position.Z;
                             worldpiece.drawSomeObject(ref fruitobject, ref gameTime);
                         }
                     }
                 }
             }
             //add objects
-            Matrix oldface = Matrix.CreateFromYawPitchRoll(0f,0f,(float)(3*Math.PI/2))*Matrix.CreateTranslation(.2f, 0 , 0);
-            Matrix enemyface = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI / 2), 0) * Matrix.CreateTranslation(-.2f, 0, -2);
+            Matrix handoffset = Matrix.CreateFromYawPitchRoll(0f,0f,(float)(3*Math.PI/2))*Matrix.CreateTranslation(.2f, 0 , 0);
+            Matrix chestoffset = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI / 2), 0) * Matrix.CreateTranslation(-.2f, 0, -2);
 
             for (int i = 0; i < objects.Length; i++)
             {
@@ -5282,16 +5280,16 @@ namespace Labyrinth
                             //handle cases where the wand is dropped or held by AI
                             if (objects[i].child == -2)
                             {
-                                oldface = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI), (float)(Math.PI / 2)) * Matrix.CreateTranslation(.2f, .25f, -.1f);
-                                worldpiece.drawHeldObject(ref objects[i], ref skinningData, ref animationPlayer, "Hand_R", oldface);
+                                handoffset = Matrix.CreateFromYawPitchRoll(0f, (float)(Math.PI), (float)(Math.PI / 2)) * Matrix.CreateTranslation(.2f, .25f, -.1f);
+                                worldpiece.drawHeldObject(ref objects[i], ref skinningData, ref animationPlayer, "Hand_R", handoffset);
                             }
                             else if (ai[objects[i].child].aid == 3)
                             {
-                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "UpperChest", enemyface);
+                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "UpperChest", chestoffset);
                             }
                             else if (lastspot.Y < tilesize)
                             {
-                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "Hand_R.001", oldface);
+                                worldpiece.drawHeldObject(ref objects[i], ref ai[objects[i].child].skinningData, ref ai[objects[i].child].animationPlayer, "Hand_R.001", handoffset);
                             }
                         }
                         else
@@ -5471,12 +5469,12 @@ namespace Labyrinth
             {
                 string temp;
                 int time = 0;
-                int xmax = 0;
-                int ymax = 0;
-                temp = worldpiece.getText(ref xmax, ref ymax, ref time, lastspot);
+                int textx = 0;
+                int texty = 0;
+                temp = worldpiece.getText(ref textx, ref texty, ref time, lastspot);
                 if (temp != "")
                 {
-                    drawText(temp, xmax, ymax, time);
+                    drawText(temp, textx, texty, time);
                 }
                 else if (gamedata.currentlevel <= 2 && gamedata.difficulty == 0)
                 {
