@@ -393,20 +393,20 @@ namespace Labyrinth
             trees = new Object[60];
             trees[0] = new Object(new Vector3(54 + ox, 0, 46 + oy), 0, 104);
             ol.loadObject(true, ref trees[0]);
-            int tempx;
-            int tempy;
-            int tempz;
+            int treex;
+            int treez;
+            int treeid;
             // Rejection sampling: i only goes up when a point falls outside the central rectangle,
             // so the loop runs until all 59 random trees are placed. Model ids come from 104 to
             // 109.
             for (int i = 1; i < trees.Length; )
             {
-                tempx = rand.Next(110) - 35;
-                tempy = rand.Next(130) - 35;
-                tempz = 100 + rand.Next(6) + 4;
-                if (!inRect(-25, -12, 100, 90, tempx, tempy))
+                treex = rand.Next(110) - 35;
+                treez = rand.Next(130) - 35;
+                treeid = 100 + rand.Next(6) + 4;
+                if (!inRect(-25, -12, 100, 90, treex, treez))
                 {
-                    trees[i] = new Object(new Vector3(tempx + ox, 0, tempy + oy), (float)rand.NextDouble() * 2 * (float)Math.PI, tempz);
+                    trees[i] = new Object(new Vector3(treex + ox, 0, treez + oy), (float)rand.NextDouble() * 2 * (float)Math.PI, treeid);
                     i++;
                     ol.loadObject(true, ref trees[i - 1]);
                 }
@@ -505,7 +505,6 @@ namespace Labyrinth
                 if (!norobjects[i].identifier.Contains("tree"))
                     temparray[temp++] = norobjects[i];
             }
-            norobjects = null;
             // norobjects is passed by ref, so the caller's array is replaced with one that has no
             // trees, and the trees are only drawn here.
             norobjects = temparray;
@@ -524,7 +523,7 @@ namespace Labyrinth
         {
             float tx = x - ox;
             float ty = z - oy;
-            float ty2 = y;
+            float height = y;
             // Snaps the current height down to a multiple of 7, the height of one stair turn: y =
             // 15.3 gives tz = 14. The int cast truncates toward zero, so this only holds for y >=
             // 0.
@@ -538,61 +537,61 @@ namespace Labyrinth
                 // quarter-turn offset makes the climb start on the stair's entry side. Example: tx
                 // = 20, ty = 34 gives Atan2(3, 0) = pi/2, plus pi/2 = pi, which is half a turn and
                 // 3.5 units of height.
-                ty2 = (float)Math.Atan2(37 - ty, tx - 20) + 1.5707963268f;
-                if (ty2 < 0)
-                    ty2 += 2 * ((float)Math.PI);
-                // One full turn climbs 7 units, so ty2 is the height within the current turn,
+                height = (float)Math.Atan2(37 - ty, tx - 20) + MathHelper.PiOver2;
+                if (height < 0)
+                    height += 2 * ((float)Math.PI);
+                // One full turn climbs 7 units, so this gives the height within the current turn,
                 // between 0 and 7.
-                ty2 = ty2 / (2 * ((float)Math.PI)) * 7;
+                height = height / (2 * ((float)Math.PI)) * 7;
                 // On the ground floor the upper part of the turn has no stair under it, so the
                 // height stays 0 and the player is not lifted onto the last steps from below.
-                if (y < 0.1f && ty2 > 4)
+                if (y < 0.1f && height > 4)
                 {
-                    ty2 = 0;
+                    height = 0;
                 }
-                else if (ty2 < 1)
+                else if (height < 1)
                 {
                     if (y > 6 && y < 7)
-                        ty2 += 7;
+                        height += 7;
                     else if (y > 13 && y < 14)
-                        ty2 += 14;
+                        height += 14;
                     else if (y >= 20 && y < 21)
-                        ty2 += 21;
+                        height += 21;
                     else
-                        ty2 += tz;
+                        height += tz;
                 }
-                else if (ty2 > 6)
+                else if (height > 6)
                 {
                     if (y > 7 && y < 8)
-                        ty2 += 0;
+                        height += 0;
                     else if (y > 14 && y < 15)
-                        ty2 += 7;
+                        height += 7;
                     else if (y >= 21 && y < 22)
-                        ty2 += 14;
+                        height += 14;
                     else
-                        ty2 += tz;
+                        height += tz;
                 }
                 else
-                    ty2 += tz;
+                    height += tz;
 
                 // Caps the stair at 21, the highest floor it reaches.
-                ty2 = Math.Min(ty2, 21f);
+                height = Math.Min(height, 21f);
             }
             //Rock
             else if (y >= 10 && inRect(80, 80, 50, 10, tx, ty))
-                ty2 = 20 - 10 * (tx - 80) / 50;
+                height = 20 - 10 * (tx - 80) / 50;
             //Tower
             else if (inRect(130, 90, 10, 20, tx, ty))
-                ty2 = 10 - 10 * (ty - 90) / 20;
+                height = 10 - 10 * (ty - 90) / 20;
             //Path
             else if ((y < 0 && inRect(40, 30, 10, 10, tx, ty)) || (y <= 0 && inRect(41, 30, 8, 10, tx, ty)))
-                ty2 = -7 * ((ty - 30) / 10);
+                height = -7 * ((ty - 30) / 10);
             else if (y < 0 && inRect(40, 40, 10, 10, tx, ty))
-                ty2 = -7;
+                height = -7;
             else
-                ty2 = 5 * (int)(Math.Round(ty2) / 5);
+                height = 5 * (int)(Math.Round(height) / 5);
 
-            return ty2;
+            return height;
         }
 
         /// <summary>
@@ -829,18 +828,18 @@ namespace Labyrinth
         /// </summary>
         private bool waterup(string id)
         {
-            bool draw = false;
+            bool raised = false;
             foreach (Object o in water)
             {
                 if (o.identifier == id)
                 {
                     if (o.action != 0)
                         break;
-                    draw = true;
+                    raised = true;
                     break;
                 }
             }
-            return draw;
+            return raised;
         }
 
         /// <summary>
@@ -1531,7 +1530,7 @@ namespace Labyrinth
                 {
                     graphics.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
                     graphics.GraphicsDevice.Indices = part.IndexBuffer;
-                    ATexture.SetValue((Texture)part.Effect.Parameters["Texture"].GetValueTexture2D());
+                    ATexture.SetValue(part.Effect.Parameters["Texture"].GetValueTexture2D());
                     alphaEffect.CurrentTechnique.Passes[0].Apply();
                     graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, baseVertex, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                     baseVertex += part.NumVertices;
@@ -1546,7 +1545,7 @@ namespace Labyrinth
 
         public override void Draw(ref GameTime gameTime, Vector3 position, float face, Vector3 camPos)
         {
-            float temp;
+            float dist;
             float angle = 2;
 
 
@@ -1572,35 +1571,35 @@ namespace Labyrinth
 
                 for (int i = 0; i < trees.Length; i++)
                 {
-                    temp = distanceIgnoreY(ref position, ref trees[i].position);
+                    dist = distanceIgnoreY(ref position, ref trees[i].position);
                     // Trees are drawn when they are near the player or inside the view angle. For
                     // the shadow map the near radius widens to 18.
-                    if ((drawShadowMap && temp < 18) || (temp < 12 || angleDiff(ref position, ref trees[i].position, face) < angle))
+                    if ((drawShadowMap && dist < 18) || (dist < 12 || angleDiff(ref position, ref trees[i].position, face) < angle))
                         drawSomeObject(ref trees[i], ref gameTime);
                 }
 
                 for (int i = 0; i < objects.Length; i++)
                 {
-                    temp = distanceIgnoreY(ref position, ref objects[i].position);
+                    dist = distanceIgnoreY(ref position, ref objects[i].position);
                     // Id 607 objects are always drawn through the alpha path, with no distance
                     // culling.
                     if (objects[i].id == 607)
                         drawAlphaObject(ref objects[i], ref gameTime, 1.0f, true, false);
-                    else if (temp < 10 || angleDiff(ref position, ref objects[i].position, face) < angle)
+                    else if (dist < 10 || angleDiff(ref position, ref objects[i].position, face) < angle)
                         drawSomeObject(ref objects[i], ref gameTime);
                 }
 
                 for (int i = 0; i < hitobjects.Length; i++)
                 {
-                    temp = distanceIgnoreY(ref position, ref hitobjects[i].position);
-                    if (temp < 10 || angleDiff(ref position, ref hitobjects[i].position, face) < angle)
+                    dist = distanceIgnoreY(ref position, ref hitobjects[i].position);
+                    if (dist < 10 || angleDiff(ref position, ref hitobjects[i].position, face) < angle)
                         drawSomeObject(ref hitobjects[i], ref gameTime);
                 }
 
                 for (int i = 0; i < books.Length; i++)
                 {
-                    temp = distanceIgnoreY(ref position, ref books[i].position);
-                    if (temp < 10 || angleDiff(ref position, ref books[i].position, face) < angle)
+                    dist = distanceIgnoreY(ref position, ref books[i].position);
+                    if (dist < 10 || angleDiff(ref position, ref books[i].position, face) < angle)
                         drawSomeObject(ref books[i], ref gameTime);
                 }
 
