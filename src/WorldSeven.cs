@@ -123,7 +123,7 @@ namespace Labyrinth
             spires = new Object[150];
             spires[0] = new Object(new Vector3(ox, 0, oy), 0, -1);
             spires[0].model = content.Load<Model>("models/objects/700/world_seven");
-            spires[0].bumpmap = content.Load<Texture2D>("models/objects/700/gravelbump"); ;
+            spires[0].bumpmap = content.Load<Texture2D>("models/objects/700/gravelbump");
 
             spires[1] = new Object(new Vector3(ox + 60, 20.10f, oy + 30), 0, -1);
             spires[1].model = content.Load<Model>("models/objects/700/floor");
@@ -288,16 +288,16 @@ namespace Labyrinth
                 result = 20;
             else if (distanceIgnoreY(ref free.vector3a, ref free.vector3b) <= 30.5)
             {
-                float face = (float)Math.Atan2(30 - bz, ax - 60);
+                float angle = (float)Math.Atan2(30 - bz, ax - 60);
                 // The angle is remapped so the ramp rises from 0 to 20 over the open arc; height
-                // is face/4 capped at 20, so 20 is reached at face 5, outside the arc below 3π/2.
-                face = (float)-(face + Math.PI);
-                if (face < Math.PI / 2)
-                    face += (float)Math.PI * 2;
+                // is angle/4 capped at 20, so 20 is reached at angle 5, outside the arc below 3π/2.
+                angle = (float)-(angle + Math.PI);
+                if (angle < Math.PI / 2)
+                    angle += (float)Math.PI * 2;
 
-                if (face > 0 && face < 4.712389f)
+                if (angle > 0 && angle < 4.712389f)
                 {
-                    result = 20 * (face / 4);
+                    result = 20 * (angle / 4);
                     if (result > 20)
                         result = 20;
                 }
@@ -358,7 +358,7 @@ namespace Labyrinth
         public override Vector2 mapCollision(float x, float y, float z, float rad, float oldx, float oldz)
         {
             Vector2 normal = Vector2.Zero;
-            Vector3 Player = new Vector3(x, y, z);
+            Vector3 player = new Vector3(x, y, z);
             float playerx = x - ox;
             float playerz = z - oy;
             free.vector3a.X = 60 + ox;
@@ -367,7 +367,7 @@ namespace Labyrinth
 
             if (normal == Vector2.Zero)
             {
-                float distance = distanceIgnoreY(ref Player, ref free.vector3a);
+                float distance = distanceIgnoreY(ref player, ref free.vector3a);
                 float angle = (float)Math.Atan2(30 - playerz, playerx - 60);
                 if (angle < 0)
                     angle += (float)Math.PI * 2;
@@ -557,7 +557,7 @@ namespace Labyrinth
         }//end
         public override Vector3 getFunSpot()
         {
-            return new Vector3(ox + 60, 35, oy + 20); ;
+            return new Vector3(ox + 60, 35, oy + 20);
         }
 
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
@@ -705,7 +705,7 @@ namespace Labyrinth
 
             // Tile 1 drives the water level: an empty tile gives (0-2)*2 = -4, statue 0 alone
             // gives -2, statue 2 alone gives 2, and all three give 8.
-            int count = (int)((statuecount[1] - 2) * 2);
+            int count = (statuecount[1] - 2) * 2;
             if (waterheight == count || Math.Abs(count-waterheight) < 0.01f)
                 waterheight = count;
             else
@@ -714,7 +714,7 @@ namespace Labyrinth
 
             // Tile 0 drives the land height with the same mapping and the same easing as the
             // water.
-            count = (int)((statuecount[0]-2)*2);
+            count = (statuecount[0]-2)*2;
             if (land.position.Y == count || Math.Abs(count - land.position.Y) < 0.01f)
                 land.position.Y = count;
             else
