@@ -662,14 +662,14 @@ namespace Labyrinth
         /// </summary>
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
         {
-            int tempX = (int)position.X, tempY = (int)position.Z;
-            if (h == 0 && inRect(10, 150, 20, 20, tempX, tempY))
+            int posX = (int)position.X, posZ = (int)position.Z;
+            if (h == 0 && inRect(10, 150, 20, 20, posX, posZ))
             {
                 x = 300; y = 100; sec = 8;
                 h++;
                 return "Do not run. Stand your ground and watch.";
             }
-            if (h == 1 && inRect(30, 100, 10, 10, tempX, tempY))
+            if (h == 1 && inRect(30, 100, 10, 10, posX, posZ))
             {
                 x = 300; y = 100; sec = 6;
                 h++;
