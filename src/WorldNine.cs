@@ -298,7 +298,7 @@ internal class WorldNine : World
             {
                 // Ids are drawn from 896 to 903; ids up to 900 are turned into 910, so only 901 to
                 // 903 and 910 can appear. The Y is sunk by a random amount from 0 to 1.
-                trees[m] = new Object(new Vector3(x, -(float)rand.NextDouble(), z), ((float)(((float)rand.NextDouble()) * (2 * MathHelper.Pi))), 896 + rand.Next(8));
+                trees[m] = new Object(new Vector3(x, -(float)rand.NextDouble(), z), (float)rand.NextDouble() * (2 * MathHelper.Pi), 896 + rand.Next(8));
                 if (trees[m].id <= 900)
                 {
                     trees[m].id = 910;
@@ -338,7 +338,7 @@ internal class WorldNine : World
         ol.loadObject(true, ref treebridge);
         door = new Object(new Vector3(ox + 200, 0, oy), MathHelper.Pi, 306);
         ol.loadObject(true, ref door);
-        deadtree = new Object(new Vector3(ox + 200, 0, oy - 16), ((float)(((float)rand.NextDouble()) * (2 * MathHelper.Pi))), 910);
+        deadtree = new Object(new Vector3(ox + 200, 0, oy - 16), (float)rand.NextDouble() * (2 * MathHelper.Pi), 910);
         ol.loadObject(true, ref deadtree);
         treetrunk = new Object(new Vector3(ox + 200, 0, oy + 16), 0, 903);
         ol.loadObject(true, ref treetrunk);
@@ -618,7 +618,6 @@ internal class WorldNine : World
         // Story, AI and cutscene progress restart from zero; checkpoint values are restored
         // separately by LoadCheckpoint.
         h = aitrack = cuttrack = 0;
-        aitrack = 0;
         for (int i = 0; i < spots.Length; i++)
         {
             spots[i] = false;
@@ -787,23 +786,23 @@ internal class WorldNine : World
     /// </summary>
     public override bool tryInteract(Vector3 position, float face)
     {
-        bool tryagain = false;
+        bool handled = false;
         if (distanceIgnoreY(ref switches[0].position, ref position) <= 5)
         {
             if (canInteract(position, face, new Vector3(switches[0].position.X, 0, switches[0].position.Z + 5)))
             {
                 changeSwitch(0, 0);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[0].position.X - 5, 0, switches[0].position.Z)))
             {
                 changeSwitch(0, 1);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[0].position.X, 0, switches[0].position.Z - 5)))
             {
                 changeSwitch(0, 2);
-                tryagain = true;
+                handled = true;
             }
         }
         else if (distanceIgnoreY(ref switches[1].position, ref position) <= 5)
@@ -811,17 +810,17 @@ internal class WorldNine : World
             if (canInteract(position, face, new Vector3(switches[1].position.X, 0, switches[1].position.Z + 5)))
             {
                 changeSwitch(1, 0);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[1].position.X + 5, 0, switches[1].position.Z)))
             {
                 changeSwitch(1, 1);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[1].position.X, 0, switches[1].position.Z - 5)))
             {
                 changeSwitch(1, 2);
-                tryagain = true;
+                handled = true;
             }
         }
         else if (distanceIgnoreY(ref switches[2].position, ref position) <= 5)
@@ -829,46 +828,45 @@ internal class WorldNine : World
             if (canInteract(position, face, new Vector3(switches[2].position.X, 0, switches[2].position.Z - 5)))
             {
                 changeSwitch(2, 0);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[2].position.X + 5, 0, switches[2].position.Z)))
             {
                 changeSwitch(2, 1);
-                tryagain = true;
+                handled = true;
             }
             else if (canInteract(position, face, new Vector3(switches[2].position.X, 0, switches[2].position.Z + 5)))
             {
                 changeSwitch(2, 2);
-                tryagain = true;
+                handled = true;
             }
         }
-        if (!tryagain && canInteract(position, face, treebridge.position))
+        if (!handled && canInteract(position, face, treebridge.position))
         {
             treebridge.startAction(1);
-            tryagain = true;
+            handled = true;
         }
-        return tryagain;
+        return handled;
     }
 
     // level specific hint text
     public override string getTip()
     {
-        // This local hides the ox field; the this.ox used in getText reads the field.
-        string ox = "";
+        string text = "";
         switch (h)
         {
             case 0:
             case 1:
             case 2:
             case 3:
-                ox = "Continue exploring for now...";
+                text = "Continue exploring for now...";
                 break;
 
             case 4:
             case 5:
             case 6:
                 // Hint values 7 to 9 and 17 and up fall to the default text.
-                ox = "Press 'P' to pick up the sword. Press 'I' while standing just behind the monster to use it.";
+                text = "Press 'P' to pick up the sword. Press 'I' while standing just behind the monster to use it.";
                 break;
             case 10:
             case 11:
@@ -877,13 +875,13 @@ internal class WorldNine : World
             case 14:
             case 15:
             case 16:
-                ox = "Interact with the 3 stone monuments to shift tombstones. Line up the tombstones.";
+                text = "Interact with the 3 stone monuments to shift tombstones. Line up the tombstones.";
                 break;
             default:
-                ox = "You are on your own, and alone.";
+                text = "You are on your own, and alone.";
                 break;
         }
-        return ox;
+        return text;
     }
 
     // story, texts that pop up as you finish plot
@@ -893,7 +891,7 @@ internal class WorldNine : World
         // two groups are in different frames.
         int ix = (int)position.X; // shorthands
         int iz = (int)position.Z;
-        string ox = "";
+        string text = "";
         if (h == 0 && (inRect(40, 180, 10, 10, ix, iz) || inRect(60, 180, 10, 10, ix, iz)))
         {
             x = 300;
@@ -901,7 +899,7 @@ internal class WorldNine : World
             sec = 5;
             h++;
             soundmanager.playSong(1, 0.5F);
-            ox = "One final step...";
+            text = "One final step...";
         }
         else if (h == 1 && inRect(90, 120, 10, 20, ix, iz))
         {
@@ -909,7 +907,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "You are being hunted...";
+            text = "You are being hunted...";
         }
         else if (h == 2 && (inRect(90, 190, 10, 10, ix, iz) || inRect(110, 100, 20, 10, ix, iz)))
         {
@@ -917,7 +915,7 @@ internal class WorldNine : World
             y = 100;
             sec = 5;
             h++;
-            ox = "No human power can stop it...";
+            text = "No human power can stop it...";
         }
         else if (h == 3 && inRect(80, 60, 30, 10, ix, iz))
         {
@@ -925,14 +923,14 @@ internal class WorldNine : World
             y = 100;
             sec = 5;
             h++;
-            ox = "Pick up the fallen's sword. Learn, learn...";
+            text = "Pick up the fallen's sword. Learn, learn...";
         }
         else if (h < 6 && sword.child != -2 && inRect(70, 30, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
-            ox = "Press (X) to pick up the sword.";
+            text = "Press (X) to pick up the sword.";
         }
         else if (h == 4 && sword.child == -2 && inRect(10, 90, 10, 10, ix, iz))
         {
@@ -940,14 +938,14 @@ internal class WorldNine : World
             y = 100;
             sec = 5;
             h++;
-            ox = "Use the sword. One chance, one chance...";
+            text = "Use the sword. One chance, one chance...";
         }
         else if (h == 5 && sword.child == -2 && inRect(10, 100, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 6;
-            ox = "Get right behind the beast and press (A).";
+            text = "Get right behind the beast and press (A).";
         }
         else if (h == 5 && sword.child == 0)
         {
@@ -955,7 +953,7 @@ internal class WorldNine : World
             y = 100;
             sec = 6;
             h = 10;
-            ox = "Run past! Quickly!";
+            text = "Run past! Quickly!";
         }
         else if (h == 10 && inRect(100 + this.ox, 180 + oy, 10, 10, ix, iz))
         {
@@ -963,7 +961,7 @@ internal class WorldNine : World
             y = 100;
             sec = 6;
             h++;
-            ox = "What has human strength gained you?";
+            text = "What has human strength gained you?";
         }
         else if (h == 11 && inRect(100 + this.ox, 130 + oy, 40, 10, ix, iz))
         {
@@ -971,7 +969,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "So selfish. So arrogant.";
+            text = "So selfish. So arrogant.";
         }
         else if (h == 12 && inRect(140 + this.ox, 80 + oy, 10, 10, ix, iz))
         {
@@ -979,7 +977,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "How often have you seen it yourself?";
+            text = "How often have you seen it yourself?";
         }
         else if (h == 13 && inRect(60 + this.ox, 80 + oy, 20, 20, ix, iz))
         {
@@ -987,7 +985,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "Weak, weak humans. Fragile.";
+            text = "Weak, weak humans. Fragile.";
         }
         else if (h == 14 && inRect(this.ox + 60, this.oy - 5, 20, 10, ix, iz))
         {
@@ -995,7 +993,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "But not you...";
+            text = "But not you...";
         }
         else if (h == 15 && inRect(this.ox + 150, this.oy - 5, 10, 10, ix, iz))
         {
@@ -1003,7 +1001,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "But not you.";
+            text = "But not you.";
         }
         else if (h == 16 && inRect(this.ox + 220, this.oy - 5, 10, 10, ix, iz))
         {
@@ -1011,7 +1009,7 @@ internal class WorldNine : World
             y = 100;
             sec = 8;
             h++;
-            ox = "You can hear me clearly, can't you?";
+            text = "You can hear me clearly, can't you?";
         }
         else if (h <= 17 && inRect(this.ox + 270, this.oy + 10, 10, 50, ix, iz))
         {
@@ -1019,7 +1017,7 @@ internal class WorldNine : World
             y = 100;
             sec = 5;
             h = 18;
-            ox = "So few can...";
+            text = "So few can...";
         }
         else if (h <= 18 && inRect(this.ox + 260, this.oy + 80, 30, 60, ix, iz))
         {
@@ -1027,7 +1025,7 @@ internal class WorldNine : World
             y = 100;
             sec = 7;
             h = 19;
-            ox = "Your journey is almost over young one...";
+            text = "Your journey is almost over young one...";
         }
         else if (h < 20 && inRect(200, 0, 10, 10, ix, iz))
         {
@@ -1036,7 +1034,7 @@ internal class WorldNine : World
             sec = 6;
             h = 20;
             aitrack = 20;
-            ox = "Now it's angry...";
+            text = "Now it's angry...";
         }
         else if (h == 20 && inRect(250, 30, 10, 10, ix, iz))
         {
@@ -1045,7 +1043,7 @@ internal class WorldNine : World
             sec = 5;
             h++;
             soundmanager.forcePlaySong(4);
-            ox = "Nowhere to run. You are trapped...";
+            text = "Nowhere to run. You are trapped...";
         }
         else if (h == 21)
         {
@@ -1053,7 +1051,7 @@ internal class WorldNine : World
             y = 120;
             sec = 3;
             h++;
-            ox = "Everyone has abandoned you...";
+            text = "Everyone has abandoned you...";
         }
         else if (h == 22)
         {
@@ -1061,7 +1059,7 @@ internal class WorldNine : World
             y = 140;
             sec = 3;
             h++;
-            ox = "Everyone but me...";
+            text = "Everyone but me...";
         }
         else if (h == 23)
         {
@@ -1069,14 +1067,14 @@ internal class WorldNine : World
             y = 100;
             sec = 3;
             h++;
-            ox = "Take my powers as your own. Raise your Left hand...";
+            text = "Take my powers as your own. Raise your Left hand...";
         }
         else if (h == 24)
         {
             x = 300;
             y = 100;
             sec = 2;
-            ox = "Press Left Trigger.";
+            text = "Press Left Trigger.";
         }
         else if (h == 25)
         {
@@ -1084,14 +1082,14 @@ internal class WorldNine : World
             y = 100;
             sec = 4;
             h++;
-            ox = "Good. Now finish it. Raise your Right hand...";
+            text = "Good. Now finish it. Raise your Right hand...";
         }
         else if (h == 26)
         {
             x = 300;
             y = 100;
             sec = 2;
-            ox = "Press Right Trigger.";
+            text = "Press Right Trigger.";
         }
         else if (h == 27)
         {
@@ -1099,7 +1097,7 @@ internal class WorldNine : World
             y = 100;
             sec = 10;
             h++;
-            ox = "You are ready.";
+            text = "You are ready.";
         }
         else if (h == 28)
         {
@@ -1107,7 +1105,7 @@ internal class WorldNine : World
             y = 100;
             sec = 7;
             h++;
-            ox = "Time to wake up.";
+            text = "Time to wake up.";
         }
         // story specific to ai
         if (aitrack == 0 && inRect(70, 120, 10, 20, ix, iz))
@@ -1155,7 +1153,7 @@ internal class WorldNine : World
         {
             aitrack = 22;
         }
-        return ox;
+        return text;
     }
 
     //ai Update * called by main core
