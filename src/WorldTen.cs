@@ -683,10 +683,10 @@ if(cuttrack == 15){
 if(camAngSpeed != 0){
 
 camang += camAngSpeed;
-float tallcam = distanceIgnoreY(ref cameraLookat, ref cameraPos) - 0.005f;
+float radius = distanceIgnoreY(ref cameraLookat, ref cameraPos) - 0.005f;
 
-cameraPos.X = (float)( cameraLookat.X - tallcam*Math.Cos(camang) );
-cameraPos.Z = (float)( cameraLookat.Z + tallcam*Math.Sin(camang) );
+cameraPos.X = (float)( cameraLookat.X - radius*Math.Cos(camang) );
+cameraPos.Z = (float)( cameraLookat.Z + radius*Math.Sin(camang) );
 
   } else {
   camang = Math.Atan2(cameraPos.Z - cameraLookat.Z, cameraLookat.X - cameraPos.X);
