@@ -572,7 +572,7 @@ namespace Labyrinth
 			// Orthographic, so shadows keep their size at any distance. Depth runs from 0.1 to
 			// shadowdepth (60); anything more than 60 units from the eye along the sun ray falls
 			// outside the shadow map.
-			Matrix.CreateOrthographic((float)shadowwidth, (float)shadowwidth, 0.1f, (float)shadowdepth, out free.matrixb);
+			Matrix.CreateOrthographic(shadowwidth, shadowwidth, 0.1f, shadowdepth, out free.matrixb);
             // View times projection, in that order, because XNA matrices are row-vector: world
             // points go through the look-at first.
             Matrix.Multiply(ref free.matrixa, ref free.matrixb, out lightViewProjection);
@@ -611,7 +611,7 @@ namespace Labyrinth
         }
 
         //returns requested positional adjustment
-        public virtual Vector2 mapCollision(float x, float y, float z, float rad, float ox, float oz)
+        public virtual Vector2 mapCollision(float x, float y, float z, float rad, float oldx, float oldz)
         {
             return Vector2.Zero;
         }

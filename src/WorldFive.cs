@@ -478,7 +478,7 @@ namespace Labyrinth
                 ly = platforms[15].position.Y;
 
             else
-                ly = (float)(5 * (int)(Math.Round(ly) / 5));
+                ly = 5 * (int)(Math.Round(ly) / 5);
 
             return ly;
         }
@@ -1338,24 +1338,24 @@ namespace Labyrinth
 
                 for (int i = 0; i < objects.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref objects[i].position);
-                    if (daD < 10 || angleDiff(ref position, ref objects[i].position, face) < 2)
+                    var dist = distanceIgnoreY(ref position, ref objects[i].position);
+                    if (dist < 10 || angleDiff(ref position, ref objects[i].position, face) < 2)
                         drawSomeObject(ref objects[i], ref gameTime);
                 }
 
                 for (int i = 0; i < platforms.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref platforms[i].position);
+                    var dist = distanceIgnoreY(ref position, ref platforms[i].position);
                     // When rendering the shadow map, the radius is widened to 15 for platforms and
                     // 20 for trees so that shadows from just outside view still appear.
-                    if ((drawShadowMap && daD < 15) || (daD < 10 || angleDiff(ref position, ref platforms[i].position, face) < 2))
+                    if ((drawShadowMap && dist < 15) || (dist < 10 || angleDiff(ref position, ref platforms[i].position, face) < 2))
                         drawSomeObject(ref platforms[i], ref gameTime);
                 }
 
                 for (int i = 0; i < trees.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref trees[i].position);
-                    if ((drawShadowMap && daD < 20) || (daD < 10 || angleDiff(ref position, ref trees[i].position, face) < 2))
+                    var dist = distanceIgnoreY(ref position, ref trees[i].position);
+                    if ((drawShadowMap && dist < 20) || (dist < 10 || angleDiff(ref position, ref trees[i].position, face) < 2))
                         drawSomeObject(ref trees[i], ref gameTime);
                 }
 

@@ -677,7 +677,7 @@ namespace Labyrinth
                 // Math.Round returns a double, the division by 10 stays a double, and the int cast
                 // truncates it. Example: y = 17.6 rounds to 18, divides to 1.8, truncates to 1,
                 // and gives 10. Leaving a plate also clears both plate flags here.
-                ret = (float)(10 * (int)(Math.Round(ret) / 10));
+                ret = 10 * (int)(Math.Round(ret) / 10);
                 onhard = oneasy = false;
             }
            
@@ -878,8 +878,7 @@ namespace Labyrinth
         }
         public override bool tryInteract(Vector3 position, float face)
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
         public override bool tryInteract(string identifier)
         {

@@ -48,9 +48,9 @@ namespace Labyrinth
             oy = -160;
 
             windDir = new Vector3(1, 0, 0.4f);
-            // Normalized so that windStr alone sets the wind strength. windStr works out to 0.08.
+            // Normalized so that windStr alone sets the wind strength.
             windDir.Normalize();
-            windStr = 80f/1000f;
+            windStr = 0.08f;
             windSpeed = 1f;
 
             swings = 0;
@@ -432,7 +432,6 @@ namespace Labyrinth
         public override Vector2 mapCollision(float x, float y, float z, float rad, float oldx, float oldz)
         {
             Vector2 col = Vector2.Zero;
-            Vector3 z3 = new Vector3(x, y, z);
 
             // No clamp is applied here, unlike camCollision. y must stay within the band that maps
             // to rows 0 to 2.
@@ -570,7 +569,6 @@ namespace Labyrinth
         public override Vector2 camCollision(float x, float y, float z, float oldx, float oldz)
         {
             Vector2 col = Vector2.Zero;
-            Vector3 z3 = new Vector3(x, y, z);
 
             int ycol = (int)(y / 10) + 2;
             // Clamped so that camera heights outside the floors still index a valid row.
@@ -780,7 +778,7 @@ namespace Labyrinth
 
                     // The texture is skipped in the shadow pass.
                     if(!drawShadowMap)
-                        NTexture.SetValue((Texture2D)meshPart.Effect.Parameters["Texture"].GetValueTexture2D());
+                        NTexture.SetValue(meshPart.Effect.Parameters["Texture"].GetValueTexture2D());
                     
                     normalEffect.CurrentTechnique.Passes[0].Apply();
                     graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.NumVertices,
