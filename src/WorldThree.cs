@@ -37,7 +37,7 @@ namespace Labyrinth
             shadowheight = 65;
             shadowdepth = 75;
             shadowwidth = 120;
-            mapvines = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            mapvines = new Object(new Vector3(ox, 0, oy), 0f, 0);
             mapvines.model = content.Load<Model>("models/objects/300/map_vines");
             mapvines.bumpmap = content.Load<Texture2D>("models/objects/300/barkbump");
             blocks = new CollisionObject[3][];
@@ -46,57 +46,57 @@ namespace Labyrinth
             {
                 blocks[0][ii] = new CollisionObject();
             }
-            blocks[0][0].makeRect((float)(-1 + ox), (float)(0 + oy), 2f, 30f);                  // left
-            blocks[0][1].makeRect((float)(-1 + ox), (float)(40 + oy), 2f, 40f);                 // left
-            blocks[0][2].makeRect((float)(69 + ox), (float)(20 + oy), 2f, 60f, true);         // right
-            blocks[0][3].makeRect((float)(0 + ox), (float)(19 + oy), 70f, 2f, true);         // back
-            blocks[0][4].makeRect((float)(0 + ox), (float)(79 + oy), 28f, 2f, true);         // front
-            blocks[0][5].makeRect((float)(42 + ox), (float)(79 + oy), 28f, 2f, true);         // front
-            blocks[0][6].makeRect((float)(10 + ox), (float)(60 + oy), 17f, 20f, true);        // knife wall
-            blocks[0][7].makeRect((float)(43 + ox), (float)(60 + oy), 17f, 20f, true);        // knife wall
+            blocks[0][0].makeRect(-1 + ox, 0 + oy, 2f, 30f);                  // left
+            blocks[0][1].makeRect(-1 + ox, 40 + oy, 2f, 40f);                 // left
+            blocks[0][2].makeRect(69 + ox, 20 + oy, 2f, 60f, true);         // right
+            blocks[0][3].makeRect(0 + ox, 19 + oy, 70f, 2f, true);         // back
+            blocks[0][4].makeRect(0 + ox, 79 + oy, 28f, 2f, true);         // front
+            blocks[0][5].makeRect(42 + ox, 79 + oy, 28f, 2f, true);         // front
+            blocks[0][6].makeRect(10 + ox, 60 + oy, 17f, 20f, true);        // knife wall
+            blocks[0][7].makeRect(43 + ox, 60 + oy, 17f, 20f, true);        // knife wall
 
-            blocks[0][8].makeRect((float)(-30 + ox), (float)(40 + oy), 30f, 10f);             // right wing
-            blocks[0][9].makeRect((float)(-40 + ox), (float)(50 + oy), 20f, 20f);             // corner up
-            blocks[0][10].makeRect((float)(-40 + ox), (float)(70 + oy), 12f, 70f);            // spike right alley
-            blocks[0][11].makeRect((float)(-50 + ox), (float)(140 + oy), 27f, 10f);           // bottom right corner
-            blocks[0][12].makeCylinder((float)(-15 + ox), (float)(105 + oy), 6f);             // column next to entrance
-            blocks[0][13].makeRect((float)(0 + ox), (float)(160 + oy), 10f, 10f);             // bottom center
-            blocks[0][14].makeRect((float)(110 + ox), (float)(120 + oy), 10f, 10f);           // corner bottom left
-            blocks[0][15].makeRect((float)(-22 + ox), (float)(70 + oy), 2f, 10f);             // spike inner right alley
-            blocks[0][16].makeRect((float)(60 + ox), (float)(50 + oy), 1f, 10f);              // spike back left
-            blocks[0][17].makeRect((float)(10 + ox), (float)(80 + oy), 10f, 1.5f);            // spike inner front
+            blocks[0][8].makeRect(-30 + ox, 40 + oy, 30f, 10f);             // right wing
+            blocks[0][9].makeRect(-40 + ox, 50 + oy, 20f, 20f);             // corner up
+            blocks[0][10].makeRect(-40 + ox, 70 + oy, 12f, 70f);            // spike right alley
+            blocks[0][11].makeRect(-50 + ox, 140 + oy, 27f, 10f);           // bottom right corner
+            blocks[0][12].makeCylinder(-15 + ox, 105 + oy, 6f);             // column next to entrance
+            blocks[0][13].makeRect(0 + ox, 160 + oy, 10f, 10f);             // bottom center
+            blocks[0][14].makeRect(110 + ox, 120 + oy, 10f, 10f);           // corner bottom left
+            blocks[0][15].makeRect(-22 + ox, 70 + oy, 2f, 10f);             // spike inner right alley
+            blocks[0][16].makeRect(60 + ox, 50 + oy, 1f, 10f);              // spike back left
+            blocks[0][17].makeRect(10 + ox, 80 + oy, 10f, 1.5f);            // spike inner front
 
-            blocks[0][18].makeRect((float)(50 + ox), (float)(80 + oy), 10f, 1.5f);            // spike inner front
-            blocks[0][19].makeRect((float)(ox - 1), (float)(oy + 38), 5f, 3f);              // window
-            blocks[0][20].makeRect((float)(ox - 1), (float)(oy + 29), 5f, 3f);              // window
+            blocks[0][18].makeRect(50 + ox, 80 + oy, 10f, 1.5f);            // spike inner front
+            blocks[0][19].makeRect(ox - 1, oy + 38, 5f, 3f);              // window
+            blocks[0][20].makeRect(ox - 1, oy + 29, 5f, 3f);              // window
 
             blocks[1] = new CollisionObject[22];
             for (int ii = 0; ii < blocks[1].Length; ++ii)
             {
                 blocks[1][ii] = new CollisionObject();
             }
-            blocks[1][0].makeRect((float)(-1 + ox), (float)(0 + oy), 2f, 30f);                  // left
-            blocks[1][1].makeRect((float)(-1 + ox), (float)(40 + oy), 2f, 40f);                 // left
-            blocks[1][2].makeRect((float)(69 + ox), (float)(20 + oy), 2f, 60f);                 // right
-            blocks[1][3].makeRect((float)(0 + ox), (float)(19 + oy), 70f, 2f);                  // back
-            blocks[1][4].makeRect((float)(0 + ox), (float)(79 + oy), 30f, 2f);                  // front
-            blocks[1][5].makeRect((float)(9 + ox), (float)(60 + oy), 10f, 10f);               // knife wall
-            blocks[1][6].makeRect((float)(51 + ox), (float)(60 + oy), 10f, 10f);              // knife wall
-            blocks[1][7].makeRect((float)(-10 + ox), (float)(20 + oy), 10f, 10f);               // right wing
-            blocks[1][8].makeRect((float)(-40 + ox), (float)(30 + oy), 30f, 10f);             // right wing
-            blocks[1][9].makeCylinder((float)(-40 + ox), (float)(30 + oy), 3f);                 // column next to entrance
-            blocks[1][10].makeRect((float)(-21 + ox), (float)(50 + oy), 2f, 20f);             // middle knife walls
-            blocks[1][11].makeRect((float)(-31 + ox), (float)(48 + oy), 31f, 5f);             // middle knife walls
-            blocks[1][12].makeRect((float)(-31 + ox), (float)(50 + oy), 2f, 90f);             // middle knife walls
-            blocks[1][13].makeRect((float)(-41 + ox), (float)(40 + oy), 2f, 110f);            // middle right wall
-            blocks[1][14].makeRect((float)(-40 + ox), (float)(150 + oy), 40f, 30f);           // bottom left
-            blocks[1][15].makeRect((float)(10 + ox), (float)(150 + oy), 10f, 30f);            // bottom center
-            blocks[1][16].makeRect((float)(90 + ox), (float)(110 + oy), 40f, 10f);            // right bottom
-            blocks[1][17].makeRect((float)(90 + ox), (float)(130 + oy), 40f, 10f);            // right bottom
-            blocks[1][18].makeRect((float)(ox + 97), (float)(oy + 50), 10f, 50f);             // middle right wall
-            blocks[1][19].makeRect((float)(ox + 80), (float)(oy + 60), 12f, 40f);             // knife corner
-            blocks[1][20].makeRect((float)(ox + 80), (float)(oy + 110), 12f, 40f);            // knife corner
-            blocks[1][21].makeRect((float)(ox + 80), (float)(oy + 128), 12f, 40f);            // knife corner
+            blocks[1][0].makeRect(-1 + ox, 0 + oy, 2f, 30f);                  // left
+            blocks[1][1].makeRect(-1 + ox, 40 + oy, 2f, 40f);                 // left
+            blocks[1][2].makeRect(69 + ox, 20 + oy, 2f, 60f);                 // right
+            blocks[1][3].makeRect(0 + ox, 19 + oy, 70f, 2f);                  // back
+            blocks[1][4].makeRect(0 + ox, 79 + oy, 30f, 2f);                  // front
+            blocks[1][5].makeRect(9 + ox, 60 + oy, 10f, 10f);               // knife wall
+            blocks[1][6].makeRect(51 + ox, 60 + oy, 10f, 10f);              // knife wall
+            blocks[1][7].makeRect(-10 + ox, 20 + oy, 10f, 10f);               // right wing
+            blocks[1][8].makeRect(-40 + ox, 30 + oy, 30f, 10f);             // right wing
+            blocks[1][9].makeCylinder(-40 + ox, 30 + oy, 3f);                 // column next to entrance
+            blocks[1][10].makeRect(-21 + ox, 50 + oy, 2f, 20f);             // middle knife walls
+            blocks[1][11].makeRect(-31 + ox, 48 + oy, 31f, 5f);             // middle knife walls
+            blocks[1][12].makeRect(-31 + ox, 50 + oy, 2f, 90f);             // middle knife walls
+            blocks[1][13].makeRect(-41 + ox, 40 + oy, 2f, 110f);            // middle right wall
+            blocks[1][14].makeRect(-40 + ox, 150 + oy, 40f, 30f);           // bottom left
+            blocks[1][15].makeRect(10 + ox, 150 + oy, 10f, 30f);            // bottom center
+            blocks[1][16].makeRect(90 + ox, 110 + oy, 40f, 10f);            // right bottom
+            blocks[1][17].makeRect(90 + ox, 130 + oy, 40f, 10f);            // right bottom
+            blocks[1][18].makeRect(ox + 97, oy + 50, 10f, 50f);             // middle right wall
+            blocks[1][19].makeRect(ox + 80, oy + 60, 12f, 40f);             // knife corner
+            blocks[1][20].makeRect(ox + 80, oy + 110, 12f, 40f);            // knife corner
+            blocks[1][21].makeRect(ox + 80, oy + 128, 12f, 40f);            // knife corner
 
 
             blocks[2] = new CollisionObject[22];
@@ -104,64 +104,64 @@ namespace Labyrinth
             {
                 blocks[2][ii] = new CollisionObject();
             }
-            blocks[2][0].makeRect((float)(-40 + ox), (float)(0 + oy), 60f, 12f);                  // left center
-            blocks[2][1].makeRect((float)(-30 + ox), (float)(20 + oy), 40f, 13f);                 // left behind
-            blocks[2][2].makeRect((float)(17 + ox), (float)(10 + oy), 30f, 13f);                  // center
-            blocks[2][3].makeRect((float)(40 + ox), (float)(20 + oy), 10f, 30f);                  // right
-            blocks[2][4].makeRect((float)(10 + ox), (float)(30 + oy), 20f, 13f);                  // below right
-            blocks[2][5].makeRect((float)(0 + ox), (float)(40 + oy), 10f, 14f);                  // right knife corner
-            blocks[2][6].makeRect((float)(18 + ox), (float)(50 + oy), 38f, 10f);                  // right knife corner
-            blocks[2][7].makeRect((float)(-20 + ox), (float)(30 + oy), 20f, 50f);                 // far left wall
-            blocks[2][8].makeRect((float)(0 + ox), (float)(80 + oy), 80f, 40f);               // large center walk area
-            blocks[2][9].makeRect((float)(32 + ox), (float)(60 + oy), 8f, 20f);               // pillars
-            blocks[2][10].makeRect((float)(0 + ox), (float)(70 + oy), 18f, 1f);              // boxes for cat jumping
-            blocks[2][11].makeRect((float)(52 + ox), (float)(70 + oy), 18f, 1f);              // boxes for cat jumping
-            blocks[2][12].makeRect((float)(50 + ox), (float)(40 + oy), 50f, 13f);             // right of spiral stairs
-            blocks[2][13].makeRect((float)(70 + ox), (float)(59 + oy), 20f, 30f);             // right of stairs
-            blocks[2][14].makeRect((float)(97 + ox), (float)(50 + oy), 10f, 40f);             // far right wall
-            blocks[2][15].makeRect((float)(-49 + ox), (float)(10 + oy), 10f, 30f);            // far left far wall
-            blocks[2][16].makeRect((float)(-40 + ox), (float)(38 + oy), 12f, 42f);            // left entrance
-            blocks[2][17].makeRect((float)(-30 + ox), (float)(110 + oy), 21f, 31f);           // left of exit
-            blocks[2][18].makeRect((float)(-30 + ox), (float)(150 + oy), 30f, 20f);           // exit
-            blocks[2][19].makeRect((float)(10 + ox), (float)(130 + oy), 10f, 40f);            // left of blossoms
-            blocks[2][20].makeRect((float)(ox - 10), (float)(110 + oy), 120f, 12f);           // bottom back
-            blocks[2][21].makeRect((float)(ox), (float)(128 + oy), 110f, 12f);                // right center
+            blocks[2][0].makeRect(-40 + ox, 0 + oy, 60f, 12f);                  // left center
+            blocks[2][1].makeRect(-30 + ox, 20 + oy, 40f, 13f);                 // left behind
+            blocks[2][2].makeRect(17 + ox, 10 + oy, 30f, 13f);                  // center
+            blocks[2][3].makeRect(40 + ox, 20 + oy, 10f, 30f);                  // right
+            blocks[2][4].makeRect(10 + ox, 30 + oy, 20f, 13f);                  // below right
+            blocks[2][5].makeRect(0 + ox, 40 + oy, 10f, 14f);                  // right knife corner
+            blocks[2][6].makeRect(18 + ox, 50 + oy, 38f, 10f);                  // right knife corner
+            blocks[2][7].makeRect(-20 + ox, 30 + oy, 20f, 50f);                 // far left wall
+            blocks[2][8].makeRect(0 + ox, 80 + oy, 80f, 40f);               // large center walk area
+            blocks[2][9].makeRect(32 + ox, 60 + oy, 8f, 20f);               // pillars
+            blocks[2][10].makeRect(0 + ox, 70 + oy, 18f, 1f);              // boxes for cat jumping
+            blocks[2][11].makeRect(52 + ox, 70 + oy, 18f, 1f);              // boxes for cat jumping
+            blocks[2][12].makeRect(50 + ox, 40 + oy, 50f, 13f);             // right of spiral stairs
+            blocks[2][13].makeRect(70 + ox, 59 + oy, 20f, 30f);             // right of stairs
+            blocks[2][14].makeRect(97 + ox, 50 + oy, 10f, 40f);             // far right wall
+            blocks[2][15].makeRect(-49 + ox, 10 + oy, 10f, 30f);            // far left far wall
+            blocks[2][16].makeRect(-40 + ox, 38 + oy, 12f, 42f);            // left entrance
+            blocks[2][17].makeRect(-30 + ox, 110 + oy, 21f, 31f);           // left of exit
+            blocks[2][18].makeRect(-30 + ox, 150 + oy, 30f, 20f);           // exit
+            blocks[2][19].makeRect(10 + ox, 130 + oy, 10f, 40f);            // left of blossoms
+            blocks[2][20].makeRect(ox - 10, 110 + oy, 120f, 12f);           // bottom back
+            blocks[2][21].makeRect(ox, 128 + oy, 110f, 12f);                // right center
 
             artobjects = new Object[16];
-            artobjects[0] = new Object(new Vector3((float)(15 + ox), 0f, (float)(82 + oy)), MathHelper.PiOver2 * 3f, 328);
-            artobjects[1] = new Object(new Vector3((float)(55 + ox), 0f, (float)(82 + oy)), MathHelper.PiOver2 * 3f, 328);
-            artobjects[2] = new Object(new Vector3((float)(35 + ox), 18f, (float)(81 + oy)), MathHelper.PiOver2 * 3f, 329); // monster
-            artobjects[3] = new Object(new Vector3((float)(35 + ox), 4f, (float)(20 + oy)), MathHelper.PiOver2 * 3f, 330);
-            artobjects[4] = new Object(new Vector3((float)(0 + ox), 15f, (float)(oy + 15)), 0f, 307);
-            artobjects[5] = new Object(new Vector3((float)(0 + ox), 15f, (float)(oy + 55)), 0f, 307);
-            artobjects[6] = new Object(new Vector3((float)(70 + ox), 15f, (float)(oy + 55)), 0f, 307);
-            artobjects[7] = new Object(new Vector3((float)(70 + ox), 5f, (float)(oy + 15)), 0f, 308);
-            artobjects[8] = new Object(new Vector3((float)(70 + ox), 5f, (float)(oy + 35)), 0f, 308);
-            artobjects[9] = new Object(new Vector3((float)(66 + ox), 10f, (float)(oy + 35)), 0f, 305);
-            artobjects[10] = new Object(new Vector3((float)(66 + ox), 10f, (float)(oy + 15)), 0f, 305);
-            artobjects[11] = new Object(new Vector3((float)(35 + ox), 49f, (float)(oy + 72)), 0f, 322);
-            artobjects[12] = new Object(new Vector3((float)(33 + ox), 49f, (float)(oy + 18.8f)), 0f, 325);
-            artobjects[13] = new Object(new Vector3((float)(35 + ox), 57f, (float)(oy + 72)), 0f, 327);
-            artobjects[14] = new Object(new Vector3((float)(ox + 3), 2f, (float)(oy + 35)), 0f, 304);
-            artobjects[15] = new Object(new Vector3((float)(ox + 7), -1f, (float)(oy + 35)), 0f, 304);
+            artobjects[0] = new Object(new Vector3(15 + ox, 0f, 82 + oy), MathHelper.PiOver2 * 3f, 328);
+            artobjects[1] = new Object(new Vector3(55 + ox, 0f, 82 + oy), MathHelper.PiOver2 * 3f, 328);
+            artobjects[2] = new Object(new Vector3(35 + ox, 18f, 81 + oy), MathHelper.PiOver2 * 3f, 329); // monster
+            artobjects[3] = new Object(new Vector3(35 + ox, 4f, 20 + oy), MathHelper.PiOver2 * 3f, 330);
+            artobjects[4] = new Object(new Vector3(0 + ox, 15f, oy + 15), 0f, 307);
+            artobjects[5] = new Object(new Vector3(0 + ox, 15f, oy + 55), 0f, 307);
+            artobjects[6] = new Object(new Vector3(70 + ox, 15f, oy + 55), 0f, 307);
+            artobjects[7] = new Object(new Vector3(70 + ox, 5f, oy + 15), 0f, 308);
+            artobjects[8] = new Object(new Vector3(70 + ox, 5f, oy + 35), 0f, 308);
+            artobjects[9] = new Object(new Vector3(66 + ox, 10f, oy + 35), 0f, 305);
+            artobjects[10] = new Object(new Vector3(66 + ox, 10f, oy + 15), 0f, 305);
+            artobjects[11] = new Object(new Vector3(35 + ox, 49f, oy + 72), 0f, 322);
+            artobjects[12] = new Object(new Vector3(33 + ox, 49f, oy + 18.8f), 0f, 325);
+            artobjects[13] = new Object(new Vector3(35 + ox, 57f, oy + 72), 0f, 327);
+            artobjects[14] = new Object(new Vector3(ox + 3, 2f, oy + 35), 0f, 304);
+            artobjects[15] = new Object(new Vector3(ox + 7, -1f, oy + 35), 0f, 304);
 
             for (int a = 0; a < 16; ++a) ol.loadObject(false, ref artobjects[a]);
             artobjects[9].startIdle();
             artobjects[10].startIdle();
 
             alwaysobjects = new Object[5];
-            alwaysobjects[0] = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            alwaysobjects[0] = new Object(new Vector3(ox, 0, oy), 0f, 0);
             alwaysobjects[0].model = content.Load<Model>("models/tiles/world_three");
-            alwaysobjects[1] = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            alwaysobjects[1] = new Object(new Vector3(ox, 0, oy), 0f, 0);
             alwaysobjects[1].model = content.Load<Model>("models/objects/300/world_vines");
             alwaysobjects[1].bumpmap = content.Load<Texture2D>("models/objects/300/barkbump");
-            alwaysobjects[2] = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            alwaysobjects[2] = new Object(new Vector3(ox, 0, oy), 0f, 0);
             alwaysobjects[2].model = content.Load<Model>("models/objects/300/cathedral_decor");
             alwaysobjects[2].bumpmap = content.Load<Texture2D>("models/objects/300/cathedral_decorbump");
-            alwaysobjects[3] = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            alwaysobjects[3] = new Object(new Vector3(ox, 0, oy), 0f, 0);
             alwaysobjects[3].model = content.Load<Model>("models/objects/300/cathedral_floor");
             alwaysobjects[3].bumpmap = content.Load<Texture2D>("models/objects/300/cathedral_floorbump");
-            alwaysobjects[4] = new Object(new Vector3((float)ox, 0, (float)oy), 0f, 0);
+            alwaysobjects[4] = new Object(new Vector3(ox, 0, oy), 0f, 0);
             alwaysobjects[4].model = content.Load<Model>("models/objects/300/cathedral_frame");
             alwaysobjects[4].bumpmap = content.Load<Texture2D>("models/objects/300/cathedral_framebump");
 
@@ -182,113 +182,113 @@ namespace Labyrinth
                     yy = 10 * r.Next(28) - 90;
                 } while (inRect(-70, -30, 200, 230, xx, yy) || inRect(-100, 100, 350, 100, xx, yy));
                 // The yaw is a random quarter turn from 0 to 3·π/2.
-                external[ii] = new Object(new Vector3((float)(xx + ox), 0f, (float)(yy + oy)), MathHelper.PiOver2 * ((float)r.Next(4)), tt);
+                external[ii] = new Object(new Vector3(xx + ox, 0f, yy + oy), MathHelper.PiOver2 * r.Next(4), tt);
                 ol.loadObject(false, ref external[ii]);
             }
 
             objects = new Object[41];
-            objects[0] = new Object(new Vector3((float)(-20 + ox), 0f, (float)(30 + oy)), 0f, 310);
+            objects[0] = new Object(new Vector3(-20 + ox, 0f, 30 + oy), 0f, 310);
             ol.loadObject(true, ref objects[0]);
-            objects[1] = new Object(new Vector3((float)(55 + ox), 0f, (float)(155 + oy)), MathHelper.PiOver2, 310);
+            objects[1] = new Object(new Vector3(55 + ox, 0f, 155 + oy), MathHelper.PiOver2, 310);
             ol.loadObject(true, ref objects[1], true);
-            objects[2] = new Object(new Vector3((float)(0 + ox), 0f, (float)(0 + oy)), 0f, 319);
+            objects[2] = new Object(new Vector3(0 + ox, 0f, 0 + oy), 0f, 319);
             ol.loadObject(true, ref objects[2]);
-            objects[3] = new Object(new Vector3((float)(70 + ox), 0f, (float)(0 + oy)), 0f, 319);
+            objects[3] = new Object(new Vector3(70 + ox, 0f, 0 + oy), 0f, 319);
             ol.loadObject(true, ref objects[3]);
-            objects[4] = new Object(new Vector3((float)(-1 + ox), 0f, (float)(81 + oy)), 0f, 319);
+            objects[4] = new Object(new Vector3(-1 + ox, 0f, 81 + oy), 0f, 319);
             ol.loadObject(true, ref objects[4]);
-            objects[5] = new Object(new Vector3((float)(71 + ox), 0f, (float)(81 + oy)), 0f, 319);
+            objects[5] = new Object(new Vector3(71 + ox, 0f, 81 + oy), 0f, 319);
             ol.loadObject(true, ref objects[5]);
-            objects[6] = new Object(new Vector3((float)(85 + ox), 0f, (float)(45 + oy)), 0f, 311);
+            objects[6] = new Object(new Vector3(85 + ox, 0f, 45 + oy), 0f, 311);
             ol.loadObject(true, ref objects[6]);
-            objects[7] = new Object(new Vector3((float)(105 + ox), 0f, (float)(155 + oy)), MathHelper.PiOver2 * 3f, 311);
+            objects[7] = new Object(new Vector3(105 + ox, 0f, 155 + oy), MathHelper.PiOver2 * 3f, 311);
             ol.loadObject(true, ref objects[7], true);
-            objects[8] = new Object(new Vector3((float)(-5 + ox), 0f, (float)(130 + oy)), 0f, 312);
+            objects[8] = new Object(new Vector3(-5 + ox, 0f, 130 + oy), 0f, 312);
             ol.loadObject(true, ref objects[8]);
-            objects[9] = new Object(new Vector3((float)(60 + ox), 0f, (float)(155 + oy)), (float)Math.PI, 313);
+            objects[9] = new Object(new Vector3(60 + ox, 0f, 155 + oy), (float)Math.PI, 313);
             ol.loadObject(true, ref objects[9]);
-            objects[10] = new Object(new Vector3((float)(30 + ox), 0f, (float)(125 + oy)), 0f, 314);
+            objects[10] = new Object(new Vector3(30 + ox, 0f, 125 + oy), 0f, 314);
             ol.loadObject(true, ref objects[10]);
-            objects[11] = new Object(new Vector3((float)(70 + ox), 0f, (float)(175 + oy)), 0f, 314);
+            objects[11] = new Object(new Vector3(70 + ox, 0f, 175 + oy), 0f, 314);
             ol.loadObject(true, ref objects[11]);
-            objects[12] = new Object(new Vector3((float)(5 + ox), 0f, (float)(125 + oy)), MathHelper.PiOver2 * 3f, 314);
+            objects[12] = new Object(new Vector3(5 + ox, 0f, 125 + oy), MathHelper.PiOver2 * 3f, 314);
             ol.loadObject(true, ref objects[12], true);
-            objects[13] = new Object(new Vector3((float)(75 + ox), 0f, (float)(115 + oy)), MathHelper.PiOver2 * 3f, 314);
+            objects[13] = new Object(new Vector3(75 + ox, 0f, 115 + oy), MathHelper.PiOver2 * 3f, 314);
             ol.loadObject(true, ref objects[13], true);
-            objects[14] = new Object(new Vector3((float)(-5 + ox), 0f, (float)(125 + oy)), 0f, 315);
+            objects[14] = new Object(new Vector3(-5 + ox, 0f, 125 + oy), 0f, 315);
             ol.loadObject(true, ref objects[14]);
-            objects[15] = new Object(new Vector3((float)(65 + ox), 0f, (float)(105 + oy)), (float)Math.PI, 315);
+            objects[15] = new Object(new Vector3(65 + ox, 0f, 105 + oy), (float)Math.PI, 315);
             ol.loadObject(true, ref objects[15]);
-            objects[16] = new Object(new Vector3((float)(85 + ox), 0f, (float)(21 + oy)), MathHelper.PiOver2, 313);
+            objects[16] = new Object(new Vector3(85 + ox, 0f, 21 + oy), MathHelper.PiOver2, 313);
             ol.loadObject(true, ref objects[16], true);
-            objects[17] = new Object(new Vector3((float)(15 + ox), 0f, (float)(82.5 + oy)), MathHelper.PiOver2 * 3f, 320);
+            objects[17] = new Object(new Vector3(15 + ox, 0f, (float)(82.5 + oy)), MathHelper.PiOver2 * 3f, 320);
             ol.loadObject(true, ref objects[17], true);
-            objects[18] = new Object(new Vector3((float)(55 + ox), 0f, (float)(82.5 + oy)), MathHelper.PiOver2 * 3f, 320);
+            objects[18] = new Object(new Vector3(55 + ox, 0f, (float)(82.5 + oy)), MathHelper.PiOver2 * 3f, 320);
             ol.loadObject(true, ref objects[18], true);
-            objects[19] = new Object(new Vector3((float)(-7 + ox), 0f, (float)(85 + oy)), (float)Math.PI, 310);
+            objects[19] = new Object(new Vector3(-7 + ox, 0f, 85 + oy), (float)Math.PI, 310);
             ol.loadObject(true, ref objects[19]);
-            objects[20] = new Object(new Vector3((float)(85 + ox), 0f, (float)(125 + oy)), (float)Math.PI, 315);
+            objects[20] = new Object(new Vector3(85 + ox, 0f, 125 + oy), (float)Math.PI, 315);
             ol.loadObject(true, ref objects[20]);
-            objects[21] = new Object(new Vector3((float)(83 + ox), 0f, (float)(93 + oy)), MathHelper.PiOver2 * 3f, 310);
+            objects[21] = new Object(new Vector3(83 + ox, 0f, 93 + oy), MathHelper.PiOver2 * 3f, 310);
             ol.loadObject(true, ref objects[21]);
-            objects[22] = new Object(new Vector3((float)(20 + ox), 0f, (float)(175 + oy)), (float)Math.PI, 331);
+            objects[22] = new Object(new Vector3(20 + ox, 0f, 175 + oy), (float)Math.PI, 331);
             ol.loadObject(true, ref objects[22]);
-            objects[23] = new Object(new Vector3((float)(-10 + ox), 0f, (float)(175 + oy)), (float)Math.PI, 331);
+            objects[23] = new Object(new Vector3(-10 + ox, 0f, 175 + oy), (float)Math.PI, 331);
             ol.loadObject(true, ref objects[23]);
-            objects[24] = new Object(new Vector3((float)(-63 + ox), 0f, (float)(160 + oy)), MathHelper.PiOver2 * 3f, 313);
+            objects[24] = new Object(new Vector3(-63 + ox, 0f, 160 + oy), MathHelper.PiOver2 * 3f, 313);
             ol.loadObject(true, ref objects[24], true);
-            objects[25] = new Object(new Vector3((float)(70 + ox), 0f, (float)(155 + oy)), 0f, 331);
+            objects[25] = new Object(new Vector3(70 + ox, 0f, 155 + oy), 0f, 331);
             ol.loadObject(true, ref objects[25]);
-            objects[26] = new Object(new Vector3((float)(105 + ox), 0f, (float)(80 + oy)), 0f, 312);
+            objects[26] = new Object(new Vector3(105 + ox, 0f, 80 + oy), 0f, 312);
             ol.loadObject(true, ref objects[26]);
-            objects[27] = new Object(new Vector3((float)(130 + ox), 0f, (float)(105 + oy)), (float)Math.PI, 313);
+            objects[27] = new Object(new Vector3(130 + ox, 0f, 105 + oy), (float)Math.PI, 313);
             ol.loadObject(true, ref objects[27]);
-            objects[28] = new Object(new Vector3((float)(160 + ox), 0f, (float)(115 + oy)), (float)Math.PI, 331);
+            objects[28] = new Object(new Vector3(160 + ox, 0f, 115 + oy), (float)Math.PI, 331);
             ol.loadObject(true, ref objects[28]);
-            objects[29] = new Object(new Vector3((float)(125 + ox), 0f, (float)(150 + oy)), MathHelper.PiOver2, 313);
+            objects[29] = new Object(new Vector3(125 + ox, 0f, 150 + oy), MathHelper.PiOver2, 313);
             ol.loadObject(true, ref objects[29], true);
             // Difficulty 1 moves these two plants to different spots; the other placements are
             // shared by both modes.
             if (difficultly == 0)
             {
-                objects[30] = new Object(new Vector3((float)(145 + ox), 0f, (float)(170 + oy)), MathHelper.PiOver2, 331);
+                objects[30] = new Object(new Vector3(145 + ox, 0f, 170 + oy), MathHelper.PiOver2, 331);
                 ol.loadObject(true, ref objects[30], true);
-                objects[31] = new Object(new Vector3((float)(115 + ox), 0f, (float)(175 + oy)), MathHelper.PiOver2, 311);
+                objects[31] = new Object(new Vector3(115 + ox, 0f, 175 + oy), MathHelper.PiOver2, 311);
                 ol.loadObject(true, ref objects[31], true);
             }
             else
             {
                 // harder
-                objects[30] = new Object(new Vector3((float)(145 + ox), 0f, (float)(165 + oy)), MathHelper.PiOver2, 331);
+                objects[30] = new Object(new Vector3(145 + ox, 0f, 165 + oy), MathHelper.PiOver2, 331);
                 ol.loadObject(true, ref objects[30], true);
-                objects[31] = new Object(new Vector3((float)(105 + ox), 0f, (float)(165 + oy)), MathHelper.PiOver2, 311);
+                objects[31] = new Object(new Vector3(105 + ox, 0f, 165 + oy), MathHelper.PiOver2, 311);
                 ol.loadObject(true, ref objects[31], true);
             }
-            objects[32] = new Object(new Vector3((float)(125 + ox), 0f, (float)(145 + oy)), 0f, 315);
+            objects[32] = new Object(new Vector3(125 + ox, 0f, 145 + oy), 0f, 315);
             ol.loadObject(true, ref objects[32]);
-            objects[33] = new Object(new Vector3((float)(180 + ox), 0f, (float)(145 + oy)), 0f, 314);
+            objects[33] = new Object(new Vector3(180 + ox, 0f, 145 + oy), 0f, 314);
             ol.loadObject(true, ref objects[33]);
-            objects[34] = new Object(new Vector3((float)(166 + ox), 0f, (float)(133 + oy)), MathHelper.PiOver2 * 3f, 310);
+            objects[34] = new Object(new Vector3(166 + ox, 0f, 133 + oy), MathHelper.PiOver2 * 3f, 310);
             ol.loadObject(true, ref objects[34]);
-            objects[35] = new Object(new Vector3((float)(175 + ox), 0f, (float)(140 + oy)), 0f, 312);
+            objects[35] = new Object(new Vector3(175 + ox, 0f, 140 + oy), 0f, 312);
             ol.loadObject(true, ref objects[35]);
-            objects[36] = new Object(new Vector3((float)(78 + ox), 0f, (float)(88 + oy)), 0f, 310);
+            objects[36] = new Object(new Vector3(78 + ox, 0f, 88 + oy), 0f, 310);
             ol.loadObject(true, ref objects[36]);
-            objects[37] = new Object(new Vector3((float)(13 + ox), 0f, (float)(28 + oy)), (float)(Math.PI / 2 + 0.1), 304);
+            objects[37] = new Object(new Vector3(13 + ox, 0f, 28 + oy), (float)(Math.PI / 2 + 0.1), 304);
             ol.loadObject(true, ref objects[37], true);
-            objects[38] = new Object(new Vector3((float)(58 + ox), 0f, (float)(32 + oy)), (float)(Math.PI / 2), 304);
+            objects[38] = new Object(new Vector3(58 + ox, 0f, 32 + oy), (float)(Math.PI / 2), 304);
             ol.loadObject(true, ref objects[38], true);
-            objects[39] = new Object(new Vector3((float)(14 + ox), 0f, (float)(45 + oy)), (float)(Math.PI / 2), 304);
+            objects[39] = new Object(new Vector3(14 + ox, 0f, 45 + oy), (float)(Math.PI / 2), 304);
             ol.loadObject(true, ref objects[39], true);
-            objects[40] = new Object(new Vector3((float)(57 + ox), 0f, (float)(40 + oy)), (float)(Math.PI / 2 - 0.1), 304);
+            objects[40] = new Object(new Vector3(57 + ox, 0f, 40 + oy), (float)(Math.PI / 2 - 0.1), 304);
             ol.loadObject(true, ref objects[40], true);
 
 
-            pushdoor = new Object(new Vector3((float)(65 + ox), 0f, (float)(50 + oy)), MathHelper.PiOver2, 306);
+            pushdoor = new Object(new Vector3(65 + ox, 0f, 50 + oy), MathHelper.PiOver2, 306);
             ol.loadObject(true, ref pushdoor, true);
-            window = new Object(new Vector3((float)(0 + ox), 5f, (float)(35 + oy)), 0f, 309);
+            window = new Object(new Vector3(0 + ox, 5f, 35 + oy), 0f, 309);
             ol.loadObject(true, ref window);
-            lantern = new Object(new Vector3((float)(2 + ox), 5f, (float)(35 + oy)), 0f, 305);
+            lantern = new Object(new Vector3(2 + ox, 5f, 35 + oy), 0f, 305);
             ol.loadObject(false, ref lantern);
             // On hard mode the lantern hangs higher.
             if (difficultly == 1)
@@ -407,7 +407,7 @@ namespace Labyrinth
                 // Outside every ramp, the height snaps to a whole floor. Math.Round is applied
                 // first and the division is in double, so for example 14 / 10 = 1.4, the cast
                 // gives 1 and the result is 10.
-                retHeight = 10 * (int)(Math.Round((double)retHeight) / 10);
+                retHeight = 10 * (int)(Math.Round(retHeight) / 10);
             }
             return retHeight;
         }
@@ -419,7 +419,7 @@ namespace Labyrinth
             // Floor index for the block tables is ceil(y / 10), so any height above 0 up to 10
             // uses floor 1 and 10.5 uses floor 2. Heights above 20 give an index past blocks[2]
             // and would throw; unlike camCollision there is no clamp here.
-            int level = (int)Math.Ceiling((double)(y / 10));
+            int level = (int)Math.Ceiling(y / 10);
             if (y == 0)
             {
                 // Placed plants are only tested while the player is at ground height (y exactly
@@ -623,7 +623,7 @@ namespace Labyrinth
 
         public override Vector3 getFunSpot()
         {
-            return new Vector3((float)(ox + 75), 15f, (float)(oy + 45));
+            return new Vector3(ox + 75, 15f, oy + 45);
         }
 
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
