@@ -524,20 +524,20 @@ map[19][2].active=true;
        {
            // Position is truncated to whole units for the inRect tests. The rectangles are written
            // as absolute coordinates, not as ox and oy offsets.
-           int s =(int)position.X, t = (int)position.Z;
-           if (h == 0 && inRect(70, 280, 10, 10, s, t))
+           int px =(int)position.X, pz = (int)position.Z;
+           if (h == 0 && inRect(70, 280, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 6;
                h++;
                return "Example Studio...";
            }
-            else if (h <= 1 &&  inRect(90, 260, 10, 10, s, t))
+            else if (h <= 1 &&  inRect(90, 260, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 5;
                h = 2;
                return "Presents...";
            }
-           else if (h <= 2 &&  inRect(70, 220, 10, 10, s, t))
+           else if (h <= 2 &&  inRect(70, 220, 10, 10, px, pz))
            {
                x = 400; y = 200; sec = 6;
                h = 3;
@@ -554,7 +554,7 @@ map[19][2].active=true;
                h = 5;
                return "Click the Right Stick to swap view modes.";
            }
-           else if (h <= 5 && inRect(180, 180, 10, 10, s, t))
+           else if (h <= 5 && inRect(180, 180, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 6;
                h = 6;
@@ -571,7 +571,7 @@ map[19][2].active=true;
                h = 8;
                return "Press (Start) to view your Map and get Tips.";
            }
-           else if (h <= 8 && inRect(70, 10, 40, 20, s, t))
+           else if (h <= 8 && inRect(70, 10, 40, 20, px, pz))
            {
                x = 300; y = 100; sec = 8;
                h = 9;
@@ -598,7 +598,7 @@ map[19][2].active=true;
 
                return "Sometimes just standing somewhere can affect your surroundings.";
            }
-           else if (h == 12 && position.Z < 0 && s > ox + 100)
+           else if (h == 12 && position.Z < 0 && px > ox + 100)
            {
                x = 300; y = 100; sec = 8;
                h++;
@@ -606,19 +606,19 @@ map[19][2].active=true;
                    return "The order of the stones by the gates is important.";
                return "Notice the stones on the wall near the gates.";
            }
-           else if (h <= 13 && inRect(170, 10, 20, 20, s, t))
+           else if (h <= 13 && inRect(170, 10, 20, 20, px, pz))
            {
                x = 300; y = 100; sec = 5;
                h = 14;
                return "Beware thorns. Sometimes you must cross them.";
            }
-           else if (h == 14 &&  inRect(170, 60, 70, 10, s, t))
+           else if (h == 14 &&  inRect(170, 60, 70, 10, px, pz))
            {
                x = 300; y = 100; sec = 8;
                h++;
                return "Eat fruit with (Y) to restore you to full health.";
            }
-           else if (h == 15 && inRect(210, 10, 70, 50, s, t))
+           else if (h == 15 && inRect(210, 10, 70, 50, px, pz))
            {
                x = 300; y = 100; sec = 10;
                h++;
@@ -630,7 +630,7 @@ map[19][2].active=true;
                }
                return "Watch your health. 2 hits will mean your death.";
            }
-           else if (h == 16 && inRect(220, 80, 40, 40, s, t))
+           else if (h == 16 && inRect(220, 80, 40, 40, px, pz))
            {
                x = 300; y = 100; sec = 6;
                h++;
