@@ -892,18 +892,18 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// level stays -1 if no switch has this identifier, and the indexing below then throws.
+        /// index stays -1 if no switch has this identifier, and the indexing below then throws.
         /// turn2 to turn4 only act when the channel feeding their fork is up, so a switch on a dry
         /// branch does nothing.
         /// </summary>
         private void switchWaterRoute(string id)
         {
-            int level = -1;
+            int index = -1;
             for (int k = 0; k < switches.Length; k++)
             {
                 if (switches[k].identifier == id)
                 {
-                    level = k;
+                    index = k;
                     break;
                 }
             }
@@ -912,60 +912,60 @@ namespace Labyrinth
             // both.
             if (id == "turn1")
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wr1", true);
                     turnwaters("wl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wr1", false);
                     turnwaters("wl1", true);
                 }
             }
             else if (id == "turn2" && waterup("wr1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrr1", true);
                     turnwaters("wrl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrr1", false);
                     turnwaters("wrl1", true);
                 }
             }
             else if (id == "turn3" && waterup("wrl1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrlr1", true);
                     turnwaters("wrll1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrlr1", false);
                     turnwaters("wrll1", true);
                 }
             }
             else if (id == "turn4" && waterup("wrr1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrrr1", true);
                     turnwaters("wrrl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrrr1", false);
                     turnwaters("wrrl1", true);
                 }
@@ -974,36 +974,36 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// Indexes cylinders by identifier, so an id with no match leaves level at -1 and throws. A
+        /// Indexes cylinders by identifier, so an id with no match leaves index at -1 and throws. A
         /// risen pedestal only drops back to IDLE when its flower differs from its end counterpart,
         /// which is index + 4. A lowered pedestal rises only if the channel ending at it is up, and
         /// it copies the current colour.
         /// </summary>
         private void interactCylinder(string id)
         {
-            int level = -1;
+            int index = -1;
             for (int k = 0; k < cylinders.Length; k++)
             {
                 if (cylinders[k].identifier == id)
                 {
-                    level = k;
+                    index = k;
                     break;
                 }
             }
 
-            if (cylinders[level].action == Object.RISE)
+            if (cylinders[index].action == Object.RISE)
             {
                 if ((id == "cyl1" && cylflowers[0].id !=cylflowers[4].id) || (id=="cyl2" && cylflowers[1].id != cylflowers[5].id) ||
                     (id == "cyl3" && cylflowers[2].id != cylflowers[6].id) || (id == "cyl4" && cylflowers[3].id != cylflowers[7].id))
-                    cylinders[level].action = Object.IDLE;
+                    cylinders[index].action = Object.IDLE;
             }
             else if ((id == "cyl1" && waterup("wrll3")) || (id == "cyl2" && waterup("wrlr4")) ||
                     (id == "cyl3" && waterup("wrrl2")) || (id == "cyl4" && waterup("wrrr2")))
             {
-                cylinders[level].action = Object.RISE;
-                cylflowers[level].id = 514 + activeflower;
+                cylinders[index].action = Object.RISE;
+                cylflowers[index].id = 514 + activeflower;
                 // The model is reloaded because the id was just changed.
-                ol.loadObject(false, ref cylflowers[level]);
+                ol.loadObject(false, ref cylflowers[index]);
             }
 
             //Open the maze gate when all pedestals match
