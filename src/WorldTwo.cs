@@ -48,7 +48,7 @@ namespace Labyrinth
             oy = -160;
 
             windDir = new Vector3(1, 0, 0.4f);
-            // Normalized so that windStr alone sets the wind strength.
+            // Normalized so that windStr alone sets the wind strength. windStr works out to 0.08.
             windDir.Normalize();
             windStr = 0.08f;
             windSpeed = 1f;
