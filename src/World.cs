@@ -30,7 +30,7 @@ namespace Labyrinth
         //Stops redundant calls to Set____ 
         public int lastTileId;
 
-        protected int h;
+        protected int hintstage;
         protected int savedtexttrack;
         /// <summary>
         /// Four Vector4 BlendWeight elements, 16 bytes apart, carry one 4x4 world matrix per
@@ -376,12 +376,12 @@ namespace Labyrinth
         /// </summary>
         public virtual void SaveCheckpoint()
         {
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
         }
 
         public virtual void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            h = 0;
+            hintstage = 0;
             ox = 40;
             oy = -70;
             spawnai = -1;
@@ -337,7 +337,7 @@ namespace Labyrinth
         /// </summary>
         public override void SaveCheckpoint()
         {
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             savedspawn = spawnai;
             statueAction1 = statues[0].action;
             statueAction2 = statues[1].action;
@@ -348,7 +348,7 @@ namespace Labyrinth
 
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
             spawnai = savedspawn;
             statues[0].startAction(statueAction1, false);
             statues[1].startAction(statueAction2, false);
@@ -604,7 +604,7 @@ namespace Labyrinth
             statues[0].startIdle();
             statues[1].startIdle();
             statues[2].startIdle();
-            h = 0;
+            hintstage = 0;
         }
 
         /// <summary>
@@ -645,9 +645,9 @@ namespace Labyrinth
         public override string getTip()
         {
             string s = "";
-            // h is the story step advanced by getText. Tips exist for steps 2 to 4, and other
+            // hintstage is the story step advanced by getText. Tips exist for steps 2 to 4, and other
             // steps give an empty string.
-            switch (h)
+            switch (hintstage)
             {
                 case 2: s = "Find the statues in the architecture."; break;
                 case 3:
@@ -658,41 +658,41 @@ namespace Labyrinth
 
         /// <summary>
         /// These tests use absolute world X and Z, not coordinates offset by ox and oy like
-        /// heightmap. Each message fires once because h advances, and steps must happen in order.
+        /// heightmap. Each message fires once because hintstage advances, and steps must happen in order.
         /// </summary>
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
         {
             int tempX = (int)position.X, tempY = (int)position.Z;
-            if (h == 0 && inRect(10, 150, 20, 20, tempX, tempY))
+            if (hintstage == 0 && inRect(10, 150, 20, 20, tempX, tempY))
             {
                 x = 300; y = 100; sec = 8;
-                h++;
+                hintstage++;
                 return "Do not run. Stand your ground and watch.";
             }
-            if (h == 1 && inRect(30, 100, 10, 10, tempX, tempY))
+            if (hintstage == 1 && inRect(30, 100, 10, 10, tempX, tempY))
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "The plant remains dormant and safe until a fruit is dropped on it.";
             }
             // Steps 2 to 4 wait for statues 0, 1 and 2 in that order. Activating a later statue
             // first does not advance the text until the earlier one has been used.
-            if (h == 2 && statues[0].action == 1)
+            if (hintstage == 2 && statues[0].action == 1)
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "Go hunt. Kill who you summoned.";
             }
-            if (h == 3 && statues[1].action == 1)
+            if (hintstage == 3 && statues[1].action == 1)
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "Good... Continue...";
             }
-            if (h == 4 && statues[2].action == 1)
+            if (hintstage == 4 && statues[2].action == 1)
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "Yes... almost done.";
             }
             return "";
@@ -758,7 +758,7 @@ namespace Labyrinth
                                 checkpoint.alive = true;
                         }
                     }
-                    else if (h == 0 && aa.identifier != "")
+                    else if (hintstage == 0 && aa.identifier != "")
                     {
                         aa.alive = false;
                     }

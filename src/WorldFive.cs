@@ -36,8 +36,8 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            // h indexes the hint progression used by getText and getTip, and 0 is the start.
-            h = 0;
+            // hintstage indexes the hint progression used by getText and getTip, and 0 is the start.
+            hintstage = 0;
             // ox and oy offset all local coordinates into world space. Every rect and position
             // below is relative to them.
             ox = 30;
@@ -1054,7 +1054,7 @@ namespace Labyrinth
         /// </summary>
         public override void reload()
         {
-            h = 0;
+            hintstage = 0;
             foreach (Object obj in platforms)
                 obj.startAction(Object.IDLE, true);
 
@@ -1118,9 +1118,9 @@ namespace Labyrinth
         {
             string tip = "Explore...";
 
-            // h advances through hints 0 to 5 in getText. From 6 on, each call shows the next
+            // hintstage advances through hints 0 to 5 in getText. From 6 on, each call shows the next
             // water tip and cycles through 6 to 9.
-            switch (h)
+            switch (hintstage)
             {
                 case 0: case 1:							//if on random tiles, explore advice
                     tip = "Some exploration is the first order.";
@@ -1136,19 +1136,19 @@ namespace Labyrinth
                     break;
                 case 6:										//water info
                     tip = "Match the pedestals flowers with those near the exit.";
-                    h++;
+                    hintstage++;
                     break;
                 case 7:										//water info
                     tip = "The colored water causes that type of flower to grow.";
-                    h++;
+                    hintstage++;
                     break;
                 case 8:										//water info
-                    h++;
+                    hintstage++;
                     tip = "Divert the water to the pedestals to grow flowers there.";
                     break;
                 case 9:										//water info
                     tip = "Touch the pedestals to copy the growing flower.";
-                    h = 6;
+                    hintstage = 6;
                     break;
             }
             return tip;
@@ -1159,48 +1159,48 @@ namespace Labyrinth
             // Whole-number world X and Z are used here without removing ox and oy.
             int lx = (int)position.X, lz = (int)position.Z;
 
-            // Each hint fires once, advancing h so the next one can trigger. Hints at h 4 and 5
-            // only appear on difficulty 0. Without that, h stops at 4.
-            if (h == 0 && inRect(70, 100, 10, 10, lx, lz))
+            // Each hint fires once, advancing hintstage so the next one can trigger. Hints at stages 4 and 5
+            // only appear on difficulty 0. Without that, hintstage stops at 4.
+            if (hintstage == 0 && inRect(70, 100, 10, 10, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Sometimes, one thing must be done before another.";
             }
-            else if (h == 1 && inRect(70, 0, 10, 40, lx, lz))
+            else if (hintstage == 1 && inRect(70, 0, 10, 40, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "To solve a puzzle, you need to have found all the pieces.";
             }
-            else if (h == 2 && lz < 0)
-                h++;
-            else if (h == 3 && inRect(120, -30, 20, 30, lx, lz))
+            else if (hintstage == 2 && lz < 0)
+                hintstage++;
+            else if (hintstage == 3 && inRect(120, -30, 20, 30, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "The glowing water brings out the matching colored flowers.";
             }
-            else if (h == 4 && difficultly == 0 && inRect(10, 80, 10, 10, lx, lz))
+            else if (hintstage == 4 && difficultly == 0 && inRect(10, 80, 10, 10, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 8;
-                h++;
+                hintstage++;
                 return "See what happens when you touch it.";
             }
-            else if (h == 5 && difficultly == 0)
+            else if (hintstage == 5 && difficultly == 0)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Be sure it has water.";
             }
 

@@ -70,9 +70,9 @@ namespace Labyrinth
         /// </summary>
         public override void LoadContent()
         {
-            // h is the hint-progress counter read by getTip and getText. It starts at the first
+            // hintstage is the hint-progress counter read by getTip and getText. It starts at the first
             // hint stage.
-            h = 0;
+            hintstage = 0;
             ox = 30;
             oy = -90;
             windDir = new Vector3(1, 0, 0);
@@ -540,7 +540,7 @@ namespace Labyrinth
         /// </summary>
         public override void SaveCheckpoint()
         {
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             
             egateaction = easygate.action;
             eplateheight = easyplate.position.Y;
@@ -557,7 +557,7 @@ namespace Labyrinth
         /// </summary>
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
 
 
             easygate.startAction(egateaction, false);
@@ -890,44 +890,44 @@ namespace Labyrinth
         /// </summary>
         public override void reload()
         {
-            h = 0;
+            hintstage = 0;
             easyplate.position.Y = 1;
             hardplate.position.Y = 1;
             easygate.startIdle();
             hardgate.startIdle();
         }
         /// <summary>
-        /// Stages 6, 7 and 8 advance h each time they are read, so repeated calls walk through
+        /// Stages 6, 7 and 8 advance hintstage each time they are read, so repeated calls walk through
         /// those three tips once and then fall back to "Explore...". Stages 3 and 5, and any stage
         /// above 9, get the default text.
         /// </summary>
         public override string getTip()
         {
-            if (h == 0)
+            if (hintstage == 0)
             {
                 return "Explore some more...";
             }
-            if (h == 1 || h == 2)
+            if (hintstage == 1 || hintstage == 2)
             {
                 return "Use fruit to lead the infant to the adult.";
             }
-            if (h == 4)
+            if (hintstage == 4)
             {
                 return "There are multiple paths through the ruins.";
             }
-            if (h == 6)
+            if (hintstage == 6)
             {
-                h++;
+                hintstage++;
                 return "The adult can break some walls, and protects the child.";
             }
-            if (h == 7)
+            if (hintstage == 7)
             {
-                h++;
+                hintstage++;
                 return "A certain pair of gates block an entrance to the ruins.";
             }
-            if (h == 8)
+            if (hintstage == 8)
             {
-                h++;
+                hintstage++;
                 return "There is more than one path through the ruins.";
             }
 
@@ -935,62 +935,62 @@ namespace Labyrinth
         }
         /// <summary>
         /// The checks here use absolute world x and z, unlike heightmap, which subtracts ox and oy.
-        /// Each zone fires once because it moves h on. x, y and sec are screen position and
+        /// Each zone fires once because it moves hintstage on. x, y and sec are screen position and
         /// duration for the caller.
         /// </summary>
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
         {
             int px = (int)position.X, py = (int)position.Z;
-            if (h == 0 && inRect(90, 210, 10, 10, px, py))
+            if (hintstage == 0 && inRect(90, 210, 10, 10, px, py))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h = 1;
+                hintstage = 1;
                 return "There are other creatures here.";
             }
 
-            if (h == 1 && inRect(110, 280, 10, 10, px, py))
+            if (hintstage == 1 && inRect(110, 280, 10, 10, px, py))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h = 2;
+                hintstage = 2;
                 return "Try dropping a piece of fruit.";
             }
-            if (h == 2 && inRect(80, 60, 10, 10, px, py))
+            if (hintstage == 2 && inRect(80, 60, 10, 10, px, py))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h = 3;
+                hintstage = 3;
                 return "The adult won't move for you...";
             }
             // This zone accepts any stage up to 3 and adds one with an empty message. Reaching it
             // before the earlier zones advances the stage without showing their texts.
-            if (h <= 3 && inRect(50, 0, 10, 10, px, py))
+            if (hintstage <= 3 && inRect(50, 0, 10, 10, px, py))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "";
             }
-            if (h == 4 && inRect(100, 90, 10, 10, px, py))
+            if (hintstage == 4 && inRect(100, 90, 10, 10, px, py))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h = 5;
+                hintstage = 5;
                 return "Try dropping a piece of fruit, and back up.";
             }
             // This trigger is a 10 × 60 strip, taller than the other 10 × 10 zones.
-            if (h == 5 && inRect(180, 120, 10, 60, px, py))
+            if (hintstage == 5 && inRect(180, 120, 10, 60, px, py))
             {
                 x = 320;
                 y = 100;
                 sec = 6;
-                h = 6;
+                hintstage = 6;
                 return "Many creatures won't walk over thorns.";
             }
             

@@ -60,7 +60,7 @@ internal class WorldNine : World
     // load all the content specific to the level: 3d models, textures, sounds, etc
     public override void LoadContent()
     {
-        h = 0;
+        hintstage = 0;
         aitrack = 0;
         cuttrack = 0;
 
@@ -393,14 +393,14 @@ internal class WorldNine : World
     /// </summary>
     public override void SaveCheckpoint()
     {
-        savedtexttrack = h;
+        savedtexttrack = hintstage;
         savedcut = cuttrack;
         savedai = aitrack;
     }
 
     public override void LoadCheckpoint()
     {
-        h = savedtexttrack;
+        hintstage = savedtexttrack;
         cuttrack = savedcut;
         aitrack = savedai;
     }
@@ -617,7 +617,7 @@ internal class WorldNine : World
         treebridge.startIdle();
         // Story, AI and cutscene progress restart from zero; checkpoint values are restored
         // separately by LoadCheckpoint.
-        h = aitrack = cuttrack = 0;
+        hintstage = aitrack = cuttrack = 0;
         aitrack = 0;
         for (int i = 0; i < spots.Length; i++)
         {
@@ -855,7 +855,7 @@ internal class WorldNine : World
     {
         // This local hides the ox field; the this.ox used in getText reads the field.
         string ox = "";
-        switch (h)
+        switch (hintstage)
         {
             case 0:
             case 1:
@@ -894,219 +894,219 @@ internal class WorldNine : World
         int ix = (int)position.X; // shorthands
         int iz = (int)position.Z;
         string ox = "";
-        if (h == 0 && (inRect(40, 180, 10, 10, ix, iz) || inRect(60, 180, 10, 10, ix, iz)))
+        if (hintstage == 0 && (inRect(40, 180, 10, 10, ix, iz) || inRect(60, 180, 10, 10, ix, iz)))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h++;
+            hintstage++;
             soundmanager.playSong(1, 0.5F);
             ox = "One final step...";
         }
-        else if (h == 1 && inRect(90, 120, 10, 20, ix, iz))
+        else if (hintstage == 1 && inRect(90, 120, 10, 20, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "You are being hunted...";
         }
-        else if (h == 2 && (inRect(90, 190, 10, 10, ix, iz) || inRect(110, 100, 20, 10, ix, iz)))
+        else if (hintstage == 2 && (inRect(90, 190, 10, 10, ix, iz) || inRect(110, 100, 20, 10, ix, iz)))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h++;
+            hintstage++;
             ox = "No human power can stop it...";
         }
-        else if (h == 3 && inRect(80, 60, 30, 10, ix, iz))
+        else if (hintstage == 3 && inRect(80, 60, 30, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h++;
+            hintstage++;
             ox = "Pick up the fallen's sword. Learn, learn...";
         }
-        else if (h < 6 && sword.child != -2 && inRect(70, 30, 10, 10, ix, iz))
+        else if (hintstage < 6 && sword.child != -2 && inRect(70, 30, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
             ox = "Press (X) to pick up the sword.";
         }
-        else if (h == 4 && sword.child == -2 && inRect(10, 90, 10, 10, ix, iz))
+        else if (hintstage == 4 && sword.child == -2 && inRect(10, 90, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h++;
+            hintstage++;
             ox = "Use the sword. One chance, one chance...";
         }
-        else if (h == 5 && sword.child == -2 && inRect(10, 100, 10, 10, ix, iz))
+        else if (hintstage == 5 && sword.child == -2 && inRect(10, 100, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 6;
             ox = "Get right behind the beast and press (A).";
         }
-        else if (h == 5 && sword.child == 0)
+        else if (hintstage == 5 && sword.child == 0)
         {
             x = 300;
             y = 100;
             sec = 6;
-            h = 10;
+            hintstage = 10;
             ox = "Run past! Quickly!";
         }
-        else if (h == 10 && inRect(100 + this.ox, 180 + oy, 10, 10, ix, iz))
+        else if (hintstage == 10 && inRect(100 + this.ox, 180 + oy, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 6;
-            h++;
+            hintstage++;
             ox = "What has human strength gained you?";
         }
-        else if (h == 11 && inRect(100 + this.ox, 130 + oy, 40, 10, ix, iz))
+        else if (hintstage == 11 && inRect(100 + this.ox, 130 + oy, 40, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "So selfish. So arrogant.";
         }
-        else if (h == 12 && inRect(140 + this.ox, 80 + oy, 10, 10, ix, iz))
+        else if (hintstage == 12 && inRect(140 + this.ox, 80 + oy, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "How often have you seen it yourself?";
         }
-        else if (h == 13 && inRect(60 + this.ox, 80 + oy, 20, 20, ix, iz))
+        else if (hintstage == 13 && inRect(60 + this.ox, 80 + oy, 20, 20, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "Weak, weak humans. Fragile.";
         }
-        else if (h == 14 && inRect(this.ox + 60, this.oy - 5, 20, 10, ix, iz))
+        else if (hintstage == 14 && inRect(this.ox + 60, this.oy - 5, 20, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "But not you...";
         }
-        else if (h == 15 && inRect(this.ox + 150, this.oy - 5, 10, 10, ix, iz))
+        else if (hintstage == 15 && inRect(this.ox + 150, this.oy - 5, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "But not you.";
         }
-        else if (h == 16 && inRect(this.ox + 220, this.oy - 5, 10, 10, ix, iz))
+        else if (hintstage == 16 && inRect(this.ox + 220, this.oy - 5, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 8;
-            h++;
+            hintstage++;
             ox = "You can hear me clearly, can't you?";
         }
-        else if (h <= 17 && inRect(this.ox + 270, this.oy + 10, 10, 50, ix, iz))
+        else if (hintstage <= 17 && inRect(this.ox + 270, this.oy + 10, 10, 50, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h = 18;
+            hintstage = 18;
             ox = "So few can...";
         }
-        else if (h <= 18 && inRect(this.ox + 260, this.oy + 80, 30, 60, ix, iz))
+        else if (hintstage <= 18 && inRect(this.ox + 260, this.oy + 80, 30, 60, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 7;
-            h = 19;
+            hintstage = 19;
             ox = "Your journey is almost over young one...";
         }
-        else if (h < 20 && inRect(200, 0, 10, 10, ix, iz))
+        else if (hintstage < 20 && inRect(200, 0, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 6;
-            h = 20;
+            hintstage = 20;
             aitrack = 20;
             ox = "Now it's angry...";
         }
-        else if (h == 20 && inRect(250, 30, 10, 10, ix, iz))
+        else if (hintstage == 20 && inRect(250, 30, 10, 10, ix, iz))
         {
             x = 300;
             y = 100;
             sec = 5;
-            h++;
+            hintstage++;
             soundmanager.forcePlaySong(4);
             ox = "Nowhere to run. You are trapped...";
         }
-        else if (h == 21)
+        else if (hintstage == 21)
         {
             x = 300;
             y = 120;
             sec = 3;
-            h++;
+            hintstage++;
             ox = "Everyone has abandoned you...";
         }
-        else if (h == 22)
+        else if (hintstage == 22)
         {
             x = 300;
             y = 140;
             sec = 3;
-            h++;
+            hintstage++;
             ox = "Everyone but me...";
         }
-        else if (h == 23)
+        else if (hintstage == 23)
         {
             x = 300;
             y = 100;
             sec = 3;
-            h++;
+            hintstage++;
             ox = "Take my powers as your own. Raise your Left hand...";
         }
-        else if (h == 24)
+        else if (hintstage == 24)
         {
             x = 300;
             y = 100;
             sec = 2;
             ox = "Press Left Trigger.";
         }
-        else if (h == 25)
+        else if (hintstage == 25)
         {
             x = 300;
             y = 100;
             sec = 4;
-            h++;
+            hintstage++;
             ox = "Good. Now finish it. Raise your Right hand...";
         }
-        else if (h == 26)
+        else if (hintstage == 26)
         {
             x = 300;
             y = 100;
             sec = 2;
             ox = "Press Right Trigger.";
         }
-        else if (h == 27)
+        else if (hintstage == 27)
         {
             x = 300;
             y = 100;
             sec = 10;
-            h++;
+            hintstage++;
             ox = "You are ready.";
         }
-        else if (h == 28)
+        else if (hintstage == 28)
         {
             x = 300;
             y = 100;
             sec = 7;
-            h++;
+            hintstage++;
             ox = "Time to wake up.";
         }
         // story specific to ai
@@ -1355,12 +1355,12 @@ internal class WorldNine : World
         }
         else if (aitrack == 25 && ai[0].health < ai[0].MaxHealth())
         {
-            h++;
+            hintstage++;
             aitrack++;
         }
         else if (aitrack == 26 && ai[0].isDying())
         {
-            h++;
+            hintstage++;
             aitrack++;
         }
         // Cutscene step 1 ends only after the monster's action 12 finishes.
@@ -1479,7 +1479,7 @@ internal class WorldNine : World
                 cameraPos.Z -= 0.006F;
                 // The slow pull ends only when the story text reaches 29, after the "Time to wake
                 // up." line.
-                if (h == 29)
+                if (hintstage == 29)
                 {
                     cuttrack++;
                 }
@@ -1497,7 +1497,7 @@ internal class WorldNine : World
     {
         // The cutscene runs from text stage 21 on; checkVictory below is true once cuttrack
         // reaches 5 after the last camera cut.
-        return (h >= 21);
+        return (hintstage >= 21);
     }
 
     // check to see if the player completed the story

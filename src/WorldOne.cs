@@ -28,9 +28,9 @@ namespace Labyrinth
         }
         public override void LoadContent()
         {
-            // h is the tutorial progress counter shared by getText and getTip. Resetting it here
+            // hintstage is the tutorial progress counter shared by getText and getTip. Resetting it here
             // replays the hint sequence from the first message.
-            h = 0;
+            hintstage = 0;
             // Every placement below, and the rectangles in heightmap, mapCollision and Draw, are
             // offsets from (ox, oy). Changing these two values moves the whole level together.
             this.ox = 60;
@@ -481,7 +481,7 @@ map[19][2].active=true;
        /// </summary>
        public override void reload(){
 
-           h = 0;
+           hintstage = 0;
 
         gates[0].startIdle();
         gates[1].startIdle();
@@ -496,17 +496,17 @@ map[19][2].active=true;
         //Text
         public override string getTip()
         {
-            // The tip depends on the same h counter as getText, so tips advance as the on-screen
+            // The tip depends on the same hintstage counter as getText, so tips advance as the on-screen
             // hints are shown.
-            if (h < 7)
+            if (hintstage < 7)
             {
                 return "Try to pick out landmarks to know where you've been.";
             }
-            else if (h < 9)
+            else if (hintstage < 9)
             {
                 return "The symbols by the gates are in a certain order, and each has a match.";
             }
-            else if (h < 15)
+            else if (hintstage < 15)
             {
                 return "Eat fruit to heal yourself to full health.";
             }
@@ -516,7 +516,7 @@ map[19][2].active=true;
             }
         }
        /// <summary>
-       /// Each hit sets the screen position (x, y) and display seconds, then advances h, so every
+       /// Each hit sets the screen position (x, y) and display seconds, then advances hintstage, so every
        /// hint appears once in order. Branches with no inRect test fire on the next call after the
        /// one before them, which chains those hints. The empty string means no text this frame.
        /// </summary>
@@ -525,103 +525,103 @@ map[19][2].active=true;
            // Position is truncated to whole units for the inRect tests. The rectangles are written
            // as absolute coordinates, not as ox and oy offsets.
            int px =(int)position.X, pz = (int)position.Z;
-           if (h == 0 && inRect(70, 280, 10, 10, px, pz))
+           if (hintstage == 0 && inRect(70, 280, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 6;
-               h++;
+               hintstage++;
                return "Example Studio...";
            }
-            else if (h <= 1 &&  inRect(90, 260, 10, 10, px, pz))
+            else if (hintstage <= 1 &&  inRect(90, 260, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 5;
-               h = 2;
+               hintstage = 2;
                return "Presents...";
            }
-           else if (h <= 2 &&  inRect(70, 220, 10, 10, px, pz))
+           else if (hintstage <= 2 &&  inRect(70, 220, 10, 10, px, pz))
            {
                x = 400; y = 200; sec = 6;
-               h = 3;
+               hintstage = 3;
                return "LABYRINTH";
            }
-           else if (h <= 3) { 
+           else if (hintstage <= 3) { 
                x = 320; y = 100; sec = 7;  
-               h = 4;
+               hintstage = 4;
                return "Find the Exit. Use the Tower as a landmark."; 
            }
-           else if (h <= 4)
+           else if (hintstage <= 4)
            {
                x = 320; y = 100; sec = 7;
-               h = 5;
+               hintstage = 5;
                return "Click the Right Stick to swap view modes.";
            }
-           else if (h <= 5 && inRect(180, 180, 10, 10, px, pz))
+           else if (hintstage <= 5 && inRect(180, 180, 10, 10, px, pz))
            {
                x = 300; y = 100; sec = 6;
-               h = 6;
+               hintstage = 6;
                return "Press (X) to pick up things, like fruit.";
            }
-           else if (h <= 6) {
+           else if (hintstage <= 6) {
                x = 300; y = 100;  sec = 6;
-               h = 7;
+               hintstage = 7;
                return "Press (Back) to hide/show your Fruit Count and Health.";
            }
-           else if (h <= 7)
+           else if (hintstage <= 7)
            {
                x = 300; y = 100;  sec = 12;
-               h = 8;
+               hintstage = 8;
                return "Press (Start) to view your Map and get Tips.";
            }
-           else if (h <= 8 && inRect(70, 10, 40, 20, px, pz))
+           else if (hintstage <= 8 && inRect(70, 10, 40, 20, px, pz))
            {
                x = 300; y = 100; sec = 8;
-               h = 9;
+               hintstage = 9;
                return "Drop a piece of Fruit with (B)";
            }
-           else if (h <= 9)
+           else if (hintstage <= 9)
            {
                x = 300; y = 100; sec = 6;
-               h = 10;
+               hintstage = 10;
                return "Every gate has some way it can be opened.";
            }
-           else if (h <= 10)
+           else if (hintstage <= 10)
            {
                x = 300; y = 100; sec = 6;
-               h = 11;
+               hintstage = 11;
                return "Try dropping a piece of fruit on the flower.";
            }
-           else if (h <= 11 &&  position.Z < 0)
+           else if (hintstage <= 11 &&  position.Z < 0)
            {
                x = 300; y = 100; sec = 6;
-               h++;
+               hintstage++;
                if (Guide.IsTrialMode)
                return "Stand on the stones to open the matching gate.";
 
                return "Sometimes just standing somewhere can affect your surroundings.";
            }
-           else if (h == 12 && position.Z < 0 && px > ox + 100)
+           else if (hintstage == 12 && position.Z < 0 && px > ox + 100)
            {
                x = 300; y = 100; sec = 8;
-               h++;
+               hintstage++;
                if (Guide.IsTrialMode)
                    return "The order of the stones by the gates is important.";
                return "Notice the stones on the wall near the gates.";
            }
-           else if (h <= 13 && inRect(170, 10, 20, 20, px, pz))
+           else if (hintstage <= 13 && inRect(170, 10, 20, 20, px, pz))
            {
                x = 300; y = 100; sec = 5;
-               h = 14;
+               hintstage = 14;
                return "Beware thorns. Sometimes you must cross them.";
            }
-           else if (h == 14 &&  inRect(170, 60, 70, 10, px, pz))
+           else if (hintstage == 14 &&  inRect(170, 60, 70, 10, px, pz))
            {
                x = 300; y = 100; sec = 8;
-               h++;
+               hintstage++;
                return "Eat fruit with (Y) to restore you to full health.";
            }
-           else if (h == 15 && inRect(210, 10, 70, 50, px, pz))
+           else if (hintstage == 15 && inRect(210, 10, 70, 50, px, pz))
            {
                x = 300; y = 100; sec = 10;
-               h++;
+               hintstage++;
 
                // The death warning states 3 hits on difficulty 0 and 2 hits otherwise.
                if (difficultly == 0)
@@ -630,10 +630,10 @@ map[19][2].active=true;
                }
                return "Watch your health. 2 hits will mean your death.";
            }
-           else if (h == 16 && inRect(220, 80, 40, 40, px, pz))
+           else if (hintstage == 16 && inRect(220, 80, 40, 40, px, pz))
            {
                x = 300; y = 100; sec = 6;
-               h++;
+               hintstage++;
                return "Remember, to eat a piece of fruit press (Y).";
            }
 

@@ -43,7 +43,7 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            h = 0;
+            hintstage = 0;
             //maze spot
             ox = 50;
             oy = -160;
@@ -221,9 +221,9 @@ namespace Labyrinth
 
         public override void SaveCheckpoint()
         {
-            // The hint and text counter h is saved with the puzzle state, so reloading also
+            // The hint and text counter hintstage is saved with the puzzle state, so reloading also
             // rewinds the story messages.
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             savedwater = waterheight;
             savedboat = boat.position;
             savedrock = rock.position;
@@ -238,7 +238,7 @@ namespace Labyrinth
         }
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
             waterheight = savedwater;
             boat.position = savedboat;
             rock.position = savedrock;
@@ -529,27 +529,27 @@ namespace Labyrinth
         public override string getTip()
         {
             string result = "";
-            // Tips 3 to 6 cycle, advancing h each time and wrapping from 6 back to 3; an h below 2
+            // Tips 3 to 6 cycle, advancing hintstage each time and wrapping from 6 back to 3; a hintstage below 2
             // gives an empty tip.
-            switch (h)
+            switch (hintstage)
             {
                 case 2:
                     result = "You can push objects around. Pay attention to statues height and the floor.";
                     break;
                 case 3:
-                    h++;
+                    hintstage++;
                     result = "The statues effect the world. More and taller statues effect it more.";
                     break;
                 case 4:
-                    h++;
+                    hintstage++;
                     result = "The tiles represent water, wind, land, and something else...";
                     break;
                 case 5:
-                    h++;
+                    hintstage++;
                     result = "Move the boat by raising the water and blowing it in some way.";
                     break;
                 case 6:
-                    h = 3;
+                    hintstage = 3;
                     result = "Match the land height to cross. Move the large block to get behind it.";
                     break;
             }
@@ -564,29 +564,29 @@ namespace Labyrinth
         {
             int posX = (int)position.X;
             int posZ = (int)position.Z;
-            if (h == 0 && inRect(30, 210, 10, 10, posX, posZ))
+            if (hintstage == 0 && inRect(30, 210, 10, 10, posX, posZ))
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "You are not alone.";
             }
-            // This step only advances h, with no message, once the player crosses to negative Z.
-            if (h == 1 && posZ < 0)
+            // This step only advances hintstage, with no message, once the player crosses to negative Z.
+            if (hintstage == 1 && posZ < 0)
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "";
             }
-            if (h == 2 && inRect(50, 20, 20, 30, posX - ox, posZ - oy))
+            if (hintstage == 2 && inRect(50, 20, 20, 30, posX - ox, posZ - oy))
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "Even the elements may be manipulated.";
             }
-            if (h == 3 && inRect(50, 20, 20, 30, posX - ox, posZ - oy))
+            if (hintstage == 3 && inRect(50, 20, 20, 30, posX - ox, posZ - oy))
             {
                 x = 300; y = 100; sec = 6;
-                h++;
+                hintstage++;
                 return "Land, Water, Wind, Stone...";
             }
             return "";

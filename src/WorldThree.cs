@@ -28,7 +28,7 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            h = 0;
+            hintstage = 0;
             ox = 90;
             oy = -180;
             windDir = new Vector3(1f, 0f, 0f);
@@ -302,14 +302,14 @@ namespace Labyrinth
         {
             // The checkpoint stores the tutorial text progress along with the window and door
             // states, so reloading restores text progress and opened passages together.
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             windowaction = window.action;
             dooraction = pushdoor.action;
         }
 
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
             // The saved actions are replayed with the second argument set to false, restoring the
             // open or closed state after a reload.
             window.startAction(windowaction, false);
@@ -597,9 +597,9 @@ namespace Labyrinth
 
         public override string getTip()
         {
-            // Hint text depends on the tutorial stage h; stage 3 shows the next step from the
+            // Hint text depends on the tutorial stage hintstage; stage 3 shows the next step from the
             // window and door states, in the order they must be solved.
-            if (h == 3)
+            if (hintstage == 3)
             {
                 if (window.action == 0)
                 {
@@ -614,7 +614,7 @@ namespace Labyrinth
                     return "The blossoms hide fruit, and escape.";
                 }
             }
-            else if (h == 4)
+            else if (hintstage == 4)
             {
                 return "Find the right sequence of blossoms to get through.";
             }
@@ -630,36 +630,36 @@ namespace Labyrinth
         {
             int xx = (int)position.X;
             int yy = (int)position.Z;
-            // The tutorial messages fire once each in order; each one advances h, so passing a
+            // The tutorial messages fire once each in order; each one advances hintstage, so passing a
             // trigger area again does not repeat it. Coordinates here are absolute world
             // positions, not offset by ox/oy.
-            if (h == 0 && inRect(60, 160, 10, 10, xx, yy))
+            if (hintstage == 0 && inRect(60, 160, 10, 10, xx, yy))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                ++h;
+                ++hintstage;
                 return "Sometimes you can press (A) and interact with an object or plant.";
             }
-            else if (h == 1 && inRect(100, 0, 30, 40, xx, yy))
+            else if (hintstage == 1 && inRect(100, 0, 30, 40, xx, yy))
             {
                 x = 200;
                 y = 100;
                 sec = 6;
-                ++h;
+                ++hintstage;
                 return "You can interact with strange things sometimes...";
             }
-            else if (h == 2 && yy < 0)
+            else if (hintstage == 2 && yy < 0)
             {
                 x = 200;
                 y = 100;
                 sec = 9;
-                h++;
+                hintstage++;
                 return "There are 4 blossoms reachable from here...";
             }
-            else if (h == 3 && inRect(170, 90, 10, 10, xx, yy))
+            else if (hintstage == 3 && inRect(170, 90, 10, 10, xx, yy))
             {
-                ++h;
+                ++hintstage;
             }
             return "";
         }

@@ -38,9 +38,9 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            // h tracks how far the tutorial messages have advanced. It is saved and restored with
+            // hintstage tracks how far the tutorial messages have advanced. It is saved and restored with
             // checkpoints.
-            h = 0;
+            hintstage = 0;
 
             // Every rectangle, ramp and object below is placed relative to this offset, so moving
             // the level only needs these two values changed.
@@ -348,7 +348,7 @@ namespace Labyrinth
         {
             // Captures only the state that reload and LoadCheckpoint restore: the tutorial step,
             // the log and pillar actions, and the plate height.
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             logaction = log.action;
             pillaraction = pillar.action;
             plateheight = plate.position.Y;
@@ -356,7 +356,7 @@ namespace Labyrinth
 
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
             // The actions are restarted rather than replayed, so a fallen log or a moved pillar
             // comes back in its end state.
             log.startAction(logaction, false);
@@ -636,7 +636,7 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// Puts the moving parts back to their initial state. The tutorial step h is left as it is.
+        /// Puts the moving parts back to their initial state. The tutorial step hintstage is left as it is.
         /// </summary>
         public override void reload()
         {
@@ -652,7 +652,7 @@ namespace Labyrinth
         {
             // The tips follow puzzle progress: the tutorial, then the pillar, then the log, then
             // the final hint.
-            if (h < 5)
+            if (hintstage < 5)
             {
                 return "You don't always want to head directly at the tower.";
             }
@@ -674,51 +674,51 @@ namespace Labyrinth
 
         /// <summary>
         /// Returns the next tutorial line and sets its screen position and sec. An empty string
-        /// means no message this call. Each message advances h, so each one is shown only once.
+        /// means no message this call. Each message advances hintstage, so each one is shown only once.
         /// </summary>
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
         {
             int px = (int)position.X;
             int pz = (int)position.Z;
 
-            if (h == 0 && inRect(120, 140, 10, 40, px, pz))
+            if (hintstage == 0 && inRect(120, 140, 10, 40, px, pz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Press (X) to pick fruit from the vine.";
             }
-            else if (h == 1)
+            else if (hintstage == 1)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Pick 3 fruit for the vine to fully wither.";
             }
-            else if (h == 2 && inRect(20, 30, 10, 10, px, pz))
+            else if (hintstage == 2 && inRect(20, 30, 10, 10, px, pz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "If you get lost, you can drop fruit as markers with (B)";
             }
-            else if (h == 3)
+            else if (hintstage == 3)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "But be warned, you might need it later on...";
             }
-            else if (h == 4 && position.Z < -30)
+            else if (hintstage == 4 && position.Z < -30)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 if (difficultly == 0)
                     return "Knocked down, the tree could be a bridge...";
             }

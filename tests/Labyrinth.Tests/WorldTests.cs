@@ -174,7 +174,7 @@ namespace Labyrinth.Tests
                 Object sword = Piece<Object>(run, "sword");
                 Assert.Equal(2, sword.child);
                 // The story has reached "Pick up the fallen's sword".
-                GameRunner.Set(Piece(run), "h", 4);
+                GameRunner.Set(Piece(run), "hintstage", 4);
                 Put(run, 70, 0, 35, 0);
                 GameRunner.Set(run.Level, "textmessage", "");
                 Assert.True(run.Until(() => Get<string>(run.Level, "textmessage") == "Press (X) to pick up the sword.", 30));
@@ -182,7 +182,7 @@ namespace Labyrinth.Tests
                 Assert.Equal(-2, sword.child);
 
                 // The scripted beast comes by; the player stands just behind it.
-                GameRunner.Set(Piece(run), "h", 5);
+                GameRunner.Set(Piece(run), "hintstage", 5);
                 ai[0].position = new Vector3(43, 0, 25);
                 GameRunner.Set(run.Level, "textmessage", "");
                 Put(run, 40, 0, 25, 0);
@@ -385,7 +385,7 @@ namespace Labyrinth.Tests
                 run.StartLevel(8);
                 Object statue = Piece<Object[]>(run, "statues")[0];
                 // The story has reached "Find the statues in the architecture".
-                GameRunner.Set(Piece(run), "h", 2);
+                GameRunner.Set(Piece(run), "hintstage", 2);
                 Put(run, 110, 5, -61, (float)Math.PI / 2);
                 GameRunner.Set(run.Level, "textmessage", "");
                 run.Press(Button.A);
