@@ -30,7 +30,7 @@ namespace Labyrinth
         //Stops redundant calls to Set____ 
         public int lastTileId;
 
-        protected int h;
+        protected int hintstage;
         protected int savedtexttrack;
         /// <summary>
         /// Four Vector4 BlendWeight elements, 16 bytes apart, carry one 4x4 world matrix per
@@ -376,12 +376,12 @@ namespace Labyrinth
         /// </summary>
         public virtual void SaveCheckpoint()
         {
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
         }
 
         public virtual void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
         }
 
         /// <summary>
@@ -572,7 +572,7 @@ namespace Labyrinth
 			// Orthographic, so shadows keep their size at any distance. Depth runs from 0.1 to
 			// shadowdepth (60); anything more than 60 units from the eye along the sun ray falls
 			// outside the shadow map.
-			Matrix.CreateOrthographic((float)shadowwidth, (float)shadowwidth, 0.1f, (float)shadowdepth, out free.matrixb);
+			Matrix.CreateOrthographic(shadowwidth, shadowwidth, 0.1f, shadowdepth, out free.matrixb);
             // View times projection, in that order, because XNA matrices are row-vector: world
             // points go through the look-at first.
             Matrix.Multiply(ref free.matrixa, ref free.matrixb, out lightViewProjection);
@@ -611,7 +611,7 @@ namespace Labyrinth
         }
 
         //returns requested positional adjustment
-        public virtual Vector2 mapCollision(float x, float y, float z, float rad, float ox, float oz)
+        public virtual Vector2 mapCollision(float x, float y, float z, float rad, float oldx, float oldz)
         {
             return Vector2.Zero;
         }

@@ -36,8 +36,8 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            // h indexes the hint progression used by getText and getTip, and 0 is the start.
-            h = 0;
+            // hintstage indexes the hint progression used by getText and getTip, and 0 is the start.
+            hintstage = 0;
             // ox and oy offset all local coordinates into world space. Every rect and position
             // below is relative to them.
             ox = 30;
@@ -478,7 +478,7 @@ namespace Labyrinth
                 ly = platforms[15].position.Y;
 
             else
-                ly = (float)(5 * (int)(Math.Round(ly) / 5));
+                ly = 5 * (int)(Math.Round(ly) / 5);
 
             return ly;
         }
@@ -892,18 +892,18 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// level stays -1 if no switch has this identifier, and the indexing below then throws.
+        /// index stays -1 if no switch has this identifier, and the indexing below then throws.
         /// turn2 to turn4 only act when the channel feeding their fork is up, so a switch on a dry
         /// branch does nothing.
         /// </summary>
         private void switchWaterRoute(string id)
         {
-            int level = -1;
+            int index = -1;
             for (int k = 0; k < switches.Length; k++)
             {
                 if (switches[k].identifier == id)
                 {
-                    level = k;
+                    index = k;
                     break;
                 }
             }
@@ -912,60 +912,60 @@ namespace Labyrinth
             // both.
             if (id == "turn1")
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wr1", true);
                     turnwaters("wl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wr1", false);
                     turnwaters("wl1", true);
                 }
             }
             else if (id == "turn2" && waterup("wr1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrr1", true);
                     turnwaters("wrl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrr1", false);
                     turnwaters("wrl1", true);
                 }
             }
             else if (id == "turn3" && waterup("wrl1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrlr1", true);
                     turnwaters("wrll1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrlr1", false);
                     turnwaters("wrll1", true);
                 }
             }
             else if (id == "turn4" && waterup("wrr1"))
             {
-                if (switches[level].action == Object.RISE)
+                if (switches[index].action == Object.RISE)
                 {
-                    switches[level].startAction(Object.FALL, false);
+                    switches[index].startAction(Object.FALL, false);
                     turnwaters("wrrr1", true);
                     turnwaters("wrrl1", false);
                 }
                 else
                 {
-                    switches[level].startAction(Object.RISE, false);
+                    switches[index].startAction(Object.RISE, false);
                     turnwaters("wrrr1", false);
                     turnwaters("wrrl1", true);
                 }
@@ -974,36 +974,36 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// Indexes cylinders by identifier, so an id with no match leaves level at -1 and throws. A
+        /// Indexes cylinders by identifier, so an id with no match leaves index at -1 and throws. A
         /// risen pedestal only drops back to IDLE when its flower differs from its end counterpart,
         /// which is index + 4. A lowered pedestal rises only if the channel ending at it is up, and
         /// it copies the current colour.
         /// </summary>
         private void interactCylinder(string id)
         {
-            int level = -1;
+            int index = -1;
             for (int k = 0; k < cylinders.Length; k++)
             {
                 if (cylinders[k].identifier == id)
                 {
-                    level = k;
+                    index = k;
                     break;
                 }
             }
 
-            if (cylinders[level].action == Object.RISE)
+            if (cylinders[index].action == Object.RISE)
             {
                 if ((id == "cyl1" && cylflowers[0].id !=cylflowers[4].id) || (id=="cyl2" && cylflowers[1].id != cylflowers[5].id) ||
                     (id == "cyl3" && cylflowers[2].id != cylflowers[6].id) || (id == "cyl4" && cylflowers[3].id != cylflowers[7].id))
-                    cylinders[level].action = Object.IDLE;
+                    cylinders[index].action = Object.IDLE;
             }
             else if ((id == "cyl1" && waterup("wrll3")) || (id == "cyl2" && waterup("wrlr4")) ||
                     (id == "cyl3" && waterup("wrrl2")) || (id == "cyl4" && waterup("wrrr2")))
             {
-                cylinders[level].action = Object.RISE;
-                cylflowers[level].id = 514 + activeflower;
+                cylinders[index].action = Object.RISE;
+                cylflowers[index].id = 514 + activeflower;
                 // The model is reloaded because the id was just changed.
-                ol.loadObject(false, ref cylflowers[level]);
+                ol.loadObject(false, ref cylflowers[index]);
             }
 
             //Open the maze gate when all pedestals match
@@ -1054,7 +1054,7 @@ namespace Labyrinth
         /// </summary>
         public override void reload()
         {
-            h = 0;
+            hintstage = 0;
             foreach (Object obj in platforms)
                 obj.startAction(Object.IDLE, true);
 
@@ -1118,9 +1118,9 @@ namespace Labyrinth
         {
             string tip = "Explore...";
 
-            // h advances through hints 0 to 5 in getText. From 6 on, each call shows the next
+            // hintstage advances through hints 0 to 5 in getText. From 6 on, each call shows the next
             // water tip and cycles through 6 to 9.
-            switch (h)
+            switch (hintstage)
             {
                 case 0: case 1:							//if on random tiles, explore advice
                     tip = "Some exploration is the first order.";
@@ -1136,19 +1136,19 @@ namespace Labyrinth
                     break;
                 case 6:										//water info
                     tip = "Match the pedestals flowers with those near the exit.";
-                    h++;
+                    hintstage++;
                     break;
                 case 7:										//water info
                     tip = "The colored water causes that type of flower to grow.";
-                    h++;
+                    hintstage++;
                     break;
                 case 8:										//water info
-                    h++;
+                    hintstage++;
                     tip = "Divert the water to the pedestals to grow flowers there.";
                     break;
                 case 9:										//water info
                     tip = "Touch the pedestals to copy the growing flower.";
-                    h = 6;
+                    hintstage = 6;
                     break;
             }
             return tip;
@@ -1159,48 +1159,48 @@ namespace Labyrinth
             // Whole-number world X and Z are used here without removing ox and oy.
             int lx = (int)position.X, lz = (int)position.Z;
 
-            // Each hint fires once, advancing h so the next one can trigger. Hints at h 4 and 5
-            // only appear on difficulty 0. Without that, h stops at 4.
-            if (h == 0 && inRect(70, 100, 10, 10, lx, lz))
+            // Each hint fires once, advancing hintstage so the next one can trigger. Hints at stages 4 and 5
+            // only appear on difficulty 0. Without that, hintstage stops at 4.
+            if (hintstage == 0 && inRect(70, 100, 10, 10, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Sometimes, one thing must be done before another.";
             }
-            else if (h == 1 && inRect(70, 0, 10, 40, lx, lz))
+            else if (hintstage == 1 && inRect(70, 0, 10, 40, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "To solve a puzzle, you need to have found all the pieces.";
             }
-            else if (h == 2 && lz < 0)
-                h++;
-            else if (h == 3 && inRect(120, -30, 20, 30, lx, lz))
+            else if (hintstage == 2 && lz < 0)
+                hintstage++;
+            else if (hintstage == 3 && inRect(120, -30, 20, 30, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "The glowing water brings out the matching colored flowers.";
             }
-            else if (h == 4 && difficultly == 0 && inRect(10, 80, 10, 10, lx, lz))
+            else if (hintstage == 4 && difficultly == 0 && inRect(10, 80, 10, 10, lx, lz))
             {
                 x = 300;
                 y = 100;
                 sec = 8;
-                h++;
+                hintstage++;
                 return "See what happens when you touch it.";
             }
-            else if (h == 5 && difficultly == 0)
+            else if (hintstage == 5 && difficultly == 0)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Be sure it has water.";
             }
 
@@ -1338,24 +1338,24 @@ namespace Labyrinth
 
                 for (int i = 0; i < objects.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref objects[i].position);
-                    if (daD < 10 || angleDiff(ref position, ref objects[i].position, face) < 2)
+                    var dist = distanceIgnoreY(ref position, ref objects[i].position);
+                    if (dist < 10 || angleDiff(ref position, ref objects[i].position, face) < 2)
                         drawSomeObject(ref objects[i], ref gameTime);
                 }
 
                 for (int i = 0; i < platforms.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref platforms[i].position);
+                    var dist = distanceIgnoreY(ref position, ref platforms[i].position);
                     // When rendering the shadow map, the radius is widened to 15 for platforms and
                     // 20 for trees so that shadows from just outside view still appear.
-                    if ((drawShadowMap && daD < 15) || (daD < 10 || angleDiff(ref position, ref platforms[i].position, face) < 2))
+                    if ((drawShadowMap && dist < 15) || (dist < 10 || angleDiff(ref position, ref platforms[i].position, face) < 2))
                         drawSomeObject(ref platforms[i], ref gameTime);
                 }
 
                 for (int i = 0; i < trees.Length; i++)
                 {
-                    var daD = distanceIgnoreY(ref position, ref trees[i].position);
-                    if ((drawShadowMap && daD < 20) || (daD < 10 || angleDiff(ref position, ref trees[i].position, face) < 2))
+                    var dist = distanceIgnoreY(ref position, ref trees[i].position);
+                    if ((drawShadowMap && dist < 20) || (dist < 10 || angleDiff(ref position, ref trees[i].position, face) < 2))
                         drawSomeObject(ref trees[i], ref gameTime);
                 }
 

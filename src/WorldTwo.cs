@@ -38,9 +38,9 @@ namespace Labyrinth
 
         public override void LoadContent()
         {
-            // h tracks how far the tutorial messages have advanced. It is saved and restored with
+            // hintstage tracks how far the tutorial messages have advanced. It is saved and restored with
             // checkpoints.
-            h = 0;
+            hintstage = 0;
 
             // Every rectangle, ramp and object below is placed relative to this offset, so moving
             // the level only needs these two values changed.
@@ -50,7 +50,7 @@ namespace Labyrinth
             windDir = new Vector3(1, 0, 0.4f);
             // Normalized so that windStr alone sets the wind strength. windStr works out to 0.08.
             windDir.Normalize();
-            windStr = 80f/1000f;
+            windStr = 0.08f;
             windSpeed = 1f;
 
             swings = 0;
@@ -348,7 +348,7 @@ namespace Labyrinth
         {
             // Captures only the state that reload and LoadCheckpoint restore: the tutorial step,
             // the log and pillar actions, and the plate height.
-            savedtexttrack = h;
+            savedtexttrack = hintstage;
             logaction = log.action;
             pillaraction = pillar.action;
             plateheight = plate.position.Y;
@@ -356,7 +356,7 @@ namespace Labyrinth
 
         public override void LoadCheckpoint()
         {
-            h = savedtexttrack;
+            hintstage = savedtexttrack;
             // The actions are restarted rather than replayed, so a fallen log or a moved pillar
             // comes back in its end state.
             log.startAction(logaction, false);
@@ -432,7 +432,6 @@ namespace Labyrinth
         public override Vector2 mapCollision(float x, float y, float z, float rad, float oldx, float oldz)
         {
             Vector2 col = Vector2.Zero;
-            Vector3 z3 = new Vector3(x, y, z);
 
             // No clamp is applied here, unlike camCollision. y must stay within the band that maps
             // to rows 0 to 2.
@@ -570,7 +569,6 @@ namespace Labyrinth
         public override Vector2 camCollision(float x, float y, float z, float oldx, float oldz)
         {
             Vector2 col = Vector2.Zero;
-            Vector3 z3 = new Vector3(x, y, z);
 
             int ycol = (int)(y / 10) + 2;
             // Clamped so that camera heights outside the floors still index a valid row.
@@ -638,7 +636,7 @@ namespace Labyrinth
         }
 
         /// <summary>
-        /// Puts the moving parts back to their initial state. The tutorial step h is left as it is.
+        /// Puts the moving parts back to their initial state. The tutorial step hintstage is left as it is.
         /// </summary>
         public override void reload()
         {
@@ -654,7 +652,7 @@ namespace Labyrinth
         {
             // The tips follow puzzle progress: the tutorial, then the pillar, then the log, then
             // the final hint.
-            if (h < 5)
+            if (hintstage < 5)
             {
                 return "You don't always want to head directly at the tower.";
             }
@@ -676,51 +674,51 @@ namespace Labyrinth
 
         /// <summary>
         /// Returns the next tutorial line and sets its screen position and sec. An empty string
-        /// means no message this call. Each message advances h, so each one is shown only once.
+        /// means no message this call. Each message advances hintstage, so each one is shown only once.
         /// </summary>
         public override string getText(ref int x, ref int y, ref int sec, Vector3 position)
         {
             int px = (int)position.X;
             int pz = (int)position.Z;
 
-            if (h == 0 && inRect(120, 140, 10, 40, px, pz))
+            if (hintstage == 0 && inRect(120, 140, 10, 40, px, pz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Press (X) to pick fruit from the vine.";
             }
-            else if (h == 1)
+            else if (hintstage == 1)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "Pick 3 fruit for the vine to fully wither.";
             }
-            else if (h == 2 && inRect(20, 30, 10, 10, px, pz))
+            else if (hintstage == 2 && inRect(20, 30, 10, 10, px, pz))
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "If you get lost, you can drop fruit as markers with (B)";
             }
-            else if (h == 3)
+            else if (hintstage == 3)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 return "But be warned, you might need it later on...";
             }
-            else if (h == 4 && position.Z < -30)
+            else if (hintstage == 4 && position.Z < -30)
             {
                 x = 300;
                 y = 100;
                 sec = 6;
-                h++;
+                hintstage++;
                 if (difficultly == 0)
                     return "Knocked down, the tree could be a bridge...";
             }
@@ -780,7 +778,7 @@ namespace Labyrinth
 
                     // The texture is skipped in the shadow pass.
                     if(!drawShadowMap)
-                        NTexture.SetValue((Texture2D)meshPart.Effect.Parameters["Texture"].GetValueTexture2D());
+                        NTexture.SetValue(meshPart.Effect.Parameters["Texture"].GetValueTexture2D());
                     
                     normalEffect.CurrentTechnique.Passes[0].Apply();
                     graphics.GraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.NumVertices,
